@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Input;
+using Xamarin.Forms;
+using XFShapeView;
+
+namespace RaldeVik.Shared.Control
+{
+    /// <summary>
+    /// Circle that shows an inner dot when checked. Buttons sharing a GroupName, or all with none,
+    /// uncheck each other through static lists.
+    /// </summary>
+    public class RadioButton : ShapeView
+    {
+        public static readonly BindableProperty CheckedCommandParameterProperty = BindableProperty.Create("CheckedCommandParameter", typeof(object), typeof(RadioButton), null, defaultBindingMode: BindingMode.OneWay);
+        public static readonly BindableProperty CheckedCommandProperty = BindableProperty.Create("CheckedCommand", typeof(ICommand), typeof(RadioButton), null, defaultBindingMode: BindingMode.OneWay);
+        public static readonly BindableProperty CheckedColorProperty = BindableProperty.Create("CheckedColor", typeof(Color), typeof(RadioButton), Color.Default, defaultBindingMode: BindingMode.OneWay);
+        public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create("IsChecked", typeof(bool), typeof(RadioButton), false, defaultBindingMode: BindingMode.OneWay, propertyChanged: OnIsCheckedChanged);
+
+        /// <summary>
+        /// Runs whenever IsChecked changes, whether set through the property, SetValue or a
+        /// binding.
+        /// </summary>
+        private static void OnIsCheckedChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var radioButton = (RadioButton)bindable;
+            if ((bool)newValue)
+            {
+                var groupName = radioButton.GroupName;
+                List<RadioButton> groups = null;
+                if (string.IsNullOrEmpty(groupName))
+                {
+                    groups = defaultGroup;
+                }
+                else
+                {
+                    groups = radioGroups[groupName];
+                }
+                // Unchecking each sibling re-enters this handler for it, which clears its dot and
+                // raises CheckChanged(false) before this button finishes.
+                foreach (var rb in groups)
+                {
+                    if (rb != radioButton)
+                    {
+                        rb.IsChecked = false;
+                    }
+                }
+                radioButton.Content = radioButton._innerCircle;
+                // The command runs only if CanExecute allows it. A refusal leaves the button
+                // checked.
+                if (radioButton.CheckedCommand != null && radioButton.CheckedCommand.CanExecute(radioButton.CheckedCommandParameter))
+                {
+                    radioButton.CheckedCommand.Execute(radioButton.CheckedCommandParameter);
+                }
+                radioButton.CheckChanged?.Invoke(radioButton, true);
+            }
+            else
+            {
+                radioButton.Content = null;
+                radioButton.CheckChanged?.Invoke(radioButton, false);
+            }
+        }
+
+        public static readonly BindableProperty GroupNameProperty = BindableProperty.Create("GroupName", typeof(string), typeof(RadioButton), null, defaultBindingMode: BindingMode.OneWay, propertyChanged: OnGroupNameChanged);
+
+        /// <summary>
+        /// Static lists are shared by every page and hold strong references, so a button stays
+        /// reachable while it belongs to a group.
+        /// </summary>
+        private static List<RadioButton> defaultGroup = new List<RadioButton>();
+
+        private static Dictionary<string, List<RadioButton>> radioGroups = new Dictionary<string, List<RadioButton>>();
+
+        private static void OnGroupNameChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var radioButton = (RadioButton)bindable;
+            string oldGroup = (string)oldValue;
+            string group = (string)newValue;
+            // A null old name removes nothing when the button was never in the default list.
+            if (string.IsNullOrEmpty(oldGroup))
+            {
+                defaultGroup.Remove(radioButton);
+            }
+            else
+            {
+                var lst = radioGroups[oldGroup];
+                lst.Remove(radioButton);
+                // Emptied groups are dropped so the dictionary only holds names still in use.
+                if (lst.Count == 0)
+                {
+                    radioGroups.Remove(oldGroup);
+                }
+            }
+            if (string.IsNullOrEmpty(group))
+            {
+                defaultGroup.Add(radioButton);
+            }
+            else
+            {
+                List<RadioButton> lst = null;
+                if (radioGroups.ContainsKey(group))
+                {
+                    lst = radioGroups[group];
+                }
+                else
+                {
+                    lst = new List<RadioButton>();
+                    radioGroups.Add(group, lst);
+                }
+                lst.Add(radioButton);
+            }
+        }
+      
+        public event EventHandler<bool> CheckChanged;
+
+        public object CheckedCommandParameter
+        {
+            get => GetValue(CheckedCommandParameterProperty);
+            set
+            {
+                if (Equals(CheckedCommandParameter, value))
+                {
+                    return;
+                }
+
+                this.SetValue(CheckedCommandParameterProperty, value);
+                OnPropertyChanged("CheckedCommandParameter");
+            }
+        }
+
+        public ICommand CheckedCommand
+        {
+            get => (ICommand)GetValue(CheckedCommandProperty);
+            set
+            {
+                if (Equals(CheckedCommand, value))
+                {
+                    return;
+                }
+
+                this.SetValue(CheckedCommandProperty, value);
+                OnPropertyChanged("CheckedCommand");
+            }
+        }
+
+        public Color CheckedColor
+        {
+            get => (Color)GetValue(CheckedColorProperty);
+            set
+            {
+                if (CheckedColor == value)
+                {
+                    return;
+                }
+
+                this.SetValue(CheckedColorProperty, value);
+                OnPropertyChanged("CheckedColor");
+            }
+        }
+
+        public bool IsChecked
+        {
+            get => (bool)GetValue(IsCheckedProperty);
+            set
+            {
+                // Bindings and SetValue skip this setter; the early return only avoids a redundant
+                // change notification.
+                if (IsChecked == value)
+                {
+                    return;
+                }
+
+                this.SetValue(IsCheckedProperty, value);
+                OnPropertyChanged("IsChecked");
+            }
+        }
+
+        public string GroupName
+        {
+            get => (string)GetValue(GroupNameProperty);
+            set
+            {
+                // Ordinal comparison, matching the dictionary's default key comparer: names
+                // differing only in case are separate groups.
+                if (string.Equals(GroupName,value, StringComparison.Ordinal))
+                {
+                    return;
+                }
+
+                this.SetValue(GroupNameProperty, value);
+                OnPropertyChanged("GroupName");
+            }
+        }
+
+        private TapGestureRecognizer tapRecognizer;
+
+        private ShapeView _innerCircle;
+
+        public RadioButton()
+        {
+            ShapeType = ShapeType.Circle;
+            BorderWidth = 2;
+            _innerCircle = new ShapeView { ShapeType = ShapeType.Circle, BorderWidth = 0, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+            // The dot's color follows CheckedColor through this binding.
+            _innerCircle.SetBinding(ShapeView.ColorProperty, new Binding("CheckedColor", mode: BindingMode.OneWay, source: this));
+            tapRecognizer = new TapGestureRecognizer();
+            tapRecognizer.Tapped += OnTapRecognizerTapped;
+            GestureRecognizers.Add(tapRecognizer);
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height);
+            if (width > 0 || height > 0)
+            {
+                // Dot diameter leaves the border on both sides plus 4 units of gap: a 24x24 button
+                // with border 2 gives 16.
+                _innerCircle.HeightRequest = _innerCircle.WidthRequest = Math.Max(width, height) - BorderWidth * 2 - 4;
+            }
+        }
+
+        private void OnTapRecognizerTapped(object sender, EventArgs args)
+        {
+            // Tapping only checks. Tapping a checked button changes nothing, and a button is
+            // unchecked only by a sibling or by code.
+            IsChecked = true;
+        }
+    }
+}
