@@ -1,0 +1,375 @@
+// Stand-in backend (replacement of the app's PHP backend): the class/* and student/* calls
+// (classes, their students, course cards, and the class requests the dean approves).
+namespace StubServer
+{
+    public static partial class Handlers
+    {
+        static void MapClass()
+        {
+            Map("class/edit", true, EditClass);
+            Map("class/info", true, ClassInfoCall);
+            Map("class/delete", true, DeleteClass);
+            Map("class/upgrade", true, UpgradeClass);
+            Map("class/man_student", true, ManStudent);
+            Map("class/man_request", true, ManRequest);
+            Map("class/transfer", true, TransferClass);
+            Map("class/dean_class_list", true, DeanClassList);
+            Map("class/student_transfer", true, StudentTransfer);
+            Map("class/student_granted_func", true, StudentGrantedFunc);
+            Map("student/search", true, SearchStudent);
+            Map("student/recharge", true, Recharge);
+        }
+
+        /// <summary>ClassInfo {id, class_name, school_name, course_id, course_type, current_book}.</summary>
+        static object ClassJson(Call c, ClassRoom k) => new
+        {
+            id = k.Id,
+            class_name = k.Name,
+            school_name = c.S.TeamOf(c.S.Accounts[k.OwnerId])?.Name ?? string.Empty,
+            course_id = k.CourseId,
+            course_type = c.S.Course(k.CourseId)?.CourseType ?? 0,
+            current_book = c.S.CourseName(k.CourseId)
+        };
+
+        /// <summary>
+        /// Class id's class when the caller owns it, or (unless ownerOnly) is the dean of the owner's
+        /// team; otherwise null and the reason.
+        /// </summary>
+        static ClassRoom Managed(Call c, int id, bool ownerOnly, out string error)
+        {
+            error = null;
+            if (!c.S.Classes.TryGetValue(id, out var k))
+            {
+                error = "班级不存在";
+                return null;
+            }
+            var owner = c.S.Accounts[k.OwnerId];
+            if (k.OwnerId == c.User.Id || (!ownerOnly && owner.TeamId != 0 && c.S.TeamOf(owner).DeanId == c.User.Id))
+            {
+                return k;
+            }
+            error = "无权管理该班级";
+            return null;
+        }
+
+        static Course Leaf(Call c, int id) => c.S.Course(id) is Course k && k.Level == 3 ? k : null;
+
+        // class/edit {ope:"0", name, cid:<leaf course id>} → the new class id (int); {ope:"1", name, id:<class id>} → "" after renaming.
+        static Reply EditClass(Call c)
+        {
+            if (!NameFormat.IsMatch(c["name"]))
+            {
+                return BadParam("班级名不正确(须由2-15个汉字、字母、数字组成)");
+            }
+            if (c["ope"] == "1")
+            {
+                var k = Managed(c, c.Int("id"), true, out var error);
+                if (k == null)
+                {
+                    return Fail(error);
+                }
+                k.Name = c["name"];
+                return Ok("");
+            }
+            if (!c.User.Active)
+            {
+                return Fail("账号未激活或已经过期，无法创建班级");
+            }
+            if (Leaf(c, c.Int("cid")) == null)
+            {
+                return BadParam("请选择正确的课程");
+            }
+            var created = new ClassRoom { Id = c.S.NewId(), Name = c["name"], OwnerId = c.User.Id, CourseId = c.Int("cid") };
+            c.S.Classes[created.Id] = created;
+            return Ok(created.Id);
+        }
+
+        // class/info {op:"1", cid, role} → ClassInfo; {op:"2", cid, role} → [StudentInfo {id, username, remark, head_url, points}].
+        // role is not needed: the owner and the dean of the owner's team may read.
+        static Reply ClassInfoCall(Call c)
+        {
+            var k = Managed(c, c.Int("cid"), false, out var error);
+            if (k == null)
+            {
+                return Fail(error);
+            }
+            if (c["op"] == "2")
+            {
+                return Ok(k.Students.Select(id => c.S.Accounts[id]).Select(s => new { id = s.Id.ToString(), username = s.Phone, remark = s.Name, head_url = Head(s), points = s.Points }));
+            }
+            return Ok(ClassJson(c, k));
+        }
+
+        /// <summary>Files a request with the dean of the class owner's team; null and the reason when it can't.</summary>
+        static ClassRequest NewRequest(Call c, ClassRoom k, int opCode, string detail, out string error)
+        {
+            error = null;
+            var team = c.S.TeamOf(c.S.Accounts[k.OwnerId]);
+            if (team == null)
+            {
+                error = "未加入教务组，无法提交申请";
+                return null;
+            }
+            if (c.S.Requests.Any(r => r.ClassId == k.Id && r.Status == 0))
+            {
+                error = "该班级已有待处理的申请";
+                return null;
+            }
+            var request = new ClassRequest
+            {
+                Id = c.S.NewId(), OpCode = opCode, ClassId = k.Id, RequesterId = c.User.Id, DeanId = team.DeanId,
+                Detail = $"{c.User.Name}申请{detail}", SendTime = ServerState.Now
+            };
+            c.S.Requests.Add(request);
+            return request;
+        }
+
+        // class/delete {cid} → ""; files an OPCode 3 request for the dean (man_request op 1 flag 1 deletes the class).
+        static Reply DeleteClass(Call c)
+        {
+            var k = Managed(c, c.Int("cid"), true, out var error);
+            var request = k == null ? null : NewRequest(c, k, 3, $"删除班级【{k.Name}】", out error);
+            return request == null ? Fail(error) : Ok("");
+        }
+
+        // class/upgrade {cid, course:<leaf course id>} → the class id (int) when applied at once; NeeConfirm when filed as a request.
+        // Choice, from the client: UpgradeResult switches to the class id on Success and stays silent on NeeConfirm, while the
+        // dean's OPCode 1 approval warns that an upgrade is irreversible. So the dean of the class's team (or a teacher with no
+        // team) upgrades at once, keeping the class id; any other teacher's upgrade becomes an OPCode 1 request for the dean.
+        static Reply UpgradeClass(Call c)
+        {
+            var k = Managed(c, c.Int("cid"), false, out var error);
+            if (k == null)
+            {
+                return Fail(error);
+            }
+            var course = Leaf(c, c.Int("course"));
+            if (course == null)
+            {
+                return BadParam("请选择正确的课程");
+            }
+            if (course.Id == k.CourseId)
+            {
+                return BadParam("新课程与当前课程相同");
+            }
+            var team = c.S.TeamOf(c.S.Accounts[k.OwnerId]);
+            if (team == null || team.DeanId == c.User.Id)
+            {
+                k.CourseId = course.Id;
+                return Ok(k.Id);
+            }
+            var request = NewRequest(c, k, 1, $"将班级【{k.Name}】的课程变更为【{c.S.CourseName(course.Id)}】", out error);
+            if (request == null)
+            {
+                return Fail(error);
+            }
+            request.NewCourseId = course.Id;
+            return Confirm("班级课程变更申请已提交，等待教务长处理");
+        }
+
+        // class/man_student {uid, ope:"0", cid} → "" after removing the student; {uid, ope:"1", cid} → "0" when added,
+        // "1" when the student holds no activation (card) for the class's course (then nothing is added).
+        static Reply ManStudent(Call c)
+        {
+            var k = Managed(c, c.Int("cid"), false, out var error);
+            if (k == null)
+            {
+                return Fail(error);
+            }
+            var id = c.Int("uid");
+            if (c["ope"] == "0")
+            {
+                return k.Students.Remove(id) ? Ok("") : Fail("该学生不在班级中");
+            }
+            if (!c.S.Accounts.TryGetValue(id, out var s) || s.Role != 5)
+            {
+                return Fail("学生不存在");
+            }
+            if (k.Students.Contains(id))
+            {
+                return Fail("该学生已在班级中");
+            }
+            if (!c.S.Activations.Contains((id, k.CourseId)))
+            {
+                return Ok("1");
+            }
+            k.Students.Add(id);
+            return Ok("0");
+        }
+
+        // class/man_request {op:"0"[, id]} → [EducationalNews {id, op_code, news_detail, send_time, class_id}] pending for the
+        // signed-in dean; {op:"1", id, flag:"1"|"2"} → "" after carrying out (1) or refusing (2) the request.
+        static Reply ManRequest(Call c)
+        {
+            var pending = c.S.Requests.Where(r => r.DeanId == c.User.Id && r.Status == 0 && (c["id"] == "" || r.Id == c.Int("id")));
+            if (c["op"] != "1")
+            {
+                return Ok(pending.Select(r => new { id = r.Id, op_code = r.OpCode, news_detail = r.Detail, send_time = r.SendTime, class_id = r.ClassId }).ToList());
+            }
+            var request = c["id"] == "" ? null : pending.FirstOrDefault();
+            if (request == null)
+            {
+                return Fail("该申请不存在或已处理");
+            }
+            if (c["flag"] != "1" && c["flag"] != "2")
+            {
+                return BadParam("参数错误");
+            }
+            request.Status = c["flag"] == "1" ? 1 : 2;
+            if (request.Status == 2)
+            {
+                return Ok("");
+            }
+            if (!c.S.Classes.TryGetValue(request.ClassId, out var k))
+            {
+                request.Status = 2;
+                return Fail("班级已不存在");
+            }
+            if (request.OpCode == 3)
+            {
+                c.S.Classes.Remove(k.Id);
+            }
+            else if (request.OpCode == 2)
+            {
+                var to = c.S.Teacher(request.ToTeacherId);
+                if (to == null || to.TeamId != c.User.TeamId)
+                {
+                    request.Status = 2;
+                    return Fail("接收班级的老师已不在本教务组");
+                }
+                k.OwnerId = to.Id;
+            }
+            else
+            {
+                k.CourseId = request.NewCourseId;
+            }
+            return Ok("");
+        }
+
+        // class/transfer {cid, to:<teacher id>} → ""; files an OPCode 2 request (approval makes `to` the owner).
+        static Reply TransferClass(Call c)
+        {
+            var k = Managed(c, c.Int("cid"), true, out var error);
+            if (k == null)
+            {
+                return Fail(error);
+            }
+            var to = c.S.Teacher(c.Int("to"));
+            if (to == null || to.Id == c.User.Id || to.TeamId == 0 || to.TeamId != c.User.TeamId)
+            {
+                return Fail("请选择本教务组的其他老师");
+            }
+            var request = NewRequest(c, k, 2, $"将班级【{k.Name}】转让给{to.Name}", out error);
+            if (request == null)
+            {
+                return Fail(error);
+            }
+            request.ToTeacherId = to.Id;
+            return Ok("");
+        }
+
+        // class/dean_class_list {cid} → [{id, teacher_id, username, name, head_url, points, class_name, course_id}], one row per
+        // class of the team's teachers (only classes of cid's course when cid names a class); a teacher with none gets one row
+        // with null id/class_name/points/course_id.
+        static Reply DeanClassList(Call c)
+        {
+            c.S.Classes.TryGetValue(c.Int("cid"), out var current);
+            var rows = new List<object>();
+            foreach (var t in TeamMembers(c))
+            {
+                var classes = c.S.Classes.Values.Where(k => k.OwnerId == t.Id && (current == null || k.CourseId == current.CourseId)).OrderBy(k => k.Id).ToList();
+                foreach (var k in classes)
+                {
+                    rows.Add(new
+                    {
+                        id = (int?)k.Id, teacher_id = t.Id.ToString(), username = t.Phone, name = t.Name, head_url = Head(t),
+                        points = (int?)k.Students.Sum(s => c.S.Accounts[s].Points), class_name = k.Name, course_id = k.CourseId.ToString()
+                    });
+                }
+                if (classes.Count == 0)
+                {
+                    rows.Add(new
+                    {
+                        id = (int?)null, teacher_id = t.Id.ToString(), username = t.Phone, name = t.Name, head_url = Head(t),
+                        points = (int?)null, class_name = (string)null, course_id = (string)null
+                    });
+                }
+            }
+            return Ok(rows);
+        }
+
+        // class/student_transfer {cid:<target class>, sid} → ""; moves the student out of the team class holding them
+        // (one of the same course first) into the target.
+        static Reply StudentTransfer(Call c)
+        {
+            var target = Managed(c, c.Int("cid"), false, out var error);
+            if (target == null)
+            {
+                return Fail(error);
+            }
+            var sid = c.Int("sid");
+            if (target.Students.Contains(sid))
+            {
+                return Fail("该学生已在目标班级中");
+            }
+            var teamId = c.S.Accounts[target.OwnerId].TeamId;
+            var from = c.S.Classes.Values
+                .Where(k => k.Id != target.Id && k.Students.Contains(sid) && (k.OwnerId == target.OwnerId || (teamId != 0 && c.S.Accounts[k.OwnerId].TeamId == teamId)))
+                .OrderBy(k => k.CourseId == target.CourseId ? 0 : 1).FirstOrDefault();
+            if (from == null)
+            {
+                return Fail("该学生不在本教务组的班级中");
+            }
+            from.Students.Remove(sid);
+            target.Students.Add(sid);
+            return Ok("");
+        }
+
+        // class/student_granted_func {cid:<class id>} → [UserFeeBasedFunction {user_id, goods_id, enabled}] of the class's students.
+        static Reply StudentGrantedFunc(Call c)
+        {
+            var k = Managed(c, c.Int("cid"), false, out var error);
+            if (k == null)
+            {
+                return Fail(error);
+            }
+            return Ok(c.S.Grants.Where(g => k.Students.Contains(g.UserId))
+                .Select(g => new { user_id = g.UserId.ToString(), goods_id = g.GoodsId, enabled = g.Expires >= DateTime.Today }).ToList());
+        }
+
+        // student/search {account} → {id, name, username, head_url, unionid} of the student with that phone; null when none.
+        static Reply SearchStudent(Call c)
+        {
+            var s = c.S.ByPhone(c["account"], 5);
+            return s == null ? new Reply(0, null) : Ok(new { id = s.Id.ToString(), name = s.Name, username = s.Phone, head_url = Head(s), unionid = string.Empty });
+        }
+
+        // student/recharge {sid, course, cid:<card no>, cpw} or {sid, course, code:<scanned card code>} → ""; uses the card and
+        // grants the student an activation for its course (class/man_student ope 1 then answers "0").
+        static Reply Recharge(Call c)
+        {
+            if (!c.S.Accounts.TryGetValue(c.Int("sid"), out var s) || s.Role != 5)
+            {
+                return Fail("学生不存在");
+            }
+            var card = c["code"] != ""
+                ? c.S.Cards.FirstOrDefault(k => k.Code == c["code"])
+                : c.S.Cards.FirstOrDefault(k => k.No == c["cid"] && k.Password == c["cpw"]);
+            if (card == null)
+            {
+                return Fail(c["code"] != "" ? "无效的充值卡" : "卡号或卡密错误");
+            }
+            if (card.UsedBy != 0)
+            {
+                return Fail("该卡已使用");
+            }
+            if (card.CourseId != c.Int("course"))
+            {
+                return Fail("该卡不适用于本班课程");
+            }
+            card.UsedBy = s.Id;
+            c.S.Activations.Add((s.Id, card.CourseId));
+            return Ok("");
+        }
+    }
+}
