@@ -5,6 +5,7 @@ using RaldeVik.Shared.Interface;
 using RaldeVik.Shared.Model;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RaldeVik.Shared.Droid.PaymentServiceDroid))]
 namespace RaldeVik.Shared.Droid
 {
     public class PaymentServiceDroid : IZhiFuManager
@@ -13,7 +14,7 @@ namespace RaldeVik.Shared.Droid
         {
             switch (platform)
             {
-                case ZhiFuPlatform.Ali:
+                case ZhiFuPlatform.Alipay:
                     Alipay(data, callback);
                     break;
                 case ZhiFuPlatform.WechatPay:
@@ -62,7 +63,7 @@ namespace RaldeVik.Shared.Droid
 
             public override void OnResult(string p0)
             {
-                _callback?.OnResult(p0, ZhiFuPlatform.Ali);
+                _callback?.OnResult(p0, ZhiFuPlatform.Alipay);
             }
         }
 

@@ -9,6 +9,7 @@ using Android.Graphics;
 using System.Collections.Generic;
 using Color = Android.Graphics.Color;
 
+[assembly: ExportRenderer(typeof(RaldeVik.Teacher.AbacusMainTabbedPage), typeof(RaldeVik.Teacher.Droid.AbacusMainPageRenderer))]
 namespace RaldeVik.Teacher.Droid
 {
     internal partial class AbacusMainPageRenderer : VisualElementRenderer<AbacusMainTabbedPage>, IOnTabClickListener
@@ -186,6 +187,16 @@ namespace RaldeVik.Teacher.Droid
         private void LoadPageContent(int position)
         {
             ShowPage(position);
+        }
+
+        /// <summary>
+        /// The page shown before is hidden and the new one is shown in its place.
+        /// </summary>
+        private void LoadPageContent(Page page)
+        {
+            UnloadCurrentPage();
+            CurrentPage = page;
+            LoadCurrentPage();
         }
 
         private void ShowPage(int position)

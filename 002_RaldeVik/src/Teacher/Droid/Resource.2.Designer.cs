@@ -12,7 +12,7 @@ namespace RaldeVik.Teacher.Droid {
             }
         }
 
-        public class Xml {
+        public partial class Xml {
 
             // aapt resource value: 0x7f070000
             public const int file_paths = 2131165184;

@@ -5,6 +5,7 @@ using Android.Provider;
 using System;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RaldeVik.Teacher.Droid.ShareMangerRenderer))]
 namespace RaldeVik.Teacher.Droid
 {
     public class ShareMangerRenderer : IShareManager
@@ -57,10 +58,10 @@ namespace RaldeVik.Teacher.Droid
             //开始 打开手机分享界面
             Intent i = new Intent();
             i.SetAction(Intent.ActionSend);
-            i.AddFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.GrantWriteUriPermission);
-            i.PutExtra(Intent.ExtraStream, uri);
+            i.AddFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.GrantWriteUriPermission | ActivityFlags.NewTask);
+            i.PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse(uri));
             i.SetType("image/*");
-            // Started from the application context with no new-task flag set.
+            // Started from the application context, so it runs as a new task.
             Android.App.Application.Context.StartActivity(i);
             return true;
 

@@ -7,6 +7,7 @@ using Android.Runtime;
 using System.Collections.Generic;
 using System.ComponentModel;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(WheelView), typeof(RaldeVik.Teacher.Droid.WheelViewRender))]
 namespace RaldeVik.Teacher.Droid
 {
     /// <summary>

@@ -4,6 +4,8 @@ using RaldeVik.Shared.Interface;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
+[assembly: ResolutionGroupName("RaldeVik")]
+[assembly: ExportEffect(typeof(RaldeVik.Shared.Droid.Effect.AnimatableButtonEffect), "AnimatableButtonEffect")]
 namespace RaldeVik.Shared.Droid.Effect
 {
     public class AnimatableButtonEffect : PlatformEffect

@@ -9,6 +9,7 @@ using Color = Android.Graphics.Color;
 using PorterDuff = Android.Graphics.PorterDuff;
 using Application = Android.App.Application;
 
+[assembly: ExportEffect(typeof(RaldeVik.Shared.Droid.Effects.ChangeColorSwitchEffect), "ChangeColorSwitchEffect")]
 namespace RaldeVik.Shared.Droid.Effects
 {
     public class ChangeColorSwitchEffect : PlatformEffect

@@ -7,6 +7,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomWebView), typeof(RaldeVik.Shared.Droid.Renderers.CustomWebViewRenderer))]
 namespace RaldeVik.Shared.Droid.Renderers
 {
     public class CustomWebViewRenderer : WebViewRenderer

@@ -18,7 +18,7 @@ namespace com.only.raldevik.teacher.wxapi
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            SetContentView(Resource.Layout.wxentry);
+            SetContentView(RaldeVik.Teacher.Droid.Resource.Layout.wxentry);
 
             if (WePayStatics.OpenPay)
             {
