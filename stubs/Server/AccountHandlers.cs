@@ -33,6 +33,9 @@ namespace StubServer
             Map("common/set_head", true, SetHead);
             Map("common/feedback", true, Feedback);
             Map("common/message", true, Message);
+            Map("common/code_info", true, CodeInfo);
+            Map("common/code_process", true, CodeProcess);
+            Map("common/upload", true, Upload);
         }
 
         static string Base64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
@@ -199,6 +202,24 @@ namespace StubServer
             }
             c.User.HeadUrl = c["head"];
             return Ok("");
+        }
+
+        // common/upload multipart {file1} → the URL it is served at (GET upload/{name}); the file storage
+        // of the messaging service (its stand-in uploads head images here).
+        static Reply Upload(Call c)
+        {
+            var file = c.Files?.FirstOrDefault();
+            if (file == null)
+            {
+                return BadParam("没有文件");
+            }
+            using (var ms = new MemoryStream())
+            {
+                file.CopyTo(ms);
+                var name = c.S.NewId() + Path.GetExtension(file.FileName).ToLowerInvariant();
+                c.S.Uploads[name] = ms.ToArray();
+                return Ok(c.BaseUrl + "upload/" + name);
+            }
         }
 
         // common/feedback multipart {file1..n, data=Base64(JSON{content, telephone, ...})} → ""; kept in State.Feedbacks.

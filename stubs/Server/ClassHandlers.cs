@@ -16,6 +16,8 @@ namespace StubServer
             Map("class/dean_class_list", true, DeanClassList);
             Map("class/student_transfer", true, StudentTransfer);
             Map("class/student_granted_func", true, StudentGrantedFunc);
+            Map("class/unit_info", true, UnitInfo);
+            Map("class/set_unit", true, SetUnit);
             Map("student/search", true, SearchStudent);
             Map("student/recharge", true, Recharge);
         }
@@ -335,6 +337,51 @@ namespace StubServer
             }
             return Ok(c.S.Grants.Where(g => k.Students.Contains(g.UserId))
                 .Select(g => new { user_id = g.UserId.ToString(), goods_id = g.GoodsId, enabled = g.Expires >= DateTime.Today }).ToList());
+        }
+
+        /// <summary>
+        /// The class's current unit and its students' figures in it: {unit_num, max_unit_num, students:[{username (the student's
+        /// name), everypracticecount, watchvideocount, aid, apid, order}]}, ranked by A+, then A, then practice (ties share a rank).
+        /// </summary>
+        static object UnitJson(Call c, ClassRoom k)
+        {
+            var figures = k.Students.Select(id => (s: c.S.Accounts[id], f: c.S.Figures.TryGetValue((id, k.CourseId, k.Unit), out var f) ? f : new UnitFigures())).ToList();
+            var key = new Func<UnitFigures, (int, int, int)>(f => (f.APlus, f.A, f.Practice));
+            return new
+            {
+                unit_num = k.Unit,
+                max_unit_num = ServerState.CourseUnits,
+                students = figures
+                    .Select(x => new
+                    {
+                        username = x.s.Name, everypracticecount = x.f.Practice, watchvideocount = x.f.Video, aid = x.f.A, apid = x.f.APlus,
+                        order = 1 + figures.Count(y => key(y.f).CompareTo(key(x.f)) > 0)
+                    })
+                    .OrderBy(x => x.order).ToList()
+            };
+        }
+
+        // class/unit_info {cid} → UnitJson of the class.
+        static Reply UnitInfo(Call c)
+        {
+            var k = Managed(c, c.Int("cid"), false, out var error);
+            return k == null ? Fail(error) : Ok(UnitJson(c, k));
+        }
+
+        // class/set_unit {cid, unit:1..max_unit_num} → UnitJson of the class in its new current unit.
+        static Reply SetUnit(Call c)
+        {
+            var k = Managed(c, c.Int("cid"), false, out var error);
+            if (k == null)
+            {
+                return Fail(error);
+            }
+            if (c.Int("unit") < 1 || c.Int("unit") > ServerState.CourseUnits)
+            {
+                return BadParam("单元不正确");
+            }
+            k.Unit = c.Int("unit");
+            return Ok(UnitJson(c, k));
         }
 
         // student/search {account} → {id, name, username, head_url, unionid} of the student with that phone; null when none.

@@ -62,6 +62,9 @@ namespace StubServer
                 ? Pages.TeacherAgreement : null));
             app.MapGet("/agreement.html", ctx => Html(ctx, Pages.Agreement));
             app.MapGet("/privacy.html", ctx => Html(ctx, Pages.Privacy));
+            app.MapGet("/code/{code}/{part}", ctx => Html(ctx, Handlers.CodePage(host.State, (string)ctx.Request.RouteValues["code"], (string)ctx.Request.RouteValues["part"])));
+            app.MapGet("/upload/{name}", (string name) => host.State.Uploads.TryGetValue(name, out var bytes)
+                ? Results.File(bytes, "image/" + Path.GetExtension(name).TrimStart('.')) : Results.NotFound());
             app.StartAsync().GetAwaiter().GetResult();
             host._app = app;
             host.BaseUrl = app.Urls.First().TrimEnd('/') + "/";

@@ -48,6 +48,29 @@ namespace StubServer
         public int OwnerId;
         public int CourseId;
         public List<int> Students = new List<int>();
+        public int Unit = 1;                // current unit (class statistics)
+    }
+
+    /// <summary>A student's figures in one unit of a course (class statistics).</summary>
+    public class UnitFigures
+    {
+        public int Practice;                // daily practice runs
+        public int Video;                   // videos watched
+        public int A;                       // marks A
+        public int APlus;                   // marks A+
+    }
+
+    /// <summary>A QR code printed on a worksheet or shown by the desktop client (the scan tab).</summary>
+    public class ScanCode
+    {
+        public int Operation;               // CodeOperationType: 10 desktop login, 20/21 teacher answers, 30-80 student codes
+        public string Title;
+        public string Content = string.Empty;
+        public List<(int id, List<(string prefix, string content, string suffix)> blanks)> Answers = new List<(int, List<(string, string, string)>)>();
+        public string Question = string.Empty;      // text of the question page; "" when none
+        public string Analysis = string.Empty;      // text of the analysis picture page; "" when none
+        public string Video = string.Empty;         // text of the video page; "" when none
+        public int UsedBy;                  // desktop login: the teacher who confirmed it
     }
 
     public class Card
@@ -133,6 +156,13 @@ namespace StubServer
         public readonly Dictionary<string, string> SmsCodes = new Dictionary<string, string>();
         public readonly List<Dictionary<string, object>> Feedbacks = new List<Dictionary<string, object>>();
         public readonly List<Dictionary<string, string>> CrashReports = new List<Dictionary<string, string>>();
+        public readonly Dictionary<string, byte[]> Uploads = new Dictionary<string, byte[]>();
+        /// <summary>Class statistics per student, course and unit; a missing entry counts as zeros.</summary>
+        public readonly Dictionary<(int studentId, int courseId, int unit), UnitFigures> Figures = new Dictionary<(int, int, int), UnitFigures>();
+        public readonly Dictionary<string, ScanCode> Codes = new Dictionary<string, ScanCode>();
+
+        /// <summary>Units of every course (class/unit_info's max_unit_num).</summary>
+        public const int CourseUnits = 10;
 
         public ServerState()
         {
@@ -223,6 +253,32 @@ namespace StubServer
                 Id = 55, Type = 1, FromUser = "系统", SendTime = Now - 3600,
                 Text = "欢迎使用星河教育教师端，请阅读用户服务协议", Link = "agreement.html"
             });
+
+            // Class statistics of the seeded students in course 101 (units 1-3).
+            void F(int student, int unit, int practice, int video, int a, int aPlus) =>
+                Figures[(student, 101, unit)] = new UnitFigures { Practice = practice, Video = video, A = a, APlus = aPlus };
+            F(1101, 1, 12, 3, 8, 4);
+            F(1101, 2, 9, 2, 6, 2);
+            F(1101, 3, 4, 0, 2, 1);
+            F(1103, 1, 15, 4, 7, 6);
+            F(1103, 2, 6, 1, 5, 3);
+
+            // Scan-tab codes: one per operation the teacher app handles, and a student's.
+            List<(string, string, string)> B(params (string, string, string)[] blanks) => blanks.ToList();
+            Codes["XH-LOGIN-0001"] = new ScanCode { Operation = 10, Title = "电脑端登录", Content = "星河教育电脑端请求使用您的账号登录" };
+            Codes["XH-ANSWER-0101"] = new ScanCode
+            {
+                Operation = 20, Title = "启蒙篇上册 第1课 例题",
+                Answers = { (1, B(("", "x^2", ""))) },
+                Question = "例题：边长为x的正方形，面积是多少？", Analysis = "解析：正方形面积等于边长乘边长。", Video = "视频：第1课 例题讲解"
+            };
+            Codes["XH-ANSWERS-0102"] = new ScanCode
+            {
+                Operation = 21, Title = "启蒙篇上册 第1单元 课后练习",
+                Answers = { (1, B(("", "25", ""))), (2, B(("约", "3.5", "cm"), ("", "\\frac{1}{2}", ""))), (3, B(("", "108", "个"))) },
+                Analysis = "解析：第2题先估算再计算。"
+            };
+            Codes["XH-HOMEWORK-0103"] = new ScanCode { Operation = 30, Title = "启蒙篇上册 第1课 作业", Answers = { (1, B(("", "36", ""))) } };
         }
     }
 }

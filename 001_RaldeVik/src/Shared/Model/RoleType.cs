@@ -6,8 +6,9 @@ namespace RaldeVik.Shared.Model
     public enum RoleType
     {
         /// <summary>
-        /// Values start at 3, so default zero matches no role.
+        /// Default zero: no role known (not a dean).
         /// </summary>
+        None = 0,
         Dean=3,
         Teacher = 4,
         Student = 5

@@ -1,0 +1,27 @@
+using Newtonsoft.Json;
+
+namespace RaldeVik.Shared.Model
+{
+    /// <summary>
+    /// A student of a class as class/info (op 2) sends it.
+    /// </summary>
+    public class StudentInfo : SelectableObject
+    {
+        public string Id { get; set; }
+
+        public string Username { get; set; }
+
+        /// <summary>
+        /// The name the class shows for the student.
+        /// </summary>
+        public string Remark { get; set; }
+
+        [JsonProperty("head_url")]
+        public string HeadImage { get; set; }
+
+        public int Points { get; set; }
+
+        [JsonIgnore]
+        public string PointsFormat => $"{Points}积分";
+    }
+}

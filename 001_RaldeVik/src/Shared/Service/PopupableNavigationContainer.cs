@@ -1,0 +1,64 @@
+using System.Threading.Tasks;
+using FreshMvvm;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace RaldeVik.Shared.Service
+{
+    /// <summary>
+    /// The main page's navigation: pages go on its stack (modal or not), popups on the popup
+    /// stack. It registers itself under its name, where the page models' core methods find it.
+    /// </summary>
+    public class PopupableNavigationContainer : NavigationPage, IFreshNavigationService, IPopupableNavigationService
+    {
+        public const string DefaultNavigationServiceName = "DefaultNavigationServiceName";
+
+        public string NavigationServiceName { get; }
+
+        public PopupableNavigationContainer(Page rootPage) : this(rootPage, DefaultNavigationServiceName)
+        {
+        }
+
+        protected PopupableNavigationContainer(Page rootPage, string navigationServiceName) : base(rootPage)
+        {
+            NavigationServiceName = navigationServiceName;
+            FreshIOC.Container.Register<IFreshNavigationService>(this, navigationServiceName);
+        }
+
+        public Task PushPage(Page page, FreshBasePageModel model, bool modal = false, bool animate = true)
+        {
+            return modal ? Navigation.PushModalAsync(page, animate) : Navigation.PushAsync(page, animate);
+        }
+
+        /// <summary>
+        /// A modal pop with no modal page open pops the navigation stack instead.
+        /// </summary>
+        public Task PopPage(bool modal = false, bool animate = true)
+        {
+            return modal && Navigation.ModalStack.Count > 0 ? Navigation.PopModalAsync(animate) : Navigation.PopAsync(animate);
+        }
+
+        public Task PopToRoot(bool animate = true)
+        {
+            return Navigation.PopToRootAsync(animate);
+        }
+
+        /// <summary>
+        /// The page models here have nothing to be told when their pages are popped.
+        /// </summary>
+        public void NotifyChildrenPageWasPopped()
+        {
+        }
+
+        public Task PushPopupPage(PopupPage page, bool animate = true)
+        {
+            return PopupNavigation.Instance.PushAsync(page, animate);
+        }
+
+        public Task PopPopupPage(bool animate = true)
+        {
+            return PopupNavigation.Instance.PopAsync(animate);
+        }
+    }
+}
