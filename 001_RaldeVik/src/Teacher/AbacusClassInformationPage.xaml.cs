@@ -1,6 +1,4 @@
 using FreshMvvm;
-using RaldeVik.Teacher.ViewModel;
-using RaldeVik.Teacher.ViewModel.abacus;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using RaldeVik.Shared.Entity;
 using FreshMvvm;
 using Syncfusion.ListView.XForms;
 using System.Collections.ObjectModel;
-using RaldeVik.Shared.Exception;
 using Xamarin.Forms;
 using RaldeVik.Shared.Service;
 using RaldeVik.Shared.Control;
@@ -31,14 +29,6 @@ namespace RaldeVik.Teacher
         /// 年级以上六十级
         /// </summary>
         private int[] _AbacusRankMax = { 100, 90, 80, 70, 65, 60, 50, 40, 30, 24 };
-        public AbacusDetailedClassPage()
-        {
-            InitializeComponent();
-            // _menu is only created inside InitializeComponent, so this setting must come after
-            // that call or it hits a null field.
-            _menu.CenterButtonTextColor = Color.White;
-        }
-        ObservableCollection<SendStudentEntryModel> sendList;
         /// <summary>
         /// 如果为空，则是显示班级全部学生，不为空显示选中的学生
         /// </summary>
@@ -85,8 +75,8 @@ namespace RaldeVik.Teacher
                     new Setter { Property = Label.FontAttributesProperty, Value = FontAttributes.Bold }
                 }
             };
-            var studentTemplate = new DataTemplate(new StudentTemplateLoader { root = this }.LoadDataTemplate);
-            var addButtonTemplate = new DataTemplate(new AddButtonTemplateLoader { root = this }.LoadDataTemplate);
+            var studentTemplate = CreateItemTemplate();
+            var addButtonTemplate = CreateSwipeActionTemplate();
             var templateSelector = new AdditableListDataTemplateSelector
             {
                 NormalTemplate = studentTemplate,
@@ -235,7 +225,7 @@ namespace RaldeVik.Teacher
             var listGrid = new Grid { BackgroundColor = Color.FromHex("#CFDCF5") };
             Grid.SetRow(listGrid, 1);
 
-            RightSwipeTemplate = new DataTemplate(new RightSwipeTemplateLoader { root = this }.LoadDataTemplate);
+            RightSwipeTemplate = new DataTemplate(LoadDataTemplate);
             listView = new SfListView
             {
                 Margin = new Thickness(0, 5),
@@ -355,24 +345,6 @@ namespace RaldeVik.Teacher
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-        }
-
-        /// <summary>
-        /// Resets the open swipe before turning swiping back on, so a fresh swipe starts from a
-        /// closed item.
-        /// </summary>
-        private void SfListView_BackTapped(object sender, int e)
-        {
-            listView.ResetSwipeOffset();
-            listView.AllowSwiping = true;
-        }
-        /// <summary>
-        /// Turning swiping off as soon as one swipe begins keeps a second item from being swiped
-        /// open at the same time.
-        /// </summary>
-        private void SfListView_SwipeStarted(object sender, SwipeStartedEventArgs e)
-        {
-            listView.AllowSwiping = false;
         }
     }
 }

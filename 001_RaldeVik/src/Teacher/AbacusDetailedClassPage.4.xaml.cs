@@ -33,7 +33,7 @@ namespace RaldeVik.Teacher
             // through the element named "_page" and its BindingContext.
             animateGridButton_delete.SetBinding(VisualElement.IsVisibleProperty, new Binding(
                             "BindingContext.CanEdit",
-                            source: this.FindByName<object>("_page")));
+                            source: _page));
 
             animateGridButton_delete.SetBinding(AnimateGridButton.CommandProperty, new Binding(
                 "BindingContext.DeleteCommand",
@@ -41,7 +41,7 @@ namespace RaldeVik.Teacher
                 null,
                 null,
                 null,
-                this.FindByName<object>("_page")));
+                _page));
 
             // The delete command receives the whole row object, while the transfer command below
             // receives only its Id.
@@ -89,7 +89,7 @@ namespace RaldeVik.Teacher
                 null,
                 null,
                 null,
-                this.FindByName<object>("_page")));
+                _page));
 
             animateGridButton_complete.SetBinding(AnimateGridButton.CommandParameterProperty, new Binding("Id"));
 
@@ -101,7 +101,7 @@ namespace RaldeVik.Teacher
                 {
                     Binding = new Binding(
                         "BindingContext.CanEdit",
-                        source: this.FindByName<object>("_page")),
+                        source: _page),
                     Value = "False",
                     Setters =
                         {

@@ -15,6 +15,9 @@ namespace RaldeVik.Teacher
         public AbacusDetailedClassPage()
         {
             InitializeComponent();
+            // _menu is only created inside InitializeComponent, so this setting must come after
+            // that call or it hits a null field.
+            _menu.CenterButtonTextColor = Color.White;
             NavigationPage.SetHasNavigationBar(this, false);
             // Thickness is a struct, so the margin is copied, changed and assigned back.
             var margin = _mainCont.Margin;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RaldeVik.Shared.Control;
-using RaldeVik.Shared.Helper;
-using RaldeVik.Shared.Scheme;
 using RaldeVik.Shared.Service;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

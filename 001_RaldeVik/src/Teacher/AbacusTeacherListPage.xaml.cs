@@ -30,7 +30,7 @@ namespace RaldeVik.Teacher
             _vm = BindingContext as AbacusTeacherListPageViewModel;
         }
 
-        private void SfListView_SwipeStarted(object sender, SwipeStartedEventArgs e)
+        private void SfListView_SwipeStarted(object sender, Syncfusion.ListView.XForms.SwipeStartedEventArgs e)
         {
             // Cancelled so the trailing add tile never swipes open the edit button.
             if (_vm.TeacherInfos[e.ItemIndex].IsAdd)

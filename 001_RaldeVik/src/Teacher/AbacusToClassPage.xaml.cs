@@ -122,6 +122,22 @@ namespace RaldeVik.Teacher
         {
         }
 
+        /// <summary>
+        /// The text grid of a card covers the class icon, drawn square and fitted into the card, so
+        /// its height is the smaller of its width and the card's height; the labels follow their
+        /// rows (15 and 7 of 74, the class name on two lines).
+        /// </summary>
+        void ClassGrid_SizeChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != WidthProperty.PropertyName || !(sender is Grid grid) || grid.Width <= 0)
+                return;
+            double height = grid.Parent is VisualElement card && card.Height > 0 ? Math.Min(grid.Width, card.Height) : grid.Width;
+            if (grid.BindingContext is Shared.Model.ClassInfo info)
+                info.GridHeight = height;
+            ClassNameFontSize = height * 15 / 74 / 2.4;
+            ClassSchoolFontSize = height * 7 / 74 / 1.2;
+        }
+
         public void UpdateClass(int selId = 0)
         {
             // selId is passed straight to LoadClassList; 0 when omitted.

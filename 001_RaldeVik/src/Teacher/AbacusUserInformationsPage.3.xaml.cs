@@ -1,10 +1,5 @@
 using FFImageLoading.Forms;
 using FreshMvvm;
-using RaldeVik.Shared.Enum;
-using RaldeVik.Shared.Helper;
-using RaldeVik.Shared.Messages;
-using RaldeVik.Shared.Command;
-using RaldeVik.Shared.Model.RequireModel.Data;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using RaldeVik.Shared.Control;
-using RaldeVik.Shared.Tools;
 using ZXing;
 using ZXing.Net.Mobile.Forms;
 
@@ -20,6 +19,7 @@ namespace RaldeVik.Teacher
         public AbacusUserInformationsPage()
         {
             InitializeComponent();
+            _medalList.ItemTemplate = MedalItemTemplate;
         }
 
         /// <summary>

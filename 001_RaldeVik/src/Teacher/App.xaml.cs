@@ -6,12 +6,13 @@ using RaldeVik.Shared.Interface;
 using RaldeVik.Shared.Model;
 using RaldeVik.Shared.Service;
 using RaldeVik.Teacher.Control;
-using RaldeVik.Teacher.PageModel;
 using System.IO;
 using Typography.OpenFont;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+// Every page's XAML is compiled, not only those whose class carries the attribute.
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace RaldeVik.Teacher
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -14,7 +14,6 @@ using System.Net;
 using System.Windows.Input;
 using Newtonsoft.Json;
 using RaldeVik.Shared.Model;
-using RaldeVik.Shared.Enum;
 
 namespace RaldeVik.Teacher
 {
@@ -455,8 +454,8 @@ namespace RaldeVik.Teacher
                     {
                         switch (sessionInfo.MessageType)
                         {
-                            case SessionType.TeacherSchoolSystemMessage:
-                            case SessionType.SchoolSystemMessage:
+                            case SessionType.SystemNotify:
+                            case SessionType.RequestAdmin:
                                 await CoreMethods.PushPageModel<SystemMessagePageViewModel>(sessionInfo);
                                 break;
                         }
