@@ -35,9 +35,11 @@ namespace RaldeVik.Stubs.Host
                 case "back":
                     HostPlatform.InvokeAsync(() =>
                     {
-                        if (!Rg.Plugins.Popup.Popup.SendBackPressed())
+                        // As Android's platform does: the top modal page first, popped when it doesn't take the press.
+                        Page modal = Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
+                        if (!Rg.Plugins.Popup.Popup.SendBackPressed() && !(modal ?? Application.Current.MainPage).SendBackButtonPressed() && modal != null)
                         {
-                            Application.Current.MainPage.SendBackButtonPressed();
+                            Application.Current.MainPage.Navigation.PopModalAsync();
                         }
                     }).Wait();
                     return "";
@@ -116,6 +118,14 @@ namespace RaldeVik.Stubs.Host
                 case SfListView list:
                     Rows(list, depth);
                     return;
+                case RaldeVik.Teacher.Control.WheelView wheel:
+                    int w = 0;
+                    foreach (object item in wheel.ItemsSource ?? new object[0])
+                    {
+                        int index = w++;
+                        Line(depth, $"#{Target(c => wheel.RaiseOnSeleted(index))} [wheel] {item}" + (index == wheel.SelectedIndex ? " (selected)" : ""));
+                    }
+                    return;
                 case ListView listView:
                     Rows(listView, listView.ItemsSource, listView.ItemTemplate, depth, (item, i) => listView.NotifyRowTapped(i, null));
                     return;
@@ -153,6 +163,10 @@ namespace RaldeVik.Stubs.Host
                     return string.IsNullOrWhiteSpace(text) ? null : Printable(text);
                 case RaldeVik.Teacher.CheckBox check:
                     return null;
+                case RaldeVik.Shared.Control.CircleBadge badge when !badge.ShowNumber:
+                    return "(red dot)";
+                case Image image when image.Source is UriImageSource uri:
+                    return "<" + uri.Uri + ">";
                 default:
                     return null;
             }
@@ -167,6 +181,10 @@ namespace RaldeVik.Stubs.Host
                 if (e is VisualElement v && !v.IsVisible)
                 {
                     continue;
+                }
+                if (e is VisualElement faded && faded.Opacity < 1)
+                {
+                    parts.Add("(dim)");
                 }
                 string own = Own(e);
                 if (own != null)
@@ -203,6 +221,7 @@ namespace RaldeVik.Stubs.Host
 
         static void Rows(SfListView list, int depth)
         {
+            HeaderOrFooter(list, list.HeaderTemplate, depth);
             IList rows = list.DataSource.DisplayItems;
             for (int i = 0; i < rows.Count; i++)
             {
@@ -210,7 +229,9 @@ namespace RaldeVik.Stubs.Host
                 int index = i;
                 DataTemplate template = row is GroupResult ? list.GroupHeaderTemplate : list.ItemTemplate;
                 View view = Realize(list, template, row);
-                Line(depth, $"#{Target(c => list.RaiseItemTapped(row))} [row {i}] {(view == null ? row.ToString() : Describe(view))}");
+                // A finger on the row also touches the row's own tap gesture, if its template has one.
+                var rowTap = view?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                Line(depth, $"#{Target(c => { list.RaiseItemTapped(row); rowTap?.SendTapped(view); })} [row {i}] {(view == null ? row.ToString() : Describe(view))}");
                 if (view != null)
                 {
                     foreach (Element child in ((IElementController)view).LogicalChildren)
@@ -227,6 +248,18 @@ namespace RaldeVik.Stubs.Host
                     }
                 }
             }
+            HeaderOrFooter(list, list.FooterTemplate, depth);
+        }
+
+        /// <summary>The texts of a list's header or footer, in one line.</summary>
+        static void HeaderOrFooter(SfListView list, DataTemplate template, int depth)
+        {
+            View view = Realize(list, template, list.BindingContext);
+            string text = view == null ? "" : Describe(view);
+            if (text.Length > 0)
+            {
+                Line(depth, text);
+            }
         }
 
         static void Rows(View list, IEnumerable items, DataTemplate template, int depth, Action<object, int> tapRow)
@@ -236,7 +269,7 @@ namespace RaldeVik.Stubs.Host
             {
                 int index = i++;
                 View view = Realize(list, template, item);
-                Line(depth, $"#{Target(c => tapRow(item, index))} [row {index}] {(view == null ? item.ToString() : Describe(view))}");
+                Line(depth, $"#{Target(c => tapRow(item, index))} [row {index}] {(view == null ? item.ToString() : Describe(view))}" + (list is CarouselView carousel && carousel.Position == index ? " (shown)" : ""));
                 if (view != null)
                 {
                     WalkTappablesOnly(view, depth + 1, null);

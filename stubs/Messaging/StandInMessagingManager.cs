@@ -1,11 +1,15 @@
 // Stand-in for the instant-messaging SDK (sign-in, push switch, profile, file upload, server
 // messages) behind IMessagingManager: no IM service can be had here. It signs in the user the
 // backend already signed in, keeps files in the backend replacement's storage (common/upload), and
-// answers on the main thread as the SDK's observers do.
+// answers on the main thread as the SDK's observers do. While signed in it delivers what the backend
+// sends the user (common/im_sync, asked each second): the message-list sessions that are new or
+// changed, and the ClassStudentUpdate pushes; a session the app removes is removed there too.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using RaldeVik.Shared;
 using RaldeVik.Shared.Interface;
 using RaldeVik.Shared.Model;
@@ -22,11 +26,28 @@ namespace RaldeVik.Stubs.Messaging
         /// </summary>
         public static int? NextLoginFailure { get; set; }
 
+        /// <summary>
+        /// A failure code the next avatar upload answers with, set only by a test; null uploads.
+        /// </summary>
+        public static int? NextAvatarFailure { get; set; }
+
         public bool SignedIn { get; private set; }
 
         public bool PushEnabled { get; private set; } = true;
 
-        public object MessageObserver { get; } = new ServerMessageObserver();
+        /// <summary>
+        /// Counts sign-ins and sign-outs: the feed of an earlier one stops.
+        /// </summary>
+        static int _signIn;
+
+        readonly ServerMessageObserver _observer = new ServerMessageObserver();
+
+        public object MessageObserver => _observer;
+
+        public StandInMessagingManager()
+        {
+            _observer.SessionRemoved += sessionId => RestService.SendRequest(new Dictionary<string, string> { { "remove", sessionId } }, "common", "im_sync");
+        }
 
         public void Login(IRequestCallback callback)
         {
@@ -44,13 +65,18 @@ namespace RaldeVik.Stubs.Messaging
             {
                 SignedIn = true;
                 Console.WriteLine("[im] signed in " + RaldeVikApp.LoginInfo.Id);
-                Answer(() => callback.OnSuccess(RaldeVikApp.LoginInfo.Id));
+                Answer(() =>
+                {
+                    callback.OnSuccess(RaldeVikApp.LoginInfo.Id);
+                    Feed(Interlocked.Increment(ref _signIn));
+                });
             }
         }
 
         public void Logout()
         {
             SignedIn = false;
+            Interlocked.Increment(ref _signIn);
             Console.WriteLine("[im] signed out");
         }
 
@@ -72,6 +98,13 @@ namespace RaldeVik.Stubs.Messaging
 
         public void UpdateAvatar(string localPath, IRequestCallback callback)
         {
+            int? failure = NextAvatarFailure;
+            NextAvatarFailure = null;
+            if (failure != null)
+            {
+                Answer(() => callback.OnFailed(failure.Value));
+                return;
+            }
             Task.Run(async () =>
             {
                 RequestResult result;
@@ -96,7 +129,42 @@ namespace RaldeVik.Stubs.Messaging
         public void Release()
         {
             SignedIn = false;
+            Interlocked.Increment(ref _signIn);
             Console.WriteLine("[im] released");
+        }
+
+        /// <summary>
+        /// Delivers, until the sign-in ends, each session that is new or changed since it was last
+        /// delivered, and each class whose students the server changed.
+        /// </summary>
+        void Feed(int signIn)
+        {
+            var delivered = new Dictionary<string, string>();
+            Task.Run(async () =>
+            {
+                while (signIn == _signIn)
+                {
+                    RequestResult result = await RestService.SendRequest("common", "im_sync").ConfigureAwait(false);
+                    if (result.Code == RequestResultCode.Success && signIn == _signIn)
+                    {
+                        var feed = JsonConvert.DeserializeAnonymousType(result.Data.ToString(), new { sessions = new List<MessageListItem>(), updates = new List<int>() });
+                        foreach (MessageListItem session in feed.sessions)
+                        {
+                            string state = JsonConvert.SerializeObject(session);
+                            if (!delivered.TryGetValue(session.SessionId, out string last) || last != state)
+                            {
+                                delivered[session.SessionId] = state;
+                                Answer(() => _observer.OnSession(session));
+                            }
+                        }
+                        foreach (int classId in feed.updates)
+                        {
+                            Answer(() => _observer.OnServerMessage(ImMessageType.Server, ImMessageSubType.ClassStudentUpdate, classId.ToString()));
+                        }
+                    }
+                    await Task.Delay(1000).ConfigureAwait(false);
+                }
+            });
         }
 
         static void Answer(Action action) => Device.BeginInvokeOnMainThread(action);

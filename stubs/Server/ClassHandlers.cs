@@ -181,7 +181,7 @@ namespace StubServer
             var id = c.Int("uid");
             if (c["ope"] == "0")
             {
-                return k.Students.Remove(id) ? Ok("") : Fail("该学生不在班级中");
+                return k.Students.Remove(id) ? StudentsChanged(c, "", k) : Fail("该学生不在班级中");
             }
             if (!c.S.Accounts.TryGetValue(id, out var s) || s.Role != 5)
             {
@@ -196,7 +196,14 @@ namespace StubServer
                 return Ok("1");
             }
             k.Students.Add(id);
-            return Ok("0");
+            return StudentsChanged(c, "0", k);
+        }
+
+        /// <summary>Ok(data), after queuing ClassStudentUpdate for the owners of the classes, when someone else changed them.</summary>
+        static Reply StudentsChanged(Call c, string data, params ClassRoom[] classes)
+        {
+            c.S.StudentUpdates.AddRange(classes.Where(k => k.OwnerId != c.User.Id).Select(k => (k.OwnerId, k.Id)));
+            return Ok(data);
         }
 
         // class/man_request {op:"0"[, id]} → [EducationalNews {id, op_code, news_detail, send_time, class_id}] pending for the
@@ -324,7 +331,7 @@ namespace StubServer
             }
             from.Students.Remove(sid);
             target.Students.Add(sid);
-            return Ok("");
+            return StudentsChanged(c, "", from, target);
         }
 
         // class/student_granted_func {cid:<class id>} → [UserFeeBasedFunction {user_id, goods_id, enabled}] of the class's students.

@@ -152,6 +152,10 @@ namespace StubServer
         public readonly HashSet<(int deanId, int teacherId)> PaidSeats = new HashSet<(int, int)>();
         public readonly List<ClassRequest> Requests = new List<ClassRequest>();
         public readonly List<ServerMessage> Messages = new List<ServerMessage>();
+        /// <summary>The notices each user has read (common/message {id}) or removed from the message list (common/im_sync).</summary>
+        public readonly HashSet<(int userId, int messageId)> ReadMessages = new HashSet<(int, int)>(), RemovedMessages = new HashSet<(int, int)>();
+        /// <summary>Classes whose students someone else changed, for their owner's IM feed (ClassStudentUpdate).</summary>
+        public readonly List<(int userId, int classId)> StudentUpdates = new List<(int, int)>();
         /// <summary>The last SMS code sent to each phone (the SMS gateway's stand-in).</summary>
         public readonly Dictionary<string, string> SmsCodes = new Dictionary<string, string>();
         public readonly List<Dictionary<string, object>> Feedbacks = new List<Dictionary<string, object>>();

@@ -3,7 +3,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using RaldeVik.Shared;
+using RaldeVik.Shared.Model;
 using RaldeVik.Stubs.Host;
 using RaldeVik.Teacher;
 using Rg.Plugins.Popup.Services;
@@ -26,6 +28,8 @@ namespace RaldeVik.Tests
             // finish, then closes the popups it left.
             System.Threading.Thread.Sleep(1200);
             HostPlatform.InvokeAsync(() => PopupNavigation.Instance.PopAllAsync(false)).Result.Wait();
+            // A new process on a phone: the earlier app's pages no longer listen for sign-ins.
+            typeof(LoginInfo).GetField(nameof(LoginInfo.Updated), BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             lock (HostPlatform.Dialogs)
             {
                 HostPlatform.Dialogs.Clear();

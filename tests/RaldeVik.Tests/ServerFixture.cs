@@ -15,6 +15,9 @@ namespace RaldeVik.Tests
 
         public ServerFixture()
         {
+            // The app blocks pool threads on its replies (Task.Run(() => SendRequest(...).Result)), and the
+            // server shares this process's pool: without spare threads the two starve each other.
+            System.Threading.ThreadPool.SetMinThreads(100, 100);
             Server = ServerHost.Start();
             CommonConstant.URL_SERVER_DOMAIN = Server.BaseUrl;
         }

@@ -167,9 +167,7 @@ namespace RaldeVik.Teacher
                 // selection open for changes.
                 if (alert.AlertType == AlertType.UpgradeClass && alert.Result)
                 {
-                    // CourseTypeList must hold an entry at CourseTypeSelected. That index is not
-                    // reset when the list is replaced. The chosen course Id is handed back to the
-                    // caller through alert.Data.
+                    // The chosen course Id is handed back to the caller through alert.Data.
                     alert.Data = CourseTypeList[CourseTypeSelected].Id;
                     await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel(alert, false);
                 }
@@ -214,6 +212,7 @@ namespace RaldeVik.Teacher
                 // An index outside BookTypeList is swallowed the same way, keeping the old course
                 // list.
                 CourseTypeList = HomeworkCourse.CourseTypeList.Where(x => x.Parent_id == BookTypeList[TypeSelected].Id).ToList();
+                CourseTypeSelected = 0;
             }
             catch
             {

@@ -32,7 +32,8 @@ namespace RaldeVik.Teacher
             LoadDataInfo();
         }
         /// <summary>
-        /// A pushed page that returns true (a teacher was added) reloads the list.
+        /// A pushed page that returns true (a teacher was added) reloads the list; the team name
+        /// page returns the new name.
         /// </summary>
         public override void ReverseInit(object returnedData)
         {
@@ -40,6 +41,10 @@ namespace RaldeVik.Teacher
             if (returnedData is bool && Convert.ToBoolean(returnedData))
             {
                 LoadDataInfo();
+            }
+            else if (returnedData is string name)
+            {
+                SchoolName = name;
             }
         }
         private async void LoadSchoolName()

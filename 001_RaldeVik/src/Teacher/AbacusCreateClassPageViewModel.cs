@@ -115,8 +115,7 @@ namespace RaldeVik.Teacher
         }
 
         /// <summary>
-        /// Index into CourseTypeList. It starts at 0 and is not reset when the list is refilled, so
-        /// it must stay below the new list's count.
+        /// Index into CourseTypeList. It returns to 0 whenever the list is refilled.
         /// </summary>
         private int courseTypeSelected;
         public int CourseTypeSelected
@@ -218,6 +217,7 @@ namespace RaldeVik.Teacher
         private void OnTypeSelectedChanged()
         {
             CourseTypeList = HomeworkCourse.CourseTypeList.Where(x => x.Parent_id == BookTypeList[TypeSelected].Id).ToList();
+            CourseTypeSelected = 0;
         }
 
         public ICommand SubmitButtonClickedCommand

@@ -216,7 +216,7 @@ namespace RaldeVik.Teacher
                 return new FreshAwaitCommand(async (a, b) => 
                 {
                     // The caller receives true if anything changed while this page was open.
-                    await CoreMethods.PopPageModel(_isChanged, true);
+                    await CoreMethods.PopPageModel(_isChanged, false, true);
                     b.SetResult(true);
                 });
             }

@@ -367,6 +367,7 @@ namespace RaldeVik.Teacher
                         await this.CoreMethods.DisplayAlert("成功", "密码修改成功", "确定");
                         tcs.SetResult(true);
                         FramePageVisible = FramePageIndex.UserInformation;
+                        PageNameString = "个人信息";
                         // The stored password no longer matches the account, so it is cleared.
                         Settings.LastPassword = string.Empty;
                     }

@@ -1,7 +1,10 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using RaldeVik.Shared.Interface;
 using RaldeVik.Shared.Model;
+using RaldeVik.Shared.Service;
+using Xamarin.Forms;
 
 namespace RaldeVik.Teacher
 {
@@ -89,23 +92,41 @@ namespace RaldeVik.Teacher
             }
         }
 
+        private static ServerMessageObserver Observer => DependencyService.Get<IMessagingManager>().MessageObserver as ServerMessageObserver;
+
         /// <summary>
-        /// The messaging service hands over no stored sessions (IMessagingManager has no member for
-        /// them), so the sessions are those this list holds; the unread count is taken from them.
+        /// The sessions come from the messaging service's observer, which delivers each one as it
+        /// arrives or changes; the unread count is taken from them.
         /// </summary>
         public void LoadMessageData()
         {
+            Observer.SessionUpdated -= Observer_SessionUpdated;
+            Observer.SessionUpdated += Observer_SessionUpdated;
             UpdateNewMessageCount();
         }
 
         /// <summary>
-        /// The session was deleted or its request handled: it leaves the list.
+        /// A changed session keeps its place; a new one goes on top.
+        /// </summary>
+        private void Observer_SessionUpdated(MessageListItem session)
+        {
+            var item = MessageList.FirstOrDefault(x => x.SessionId == session.SessionId);
+            if (item != null)
+                MessageList[MessageList.IndexOf(item)] = session;
+            else
+                MessageList.Insert(0, session);
+        }
+
+        /// <summary>
+        /// The session was deleted or its request handled: it leaves the list and the messaging
+        /// service.
         /// </summary>
         public void RaiseSessionRemoved(string sessionId)
         {
             var item = MessageList.FirstOrDefault(x => x.SessionId == sessionId);
             if (item != null)
                 MessageList.Remove(item);
+            Observer.RemoveSession(sessionId);
         }
 
         /// <summary>

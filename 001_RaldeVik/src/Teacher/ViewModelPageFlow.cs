@@ -733,7 +733,7 @@ namespace RaldeVik.Teacher
             {
                 return new FreshAwaitCommand(async (obj, tcs) =>
                 {
-                    string url = String.Format("{0}mobileqysw.php?m=restqysw&c={1}&a={2}{3}", "http://app.example/", "share", "teacher_agreement", string.Empty);
+                    string url = String.Format("{0}mobileqysw.php?m=restqysw&c={1}&a={2}{3}", CommonConstant.URL_SERVER_DOMAIN, "share", "teacher_agreement", string.Empty);
                     await CoreMethods.PushPageModel<WebPageViewModel>(url);
                     tcs.SetResult(true);
                 });

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using Newtonsoft.Json;
 
 namespace RaldeVik.Shared.Model
 {
@@ -9,22 +10,27 @@ namespace RaldeVik.Shared.Model
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        [JsonProperty("session_id")]
         public string SessionId { get; set; }
 
+        [JsonProperty("message_type")]
         public SessionType MessageType { get; set; }
 
         /// <summary>
         /// The id of the server data the message is about (a request or a server message); may be empty.
         /// </summary>
+        [JsonProperty("attach_data")]
         public string AttachData { get; set; }
 
         public string Avatar { get; set; }
 
+        [JsonProperty("from_name")]
         public string FromName { get; set; }
 
         /// <summary>
         /// Unix seconds.
         /// </summary>
+        [JsonProperty("from_time")]
         public long FromTime { get; set; }
 
         private string _outline;
@@ -41,6 +47,7 @@ namespace RaldeVik.Shared.Model
         }
 
         private bool _isUnread;
+        [JsonProperty("is_unread")]
         public bool IsUnread
         {
             get => _isUnread;

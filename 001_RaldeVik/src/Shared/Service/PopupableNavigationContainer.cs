@@ -26,17 +26,20 @@ namespace RaldeVik.Shared.Service
             FreshIOC.Container.Register<IFreshNavigationService>(this, navigationServiceName);
         }
 
+        /// <summary>
+        /// Over a modal page, pages go on the modal stack too (the navigation stack is under it).
+        /// </summary>
         public Task PushPage(Page page, FreshBasePageModel model, bool modal = false, bool animate = true)
         {
-            return modal ? Navigation.PushModalAsync(page, animate) : Navigation.PushAsync(page, animate);
+            return modal || Navigation.ModalStack.Count > 0 ? Navigation.PushModalAsync(page, animate) : Navigation.PushAsync(page, animate);
         }
 
         /// <summary>
-        /// A modal pop with no modal page open pops the navigation stack instead.
+        /// Pops the top modal page while there is one, else the navigation stack.
         /// </summary>
         public Task PopPage(bool modal = false, bool animate = true)
         {
-            return modal && Navigation.ModalStack.Count > 0 ? Navigation.PopModalAsync(animate) : Navigation.PopAsync(animate);
+            return Navigation.ModalStack.Count > 0 ? Navigation.PopModalAsync(animate) : Navigation.PopAsync(animate);
         }
 
         public Task PopToRoot(bool animate = true)

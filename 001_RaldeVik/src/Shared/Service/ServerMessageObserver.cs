@@ -14,6 +14,16 @@ namespace RaldeVik.Shared.Service
         public event Action<int> ClassStudentUpdated;
 
         /// <summary>
+        /// A session of the message list (a notice, or a class request for the dean) arrived or changed.
+        /// </summary>
+        public event Action<MessageListItem> SessionUpdated;
+
+        /// <summary>
+        /// The app removed the session: the messaging service forgets it too.
+        /// </summary>
+        public event Action<string> SessionRemoved;
+
+        /// <summary>
         /// Called by the messaging service for each server message; data is the subject's id.
         /// </summary>
         public void OnServerMessage(ImMessageType type, ImMessageSubType subType, string data)
@@ -23,5 +33,15 @@ namespace RaldeVik.Shared.Service
                 ClassStudentUpdated?.Invoke(classId);
             }
         }
+
+        /// <summary>
+        /// Called by the messaging service for each session that arrives or changes.
+        /// </summary>
+        public void OnSession(MessageListItem session) => SessionUpdated?.Invoke(session);
+
+        /// <summary>
+        /// Called by the app when a session leaves its list.
+        /// </summary>
+        public void RemoveSession(string sessionId) => SessionRemoved?.Invoke(sessionId);
     }
 }
