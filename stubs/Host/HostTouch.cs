@@ -113,7 +113,7 @@ namespace RaldeVik.Stubs.Host
                     Line(depth, "[web] " + (web.Source as UrlWebViewSource)?.Url);
                     return;
                 case Button button:
-                    Line(depth, $"#{Target(c => button.SendClicked())} [button] {button.Text}");
+                    Line(depth, $"#{Target(c => button.SendClicked())} [button] {Printable(button.Text ?? "")}");
                     return;
                 case SfListView list:
                     Rows(list, depth);
