@@ -16,6 +16,8 @@ using Xunit;
 
 namespace RaldeVik.Tests
 {
+    using static AppDriver;
+
     // Issue 6: the account jobs (automatic and manual sign-in, register, get back password, the
     // agreement, back), through the app as the host starts it and the server replacement. Accounts
     // that a job changes are made by the test itself.
@@ -50,10 +52,10 @@ namespace RaldeVik.Tests
         public void ManualSignIn_WrongPasswordShowsTheServersMessage_RightOneOpensTheTabs_AndSavesTheSwitches()
         {
             var login = StartOnLogin();
-            Run(() => { login.UsernameText = "13800000002"; login.PasswordText = "wrong1"; });
+            OnMain(() => { login.UsernameText = "13800000002"; login.PasswordText = "wrong1"; });
             Alert(login.LoginCommnand, "账号或密码错误");
 
-            Run(() => { login.PasswordText = "abc123"; login.AutoLoginSwitch = true; });
+            OnMain(() => { login.PasswordText = "abc123"; login.AutoLoginSwitch = true; });
             Run(login.LoginCommnand);
             AppDriver.WaitFor<AbacusToClassPage>();
             Assert.True(Settings.AutoLogin && Settings.RememberPassword);
@@ -66,21 +68,21 @@ namespace RaldeVik.Tests
             var login = StartOnLogin();
             var reg = OpenRegister(login);
             string phone = NewPhone();
-            Run(() => { reg.AcceptSwitch = true; reg.PhoneNumber = phone; });
+            OnMain(() => { reg.AcceptSwitch = true; reg.PhoneNumber = phone; });
             string code = SentCode(reg.SendCodeCommand, phone);
             Assert.Matches(@"^\d+秒后重新发送$", AppDriver.OnMain(() => reg.SendText));
             Assert.False(AppDriver.OnMain(() => reg.IsSendable));
 
-            Run(() => reg.ValidText = code);
+            OnMain(() => reg.ValidText = code);
             Run(reg.VerifyCodeCommand);
             Until(() => reg.IsDetailsVisible);
-            Run(() => { reg.UserName = "新老师"; reg.NewPassword = "pass123"; reg.ConfirmNewPassword = "pass123"; });
+            OnMain(() => { reg.UserName = "新老师"; reg.NewPassword = "pass123"; reg.ConfirmNewPassword = "pass123"; });
             Run(reg.RegisterCommand);
             AppDriver.SawDialog("注册成功，请登录");
             AppDriver.WaitFor<Login>();
             Until(() => login.UsernameText == phone && login.PasswordText == "");
 
-            Run(() => login.PasswordText = "pass123");
+            OnMain(() => login.PasswordText = "pass123");
             Run(login.LoginCommnand);
             AppDriver.WaitFor<AbacusToClassPage>();
         }
@@ -95,18 +97,18 @@ namespace RaldeVik.Tests
             string code = SentCode(gb.SendCodeCommand, a.Phone);
             AppDriver.SawDialog("验证码发送成功");
 
-            Run(() => gb.ValidText = code);
+            OnMain(() => gb.ValidText = code);
             Run(gb.VerifyCodeCommand);
             Until(() => gb.IsModifyVisible);
-            Run(() => { gb.NewPassword = "newpass1"; gb.ConfirmNewPassword = "newpass1"; });
+            OnMain(() => { gb.NewPassword = "newpass1"; gb.ConfirmNewPassword = "newpass1"; });
             Run(gb.ConfirmCommand);
             AppDriver.SawDialog("密码重置成功，请登录");
             AppDriver.WaitFor<Login>();
             Until(() => login.UsernameText == a.Phone && login.PasswordText == "");
 
-            Run(() => login.PasswordText = "abc123");
+            OnMain(() => login.PasswordText = "abc123");
             Alert(login.LoginCommnand, "账号或密码错误");
-            Run(() => login.PasswordText = "newpass1");
+            OnMain(() => login.PasswordText = "newpass1");
             Run(login.LoginCommnand);
             AppDriver.WaitFor<AbacusToClassPage>();
         }
@@ -119,7 +121,7 @@ namespace RaldeVik.Tests
             var popup = Vm<PopupWebPageViewModel>(AppDriver.WaitFor<PopupWebPage>());
             Assert.True(AppDriver.OnMain(() => popup.AskForAgree));
             Assert.Equal(CommonConstant.URL_USER_AGREEMENT, AppDriver.OnMain(() => popup.Url));
-            Run(() => popup.ShowPageCommand.Execute("隐私政策"));
+            OnMain(() => popup.ShowPageCommand.Execute("隐私政策"));
             Assert.Equal(CommonConstant.URL_PRIVACY_POLICY, AppDriver.OnMain(() => popup.Url));
             Run(popup.AgreeCommand);
             var login = Vm<LoginViewModel>(AppDriver.WaitFor<Login>());
@@ -196,9 +198,9 @@ namespace RaldeVik.Tests
             Locked(() => a.HeadUrl = head);
             var login = StartOnLogin();
             int dialogs = DialogCount();
-            Run(() => { login.UsernameText = a.Phone; login.PasswordText = ""; });
+            OnMain(() => { login.UsernameText = a.Phone; login.PasswordText = ""; });
             Run(login.LoginCommnand);
-            Run(() => { login.UsernameText = " "; login.PasswordText = "abc123"; });
+            OnMain(() => { login.UsernameText = " "; login.PasswordText = "abc123"; });
             Run(login.LoginCommnand);
             Thread.Sleep(500);
             Assert.Equal(dialogs, DialogCount());
@@ -216,10 +218,10 @@ namespace RaldeVik.Tests
         {
             var login = StartOnLogin(() => { Settings.RememberPassword = true; Settings.LastUsername = "13800000001"; Settings.LastPassword = "abc123"; });
             Assert.Equal(("13800000001", "abc123", true, false), AppDriver.OnMain(() => (login.UsernameText, login.PasswordText, login.RemeberPasswordSwitch, login.AutoLoginSwitch)));
-            Run(() => login.RemeberPasswordSwitch = false);
-            Run(() => login.AutoLoginSwitch = true);
+            OnMain(() => login.RemeberPasswordSwitch = false);
+            OnMain(() => login.AutoLoginSwitch = true);
             Assert.True(AppDriver.OnMain(() => login.RemeberPasswordSwitch));
-            Run(() => login.RemeberPasswordSwitch = false);
+            OnMain(() => login.RemeberPasswordSwitch = false);
             Assert.False(AppDriver.OnMain(() => login.AutoLoginSwitch));
 
             login = StartOnLogin(() => { Settings.LastUsername = "13800000001"; Settings.LastPassword = "abc123"; });
@@ -230,7 +232,7 @@ namespace RaldeVik.Tests
         public void ImSignInFailures_ShowTheirOwnTexts()
         {
             var login = StartOnLogin();
-            Run(() => { login.UsernameText = "13800000001"; login.PasswordText = "abc123"; });
+            OnMain(() => { login.UsernameText = "13800000001"; login.PasswordText = "abc123"; });
             foreach (var (code, text) in new[] { (408, "登录失败(im:连接超时，请稍后重试)"), (416, "登录失败(im:连接服务器超频，请稍后重试)"), (500, "登录失败(im:500)") })
             {
                 StandInMessagingManager.NextLoginFailure = code;
@@ -244,15 +246,15 @@ namespace RaldeVik.Tests
         {
             var reg = OpenRegister(StartOnLogin());
             string phone = NewPhone();
-            Run(() => reg.PhoneNumber = phone);
+            OnMain(() => reg.PhoneNumber = phone);
             Alert(reg.SendCodeCommand, "请先阅读并同意用户服务协议再继续");
             Alert(reg.VerifyCodeCommand, "请先阅读并同意用户服务协议再继续");
-            Run(() => { reg.AcceptSwitch = true; reg.PhoneNumber = "1380000"; });
+            OnMain(() => { reg.AcceptSwitch = true; reg.PhoneNumber = "1380000"; });
             Alert(reg.SendCodeCommand, "请输入正确的手机号");
             Alert(reg.VerifyCodeCommand, "请输入正确的手机号");
-            Run(() => reg.PhoneNumber = "13800000002");
+            OnMain(() => reg.PhoneNumber = "13800000002");
             Alert(reg.SendCodeCommand, "该手机号已注册");
-            Run(() => reg.PhoneNumber = phone);
+            OnMain(() => reg.PhoneNumber = phone);
             Alert(reg.VerifyCodeCommand, "请输入验证码");
 
             string code = SentCode(reg.SendCodeCommand, phone);
@@ -262,21 +264,21 @@ namespace RaldeVik.Tests
             Assert.False(Locked(() => _server.State.SmsCodes.ContainsKey(phone)));
             Locked(() => _server.State.SmsCodes[phone] = code);
 
-            Run(() => reg.ValidText = code == "000000" ? "000001" : "000000");
+            OnMain(() => reg.ValidText = code == "000000" ? "000001" : "000000");
             Alert(reg.VerifyCodeCommand, "验证码错误");
-            Run(() => { reg.ValidText = code; reg.PhoneNumber = NewPhone(); });
+            OnMain(() => { reg.ValidText = code; reg.PhoneNumber = NewPhone(); });
             Alert(reg.VerifyCodeCommand, "请使用刚刚输入的手机号码");
-            Run(() => reg.PhoneNumber = phone);
+            OnMain(() => reg.PhoneNumber = phone);
             Run(reg.VerifyCodeCommand);
             Until(() => reg.IsDetailsVisible);
 
-            Run(() => reg.PhoneNumber = NewPhone());
+            OnMain(() => reg.PhoneNumber = NewPhone());
             Alert(reg.RegisterCommand, "请使用刚刚验证的手机号码");
-            Run(() => { reg.PhoneNumber = phone; reg.UserName = "李"; });
+            OnMain(() => { reg.PhoneNumber = phone; reg.UserName = "李"; });
             Alert(reg.RegisterCommand, "名字不正确(须由2-15个汉字、字母、数字组成)");
-            Run(() => { reg.UserName = "新老师"; reg.NewPassword = "12345"; reg.ConfirmNewPassword = "12345"; });
+            OnMain(() => { reg.UserName = "新老师"; reg.NewPassword = "12345"; reg.ConfirmNewPassword = "12345"; });
             Alert(reg.RegisterCommand, "密码不能为空且长度不能小于6位");
-            Run(() => { reg.NewPassword = "123456"; reg.ConfirmNewPassword = "1234567"; });
+            OnMain(() => { reg.NewPassword = "123456"; reg.ConfirmNewPassword = "1234567"; });
             Alert(reg.RegisterCommand, "两次密码不同，请重新输入");
         }
 
@@ -287,21 +289,21 @@ namespace RaldeVik.Tests
             var gb = OpenGetBack(StartOnLogin(), "1380000");
             Alert(gb.SendCodeCommand, "请输入正确的手机号");
             Alert(gb.VerifyCodeCommand, "未发送验证码");
-            Run(() => gb.PhoneNumber = a.Phone);
+            OnMain(() => gb.PhoneNumber = a.Phone);
             string code = SentCode(gb.SendCodeCommand, a.Phone);
-            Run(() => { gb.PhoneNumber = NewPhone(); gb.ValidText = code; });
+            OnMain(() => { gb.PhoneNumber = NewPhone(); gb.ValidText = code; });
             Alert(gb.VerifyCodeCommand, "请使用刚刚输入的手机号码");
-            Run(() => { gb.PhoneNumber = a.Phone; gb.ValidText = code == "000000" ? "000001" : "000000"; });
+            OnMain(() => { gb.PhoneNumber = a.Phone; gb.ValidText = code == "000000" ? "000001" : "000000"; });
             Alert(gb.VerifyCodeCommand, "验证码错误");
-            Run(() => gb.ValidText = code);
+            OnMain(() => gb.ValidText = code);
             Run(gb.VerifyCodeCommand);
             Until(() => gb.IsModifyVisible);
 
-            Run(() => { gb.NewPassword = "abc"; gb.ConfirmNewPassword = "newpass1"; });
+            OnMain(() => { gb.NewPassword = "abc"; gb.ConfirmNewPassword = "newpass1"; });
             Alert(gb.ConfirmCommand, "新密码格式错误（6-20位字母数字组合）");
-            Run(() => { gb.NewPassword = "newpass1"; gb.ConfirmNewPassword = "new pass!"; });
+            OnMain(() => { gb.NewPassword = "newpass1"; gb.ConfirmNewPassword = "new pass!"; });
             Alert(gb.ConfirmCommand, "确认密码格式错误（6-20位字母数字组合）");
-            Run(() => gb.ConfirmNewPassword = "newpass2");
+            OnMain(() => gb.ConfirmNewPassword = "newpass2");
             Alert(gb.ConfirmCommand, "两次密码不同，请重新输入");
             Assert.Equal("abc123", Locked(() => a.Password));
         }
@@ -312,7 +314,7 @@ namespace RaldeVik.Tests
             var login = StartOnLogin();
             var reg = OpenRegister(login);
             string phone = NewPhone();
-            Run(() => { reg.AcceptSwitch = true; reg.PhoneNumber = phone; });
+            OnMain(() => { reg.AcceptSwitch = true; reg.PhoneNumber = phone; });
             SentCode(reg.SendCodeCommand, phone);
             RunOut(reg, () => reg.IsSendable, () => reg.SendText);
             Locked(() => _server.State.SmsCodes.Remove(phone));
@@ -354,7 +356,7 @@ namespace RaldeVik.Tests
 
         static GetbackPasswordPageViewModel OpenGetBack(LoginViewModel login, string typed)
         {
-            Run(() => login.UsernameText = typed);
+            OnMain(() => login.UsernameText = typed);
             Run(login.GetBackPasswordCommnand);
             return Vm<GetbackPasswordPageViewModel>(AppDriver.WaitFor<GetbackPasswordPage>());
         }
@@ -440,12 +442,8 @@ namespace RaldeVik.Tests
             return output.ToString();
         }
 
-        static T Vm<T>(Page page) => AppDriver.OnMain(() => (T)page.BindingContext);
 
-        static void Run(ICommand command) => AppDriver.OnMain(() => command.Execute(null));
 
-        static void Run(Action action) => AppDriver.OnMain(action);
 
-        static void Until(Func<bool> condition) => Assert.True(HostPlatform.WaitUntil(condition), "the screen did not get there");
     }
 }

@@ -74,6 +74,14 @@ namespace RaldeVik.Tests
 
         public static void OnMain(Action action) => HostPlatform.InvokeAsync(action).Wait();
 
+        /// <summary>The page's view model.</summary>
+        public static T Vm<T>(Page page) => OnMain(() => (T)page.BindingContext);
+
+        /// <summary>Runs a command on the main thread, as a tap on what binds it would.</summary>
+        public static void Run(System.Windows.Input.ICommand command, object parameter = null) => OnMain(() => command.Execute(parameter));
+
+        public static void Until(Func<bool> condition, int milliseconds = 20000) => Assert.True(HostPlatform.WaitUntil(condition, milliseconds), "the screen did not get there");
+
         public static T OnMain<T>(Func<T> func) => HostPlatform.InvokeAsync(func).Result;
     }
 }

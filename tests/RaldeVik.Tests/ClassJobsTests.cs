@@ -14,6 +14,8 @@ using Xunit;
 
 namespace RaldeVik.Tests
 {
+    using static AppDriver;
+
     // Issue 7: the class jobs. Each test makes the teachers, classes, students and cards it uses;
     // the dean is the seeded 张老师 (team 7).
     [Collection(ServerCollection.Name)]
@@ -58,7 +60,7 @@ namespace RaldeVik.Tests
             var tab = SignIn(t);
             var create = OpenCreate(tab);
             string name = "新班" + t.Id;
-            Run(() =>
+            OnMain(() =>
             {
                 create.ClassName = name;
                 create.SeriesSelected = 1;
@@ -102,7 +104,7 @@ namespace RaldeVik.Tests
             Assert.Equal(k.Name, rename.ClassName);
 
             string name = "改名" + k.Id;
-            Run(() => rename.ClassName = name);
+            OnMain(() => rename.ClassName = name);
             Run(rename.ConfirmCommand);
             Saw("修改班级名成功");
             Until(() => tab.ClassList.Single().ClassName == name);
@@ -128,7 +130,7 @@ namespace RaldeVik.Tests
             Assert.Equal(RequestResultCode.Success, approved.Code);
             Run(details.BackCommand);
             AppDriver.WaitFor<AbacusToClassPage>();
-            Run(() => tab.LoadClassList());
+            OnMain(() => tab.LoadClassList());
             Until(() => tab.ClassList.All(c => c.Id != k.Id));
         }
 
@@ -141,7 +143,7 @@ namespace RaldeVik.Tests
             var change = OpenCourseChange(details);
             Assert.Equal("珠心算 启蒙篇 上册", change.CurrentCourseName);
 
-            Run(() => change.CourseTypeSelected = 1);
+            OnMain(() => change.CourseTypeSelected = 1);
             Run(change.SubmitButtonClickedCommand);
             Run(Vm<AbacusCustomAlertPageViewModel>(AppDriver.WaitFor<AbacusCustomAlertPage>()).ConfirmCommand);
             Saw("班级课程变更成功");
@@ -161,7 +163,7 @@ namespace RaldeVik.Tests
             Run(transfer.TransferCommand);
             Saw("请选择要转让的老师");
 
-            Run(() => transfer.LastTappedTeacher = transfer.TeacherItems.Single(x => x.Id == "1001"));
+            OnMain(() => transfer.LastTappedTeacher = transfer.TeacherItems.Single(x => x.Id == "1001"));
             Run(transfer.TransferCommand);
             Saw("确认要将本班级转让给张老师老师吗？");
             Saw("班级转让申请提交成功，等待教务长处理");
@@ -182,7 +184,7 @@ namespace RaldeVik.Tests
             Run(add.SaveButtonClickedCommand);
             Until(() => !add.AddStudent);
 
-            Run(() =>
+            OnMain(() =>
             {
                 add.ActiveCard = card.No;
                 add.ActiveCardPassword = card.Password;
@@ -286,11 +288,11 @@ namespace RaldeVik.Tests
             var create = OpenCreate(tab);
             foreach (var (name, alert) in new[] { ("  ", "班级名不能为空"), ("A", "班级名不正确(须由2-15个汉字、字母、数字组成)") })
             {
-                Run(() => create.ClassName = name);
+                OnMain(() => create.ClassName = name);
                 Run(create.SubmitButtonClickedCommand);
                 Saw(alert);
             }
-            Run(() => create.ClassName = " 好班 ");
+            OnMain(() => create.ClassName = " 好班 ");
             Run(create.SubmitButtonClickedCommand);
             Run(Vm<AbacusCustomAlertPageViewModel>(AppDriver.WaitFor<AbacusCustomAlertPage>()).CancelCommand);
             Assert.Equal("好班", create.ClassName);
@@ -300,7 +302,7 @@ namespace RaldeVik.Tests
             var details = OpenClass(tab, k.Id);
             Run(details.RenameClassCommand);
             var rename = Vm<AbacusSetClassNamePageViewModel>(AppDriver.WaitFor<AbacusSetClassNamePage>());
-            Run(() => rename.ClassName = "A");
+            OnMain(() => rename.ClassName = "A");
             Run(rename.ConfirmCommand);
             Saw("班级名不正确(须由2-15个汉字、字母、数字组成)");
             Assert.NotEqual("A", Locked(() => k.Name));
@@ -314,7 +316,7 @@ namespace RaldeVik.Tests
             var tab = SignIn(t);
             void Check(dynamic wheels)
             {
-                Run(() =>
+                OnMain(() =>
                 {
                     wheels.SeriesSelected = 1;
                     wheels.CourseTypeSelected = 1;
@@ -337,23 +339,23 @@ namespace RaldeVik.Tests
             Account t = NewTeacher();
             ClassRoom a = NewClass(t, 101), b = NewClass(t, 101), c = NewClass(t, 101);
             var tab = SignIn(t);
-            Run(() => tab.Pos = 2);
+            OnMain(() => tab.Pos = 2);
             Locked(() => _state.Classes.Remove(c.Id));
-            Run(() => tab.LoadClassList());
+            OnMain(() => tab.LoadClassList());
             Until(() => tab.ClassList.Count == 2 && tab.Pos == 1);
 
-            Run(() => tab.LoadClassList(a.Id));
+            OnMain(() => tab.LoadClassList(a.Id));
             Until(() => tab.Pos == 0);
 
             Locked(() => _state.Classes.Remove(a.Id) && _state.Classes.Remove(b.Id));
-            Run(() => tab.LoadClassList());
+            OnMain(() => tab.LoadClassList());
             Until(() => tab.NoClass && tab.TextMessage == "目前还没有班级哦~");
 
             string domain = CommonConstant.URL_SERVER_DOMAIN;
             try
             {
                 CommonConstant.URL_SERVER_DOMAIN = "http://127.0.0.1:9/";
-                Run(() => tab.LoadClassList());
+                OnMain(() => tab.LoadClassList());
                 Until(() => tab.TextMessage.StartsWith("错误："));
             }
             finally
@@ -399,7 +401,7 @@ namespace RaldeVik.Tests
             Until(() => !add.AddStudent);
             Run(add.ActiveCardInputCommand);
             Until(() => add.ActiveCardValidateInfo == "请输入正确的卡号和卡密");
-            Run(() =>
+            OnMain(() =>
             {
                 add.ActiveCard = card.No;
                 add.ActiveCardPassword = "000000";
@@ -486,14 +488,10 @@ namespace RaldeVik.Tests
             return card;
         });
 
-        static T Vm<T>(Page page) => AppDriver.OnMain(() => (T)page.BindingContext);
 
-        static void Run(ICommand command, object parameter = null) => AppDriver.OnMain(() => command.Execute(parameter));
 
-        static void Run(Action action) => AppDriver.OnMain(action);
 
         // 20 s: the app's loads block pool threads, which come slowly on a busy machine.
-        static void Until(Func<bool> condition) => Assert.True(HostPlatform.WaitUntil(condition, 20000), "the screen did not get there");
 
         /// <summary>Waits for a dialog holding the text, shown after the last one this test saw.</summary>
         void Saw(string text)
@@ -535,7 +533,7 @@ namespace RaldeVik.Tests
         static AbacusDetailedClassPageViewModel OpenClass(AbacusToClassPageViewModel tab, int classId)
         {
             Until(() => tab.ClassList.Any(k => k.Id == classId));
-            Run(() => tab.Pos = tab.ClassList.FindIndex(k => k.Id == classId));
+            OnMain(() => tab.Pos = tab.ClassList.FindIndex(k => k.Id == classId));
             Run(tab.OpenClassManagerCommand);
             return Details();
         }
@@ -562,7 +560,7 @@ namespace RaldeVik.Tests
         static AbacusAddStudentPageViewModel OpenAddStudent(AbacusDetailedClassPageViewModel details)
         {
             var page = AppDriver.WaitFor<AbacusDetailedClassPage>();
-            Run(() => page.Descendants().OfType<SfListView>().Single().RaiseItemTapped(details.StudentList.Last()));
+            OnMain(() => page.Descendants().OfType<SfListView>().Single().RaiseItemTapped(details.StudentList.Last()));
             return Vm<AbacusAddStudentPageViewModel>(AppDriver.WaitFor<AbacusAddStudentPage>());
         }
 
@@ -577,7 +575,7 @@ namespace RaldeVik.Tests
 
         static void Search(AbacusAddStudentPageViewModel add, string phone)
         {
-            Run(() => add.StudentTelephone = phone);
+            OnMain(() => add.StudentTelephone = phone);
             Run(add.SearchCommand);
         }
 
@@ -600,7 +598,7 @@ namespace RaldeVik.Tests
         });
 
         /// <summary>Taps the view showing the text or the picture.</summary>
-        static void Tap(Page page, string what) => Run(() =>
+        static void Tap(Page page, string what) => OnMain(() =>
         {
             var view = page.Descendants().OfType<View>().First(v => v.IsVisible && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
                 && ((v as Label)?.Text == what || ((v as FFImageLoading.Forms.CachedImage)?.Source as FileImageSource)?.File == what));

@@ -17,6 +17,8 @@ using Xunit;
 
 namespace RaldeVik.Tests
 {
+    using static AppDriver;
+
     // Issue 10: the message list, system notices, the dean's approval of class requests, and students
     // changed by the server. Messages come from the server through the IM stand-in's feed; each test
     // makes the notices, classes and requests it uses.
@@ -103,7 +105,7 @@ namespace RaldeVik.Tests
             ClassRoom k = NewClass("推送" + _state.NewId());
             var tab = SignIn("13800000002");
             Until(() => tab.ClassList != null && tab.ClassList.Any(c => c.Id == k.Id));
-            Run(() => tab.Pos = tab.ClassList.FindIndex(c => c.Id == k.Id));
+            OnMain(() => tab.Pos = tab.ClassList.FindIndex(c => c.Id == k.Id));
             Run(tab.OpenClassManagerCommand);
             var details = Vm<AbacusDetailedClassPageViewModel>(AppDriver.WaitFor<AbacusDetailedClassPage>());
             Until(() => details.StudentList != null && details.ClassInfo?.Id == k.Id);
@@ -123,7 +125,7 @@ namespace RaldeVik.Tests
             foreach (SessionType type in new[] { SessionType.P2P, SessionType.Team, SessionType.SystemNotify, SessionType.RequestAdmin })
             {
                 string session = "t" + _state.NewId();
-                Run(() => observer.OnSession(new MessageListItem { SessionId = session, MessageType = type, AttachData = "", Outline = "本地通知", FromTime = ServerState.Now }));
+                OnMain(() => observer.OnSession(new MessageListItem { SessionId = session, MessageType = type, AttachData = "", Outline = "本地通知", FromTime = ServerState.Now }));
                 Run(list.OpenMessageCommand, session);
                 if (type == SessionType.SystemNotify || type == SessionType.RequestAdmin)
                 {
@@ -203,13 +205,9 @@ namespace RaldeVik.Tests
 
         // ---- helpers ----
 
-        static T Vm<T>(Page page) => AppDriver.OnMain(() => (T)page.BindingContext);
 
-        static void Run(ICommand command, object parameter = null) => AppDriver.OnMain(() => command.Execute(parameter));
 
-        static void Run(Action action) => AppDriver.OnMain(action);
 
-        static void Until(Func<bool> condition) => Assert.True(HostPlatform.WaitUntil(condition), "the app did not get there");
 
         T Locked<T>(Func<T> read)
         {

@@ -20,6 +20,8 @@ using ZXing.Net.Mobile.Forms;
 
 namespace RaldeVik.Tests
 {
+    using static AppDriver;
+
     // Issue 9: the settings popup and the user information popup, each test signed in as a teacher of
     // the team 7 that it makes itself; photos come from a small PNG named by RALDEVIK_PHOTO.
     [Collection(ServerCollection.Name)]
@@ -51,8 +53,8 @@ namespace RaldeVik.Tests
             var settings = OpenSettings(SignIn(NewTeacher()));
             Assert.Equal("v" + new HostNativeFunctions().AppVersionName(), settings.AppVersion);
 
-            Run(() => settings.PushSwitchToggled = false);
-            Run(() => settings.WifiSwitchToggled = false);
+            OnMain(() => settings.PushSwitchToggled = false);
+            OnMain(() => settings.WifiSwitchToggled = false);
             Assert.False(Settings.PushSwitch);
             Assert.False(Im.PushEnabled);
             Assert.True(Settings.WifiSwitch);
@@ -69,8 +71,8 @@ namespace RaldeVik.Tests
             var settings = OpenSettings(SignIn(NewTeacher()));
             Run(settings.HelpCommand);
             string text = "希望增加导出功能" + _state.NewId();
-            Run(() => settings.DescriptionText = text);
-            Run(() => settings.Telephone = "13800000009");
+            OnMain(() => settings.DescriptionText = text);
+            OnMain(() => settings.Telephone = "13800000009");
             HostPlatform.Answers.Enqueue("从相册选择");
             Run(settings.AddImageCommand);
             Until(() => settings.PreviewImgVisible);
@@ -147,12 +149,12 @@ namespace RaldeVik.Tests
             Account me = NewTeacher();
             OpenUserInfo(SignIn(me), out var info);
             Run(info.ChangeNameCommand);
-            Run(() => info.OtherName = "李");
+            OnMain(() => info.OtherName = "李");
             Run(info.ConfirmCommand);
             AppDriver.SawDialog("名字不正确(须由2-15个汉字、字母、数字组成)");
 
             string name = "李校长" + me.Id;
-            Run(() => info.OtherName = name);
+            OnMain(() => info.OtherName = name);
             Run(info.ConfirmCommand);
             Until(() => info.FramePageVisible == FramePageIndex.UserInformation && info.Teacher.Name == name);
             Assert.Equal(name, Locked(() => me.Name));
@@ -175,7 +177,7 @@ namespace RaldeVik.Tests
         {
             Account me = NewTeacher();
             var info = OpenPassword(me);
-            Run(() => { info.OldPassword = "abc123"; info.NewPassword = info.ConfirmNewPassword = "new456"; });
+            OnMain(() => { info.OldPassword = "abc123"; info.NewPassword = info.ConfirmNewPassword = "new456"; });
             Run(info.ChangePasswordCommand);
 
             AppDriver.SawDialog("密码修改成功");
@@ -211,10 +213,10 @@ namespace RaldeVik.Tests
             Run(settings.HelpCommand);
             Run(settings.SendImageCommand);
             AppDriver.SawDialog("提示|反馈意见不能为空");
-            Run(() => settings.DescriptionText = "");
+            OnMain(() => settings.DescriptionText = "");
             Run(settings.SendImageCommand);
             Until(() => HostPlatform.Dialogs.Count(d => d.Contains("反馈意见不能为空")) == 2);
-            Run(() => settings.DescriptionText = new string('长', 301));
+            OnMain(() => settings.DescriptionText = new string('长', 301));
             Run(settings.SendImageCommand);
             AppDriver.SawDialog("反馈意见超出长度，最多300字");
             Assert.Equal(0, Locked(() => _state.Feedbacks.Count(f => ((Dictionary<string, string>)f["data"])["content"].Length > 300)));
@@ -227,7 +229,7 @@ namespace RaldeVik.Tests
             AppDriver.SawDialog("无法从相册选择图片");
 
             string text = _state.NewId() + new string('长', 300);
-            Run(() => settings.DescriptionText = text.Substring(0, 300));
+            OnMain(() => settings.DescriptionText = text.Substring(0, 300));
             Run(settings.SendImageCommand);
             AppDriver.SawDialog("反馈成功");
             var sent = Locked(() => _state.Feedbacks.Last());
@@ -242,7 +244,7 @@ namespace RaldeVik.Tests
             var info = OpenPassword(me);
             void Try(string old, string neu, string confirm, string message)
             {
-                Run(() => { info.OldPassword = old; info.NewPassword = neu; info.ConfirmNewPassword = confirm; });
+                OnMain(() => { info.OldPassword = old; info.NewPassword = neu; info.ConfirmNewPassword = confirm; });
                 Run(info.ChangePasswordCommand);
                 AppDriver.SawDialog(message);
             }
@@ -267,7 +269,7 @@ namespace RaldeVik.Tests
         public void Settings_BothSwitchesSurviveARestart_AndPushIsHandedOnAgain()
         {
             var settings = OpenSettings(SignIn(NewTeacher()));
-            Run(() => { settings.PushSwitchToggled = false; settings.WifiSwitchToggled = false; });
+            OnMain(() => { settings.PushSwitchToggled = false; settings.WifiSwitchToggled = false; });
             Run(settings.ClosedCommand);
             AppDriver.WaitFor<AbacusToClassPage>();
 
@@ -339,12 +341,8 @@ namespace RaldeVik.Tests
 
         static int[] Lit(List<MedalItem> medals) => Enumerable.Range(0, 27).Where(i => medals[i].MedalOpacity == 1).ToArray();
 
-        static T Vm<T>(Page page) => AppDriver.OnMain(() => (T)page.BindingContext);
 
-        static void Run(ICommand command) => AppDriver.OnMain(() => command.Execute(null));
 
-        static void Run(Action action) => AppDriver.OnMain(action);
 
-        static void Until(Func<bool> condition) => Assert.True(HostPlatform.WaitUntil(condition), "the screen did not get there");
     }
 }

@@ -12,6 +12,8 @@ using Xunit;
 
 namespace RaldeVik.Tests
 {
+    using static AppDriver;
+
     // Issue 8: the dean's team and purchase jobs, signed in as the seeded dean (team 7). Each test
     // makes the teachers, classes and students it changes; paid paths go through HostPayment.PayNextOrder().
     [Collection(ServerCollection.Name)]
@@ -51,15 +53,15 @@ namespace RaldeVik.Tests
             var dean = OpenDeanList();
             try
             {
-                Run(() => dean.CoreMethods.PushPageModel<AbacusSetTeacherTeamNamePageViewModel>(dean.SchoolName));
+                OnMain(() => dean.CoreMethods.PushPageModel<AbacusSetTeacherTeamNamePageViewModel>(dean.SchoolName));
                 var name = Vm<AbacusSetTeacherTeamNamePageViewModel>(AppDriver.WaitFor<AbacusSetTeacherTeamNamePage>());
                 Assert.Equal(before, name.SchoolName);
 
-                Run(() => name.SchoolName = "星");
+                OnMain(() => name.SchoolName = "星");
                 Run(name.ConfirmCommand);
                 AppDriver.SawDialog("教务组名不正确");
 
-                Run(() => name.SchoolName = "银河教育" + _state.NewId());
+                OnMain(() => name.SchoolName = "银河教育" + _state.NewId());
                 Run(name.ConfirmCommand);
                 AppDriver.WaitFor<AbacusClassesListPage>();
                 Assert.Equal(name.SchoolName, Locked(() => _state.Teams[7].Name));
@@ -274,7 +276,7 @@ namespace RaldeVik.Tests
             AppDriver.SawDialog("支付未成功(01)");
 
             // The payment app reports the failed order paid after all: the server's verify refuses it.
-            Run(() => pay.OnResult("0", ZhiFuPlatform.WechatPay));
+            OnMain(() => pay.OnResult("0", ZhiFuPlatform.WechatPay));
 
             AppDriver.SawDialog("订单已失效");
             Assert.False(Locked(() => _state.Grants.Any(g => g.UserId == student.Id)));
@@ -286,7 +288,7 @@ namespace RaldeVik.Tests
         {
             var (_, klass) = NewStudentClass(grantVideo: false);
             var batch = OpenBatchSubscribe(klass);
-            Run(() => batch.GoodsList.ForEach(g => g.Selected = false));
+            OnMain(() => batch.GoodsList.ForEach(g => g.Selected = false));
             Run(batch.SubscribeCommand);
             AppDriver.SawDialog("没有选择任何订阅项");
 
@@ -344,13 +346,9 @@ namespace RaldeVik.Tests
             return (student, NewClass(1001, student.Id));
         }
 
-        static T Vm<T>(Page page) => AppDriver.OnMain(() => (T)page.BindingContext);
 
-        static void Run(ICommand command, object parameter = null) => AppDriver.OnMain(() => command.Execute(parameter));
 
-        static void Run(Action action) => AppDriver.OnMain(action);
 
-        static void Until(Func<bool> condition) => Assert.True(HostPlatform.WaitUntil(condition), "the screen did not get there");
 
         static AbacusToClassPageViewModel SignIn()
         {
@@ -390,7 +388,7 @@ namespace RaldeVik.Tests
         {
             Run(dean.AddTeacherCommand);
             var add = Vm<AbacusAddTeacherPageViewModel>(AppDriver.WaitFor<AbacusAddTeacherPage>());
-            Run(() => add.TeacherTelephone = "1380000");
+            OnMain(() => add.TeacherTelephone = "1380000");
             Run(add.SearchCommand);
             AppDriver.SawDialog("请输入正确的手机号！");
             Run(add.ScanCommand);
@@ -406,7 +404,7 @@ namespace RaldeVik.Tests
         static AbacusBatchSubscribePageViewModel OpenBatchSubscribe(string klass)
         {
             var tab = SignIn();
-            Run(() => tab.Pos = tab.ClassList.FindIndex(c => c.ClassName == klass));
+            OnMain(() => tab.Pos = tab.ClassList.FindIndex(c => c.ClassName == klass));
             Run(tab.OpenClassManagerCommand);
             var details = Vm<AbacusDetailedClassPageViewModel>(AppDriver.WaitFor<AbacusDetailedClassPage>());
             Until(() => details.StudentList?.Any(s => !s.IsAdd) == true);
@@ -418,7 +416,7 @@ namespace RaldeVik.Tests
 
         static void Search(AbacusEditTeacherAccountPageViewModel edit, string phone)
         {
-            Run(() => edit.NewAccount = phone);
+            OnMain(() => edit.NewAccount = phone);
             Run(edit.SearchCommand);
         }
     }
