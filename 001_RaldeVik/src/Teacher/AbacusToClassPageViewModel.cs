@@ -176,7 +176,8 @@ namespace RaldeVik.Teacher
         }
         /// <summary>
         /// LoadTeacherInfo and LoadClassList are async void, so this await ends when they reach
-        /// their first await, not when their requests finish.
+        /// their first await, not when their requests finish; the badge is counted by
+        /// LoadTeacherInfo once the role is known.
         /// </summary>
         private async void LoadData()
         {
@@ -186,7 +187,6 @@ namespace RaldeVik.Teacher
                 LoadClassList();
                 HomeworkCourse.LoadCourseList();
             });
-            CalculateTotalMessage();
         }
         /// <summary>
         /// Only deans get a badge. It holds the number of entries returned by man_request with op
@@ -219,6 +219,7 @@ namespace RaldeVik.Teacher
                 // RoleType None.
                 IsDean = reqResult1.Code == RequestResultCode.Success && reqResult1.Data.ToString() == "1";
                 LoginInfo.RoleType = IsDean ? RoleType.Dean : RoleType.None;
+                CalculateTotalMessage();
             }
 
             var reqResult2 = RestService.SendRequest(new Dictionary<string, string> { { "ope", "0" } }, "teacher", "info").Result;
