@@ -253,12 +253,12 @@ namespace StubServer
         }
 
         // common/message {id} → [ServerCommonMessage {id, type, from_user, send_time, content}] (that message, now read by the
-        // caller, or all when id is empty); content is the CommonMessageContentDetails JSON {content_type:1, display_content,
-        // attach_data:URL} when the message has a link.
+        // caller, or all when id is empty; only those for every user or for the caller); content is the
+        // CommonMessageContentDetails JSON {content_type:1, display_content, attach_data:URL} when the message has a link.
         static Reply Message(Call c)
         {
             c.S.Messages.Where(m => m.Id.ToString() == c["id"]).ToList().ForEach(m => c.S.ReadMessages.Add((c.User.Id, m.Id)));
-            var list = c.S.Messages.Where(m => c["id"] == "" || m.Id.ToString() == c["id"]).Select(m => new
+            var list = c.S.Messages.Where(m => (m.ToUserId == 0 || m.ToUserId == c.User.Id) && (c["id"] == "" || m.Id.ToString() == c["id"])).Select(m => new
             {
                 id = m.Id,
                 type = m.Type,
@@ -271,13 +271,14 @@ namespace StubServer
 
         // common/im_sync {remove:<session id>, optional} → {sessions:[MessageListItem {session_id, message_type, attach_data, avatar,
         // from_name, from_time, outline, is_unread}], updates:[class id]}: what the IM service holds for the caller, oldest first (the
-        // notices not removed, "m<id>", type 10001; the pending requests to the caller as dean, "r<id>", type 10002), and the classes
-        // whose students others changed since the last call. Removing "m<id>" drops that notice for the caller.
+        // notices for everyone or for the caller not removed, "m<id>", type 10001; the pending requests to the caller as dean,
+        // "r<id>", type 10002), and the classes whose students others changed since the last call. Removing "m<id>" drops that
+        // notice for the caller.
         static Reply ImSync(Call c)
         {
             var me = c.User.Id;
             c.S.Messages.Where(m => "m" + m.Id == c["remove"]).ToList().ForEach(m => c.S.RemovedMessages.Add((me, m.Id)));
-            var sessions = c.S.Messages.Where(m => !c.S.RemovedMessages.Contains((me, m.Id)))
+            var sessions = c.S.Messages.Where(m => (m.ToUserId == 0 || m.ToUserId == me) && !c.S.RemovedMessages.Contains((me, m.Id)))
                 .Select(m => new { session_id = "m" + m.Id, message_type = 10001, attach_data = m.Id.ToString(), avatar = (string)null, from_name = m.FromUser, from_time = m.SendTime, outline = m.Text, is_unread = !c.S.ReadMessages.Contains((me, m.Id)) })
                 .Concat(c.S.Requests.Where(r => r.DeanId == me && r.Status == 0).Select(r => (r, a: c.S.Accounts[r.RequesterId])).Select(x =>
                     new { session_id = "r" + x.r.Id, message_type = 10002, attach_data = x.r.Id.ToString(), avatar = Head(x.a), from_name = x.a.Name, from_time = x.r.SendTime, outline = x.r.Detail, is_unread = true }))

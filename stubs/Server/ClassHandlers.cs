@@ -170,7 +170,8 @@ namespace StubServer
         }
 
         // class/man_student {uid, ope:"0", cid} → "" after removing the student; {uid, ope:"1", cid} → "0" when added,
-        // "1" when the student holds no activation (card) for the class's course (then nothing is added).
+        // "1" when the student holds no activation (card) for the class's course (then nothing is added). A student sits in at
+        // most one class of a course in a team.
         static Reply ManStudent(Call c)
         {
             var k = Managed(c, c.Int("cid"), false, out var error);
@@ -191,6 +192,11 @@ namespace StubServer
             {
                 return Fail("该学生已在班级中");
             }
+            var other = TeamClassOf(c, k, id);
+            if (other != null)
+            {
+                return Fail($"该学生已在本教务组同课程的班级【{other.Name}】中");
+            }
             if (!c.S.Activations.Contains((id, k.CourseId)))
             {
                 return Ok("1");
@@ -207,7 +213,8 @@ namespace StubServer
         }
 
         // class/man_request {op:"0"[, id]} → [EducationalNews {id, op_code, news_detail, send_time, class_id}] pending for the
-        // signed-in dean; {op:"1", id, flag:"1"|"2"} → "" after carrying out (1) or refusing (2) the request.
+        // signed-in dean; {op:"1", id, flag:"1"|"2"} → "" after carrying out (1) or refusing (2) the request, either way
+        // with a notice of it for the requester.
         static Reply ManRequest(Call c)
         {
             var pending = c.S.Requests.Where(r => r.DeanId == c.User.Id && r.Status == 0 && (c["id"] == "" || r.Id == c.Int("id")));
@@ -227,12 +234,12 @@ namespace StubServer
             request.Status = c["flag"] == "1" ? 1 : 2;
             if (request.Status == 2)
             {
-                return Ok("");
+                return Decided(c, request);
             }
             if (!c.S.Classes.TryGetValue(request.ClassId, out var k))
             {
                 request.Status = 2;
-                return Fail("班级已不存在");
+                return Decided(c, request, "班级已不存在");
             }
             if (request.OpCode == 3)
             {
@@ -244,7 +251,7 @@ namespace StubServer
                 if (to == null || to.TeamId != c.User.TeamId)
                 {
                     request.Status = 2;
-                    return Fail("接收班级的老师已不在本教务组");
+                    return Decided(c, request, "接收班级的老师已不在本教务组");
                 }
                 k.OwnerId = to.Id;
             }
@@ -252,7 +259,21 @@ namespace StubServer
             {
                 k.CourseId = request.NewCourseId;
             }
-            return Ok("");
+            return Decided(c, request);
+        }
+
+        /// <summary>
+        /// Puts the decision on a request (ClassAdminResult) into the requester's feed as a notice from the dean, with the
+        /// reason the server could not carry it out, if any: then answers Ok, or Fail with that reason.
+        /// </summary>
+        static Reply Decided(Call c, ClassRequest request, string error = null)
+        {
+            c.S.Messages.Add(new ServerMessage
+            {
+                Id = c.S.NewId(), Type = 2, ToUserId = request.RequesterId, FromUser = c.User.Name, SendTime = ServerState.Now, Link = "",
+                Text = $"{request.Detail}：{(request.Status == 1 ? "已批准" : "已拒绝")}{(error == null ? "" : "（" + error + "）")}"
+            });
+            return error == null ? Ok("") : Fail(error);
         }
 
         // class/transfer {cid, to:<teacher id>} → ""; files an OPCode 2 request (approval makes `to` the owner).
@@ -307,8 +328,8 @@ namespace StubServer
             return Ok(rows);
         }
 
-        // class/student_transfer {cid:<target class>, sid} → ""; moves the student out of the team class holding them
-        // (one of the same course first) into the target.
+        // class/student_transfer {cid:<target class>, sid} → ""; moves the student out of the team's class of the same course
+        // holding them into the target.
         static Reply StudentTransfer(Call c)
         {
             var target = Managed(c, c.Int("cid"), false, out var error);
@@ -321,10 +342,7 @@ namespace StubServer
             {
                 return Fail("该学生已在目标班级中");
             }
-            var teamId = c.S.Accounts[target.OwnerId].TeamId;
-            var from = c.S.Classes.Values
-                .Where(k => k.Id != target.Id && k.Students.Contains(sid) && (k.OwnerId == target.OwnerId || (teamId != 0 && c.S.Accounts[k.OwnerId].TeamId == teamId)))
-                .OrderBy(k => k.CourseId == target.CourseId ? 0 : 1).FirstOrDefault();
+            var from = TeamClassOf(c, target, sid);
             if (from == null)
             {
                 return Fail("该学生不在本教务组的班级中");
@@ -332,6 +350,16 @@ namespace StubServer
             from.Students.Remove(sid);
             target.Students.Add(sid);
             return StudentsChanged(c, "", from, target);
+        }
+
+        /// <summary>
+        /// The other class of the same course, of the class owner or of the owner's team, that holds the student; null if none.
+        /// </summary>
+        static ClassRoom TeamClassOf(Call c, ClassRoom k, int studentId)
+        {
+            var teamId = c.S.Accounts[k.OwnerId].TeamId;
+            return c.S.Classes.Values.FirstOrDefault(other => other.Id != k.Id && other.CourseId == k.CourseId && other.Students.Contains(studentId)
+                && (other.OwnerId == k.OwnerId || (teamId != 0 && c.S.Accounts[other.OwnerId].TeamId == teamId)));
         }
 
         // class/student_granted_func {cid:<class id>} → [UserFeeBasedFunction {user_id, goods_id, enabled}] of the class's students.

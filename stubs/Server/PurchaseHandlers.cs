@@ -1,7 +1,8 @@
 // Stand-in backend (replacement of the app's PHP backend): the purchase/* calls. Orders are kept
-// in memory; an order counts as paid only when a verify call's receipt names an existing order
-// still in the "created" state. No payment provider is contacted: the order strings handed to
-// the app's payment stand-in are built here from the order.
+// in memory and placed with the payment providers' stand-in (PaymentProvider); an order counts as
+// paid only when a verify call's receipt names an existing order still in the "created" state and
+// that stand-in says it was paid. The order strings handed to the app's payment stand-in are built
+// here from the order.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -132,6 +133,7 @@ namespace StubServer
                 Amount = lines.Sum(l => l.goods.Price * l.members.Count)
             };
             c.S.Orders[order.No] = order;
+            c.S.Payments.Placed(order.No);
             var subject = string.Join(",", lines.Select(l => l.goods.Name).Distinct());
             if (platform == "A")
             {
@@ -151,7 +153,7 @@ namespace StubServer
         }
 
         // purchase/alipay_verify | wxpay_verify {receipt:<order no>} → "" when the receipt names a created order of the caller on
-        // that platform; marks it paid and fulfils it: TEACHER_YEAR extends each member's term (and gives the buyer a seat for a
+        // that platform that the payment provider says was paid ("未支付" otherwise); marks it paid and fulfils it: TEACHER_YEAR extends each member's term (and gives the buyer a seat for a
         // member outside the team, used by teacher/add), function goods add or extend the members' grants.
         static Reply Verify(Call c, string platform)
         {
@@ -162,6 +164,10 @@ namespace StubServer
             if (order.Status != "created")
             {
                 return Fail(order.Status == "paid" ? "订单已支付" : "订单已失效");
+            }
+            if (!c.S.Payments.IsPaid(order.No))
+            {
+                return Fail("未支付");
             }
             order.Status = "paid";
             foreach (var (goods, members) in order.Lines)

@@ -132,6 +132,7 @@ namespace StubServer
         public long SendTime;
         public string Text;
         public string Link;                 // page under the server's domain; "" for plain text
+        public int ToUserId;                // the one user it is for; 0 for every user
     }
 
     public class ServerState
@@ -148,6 +149,8 @@ namespace StubServer
         public readonly List<Goods> Goods = new List<Goods>();
         public readonly List<Grant> Grants = new List<Grant>();
         public readonly Dictionary<string, Order> Orders = new Dictionary<string, Order>();
+        /// <summary>The payment providers' stand-in, asked by the verify calls.</summary>
+        public readonly PaymentProvider Payments = new PaymentProvider();
         /// <summary>Teacher seats paid by a dean for a teacher not yet in the team (teacher/add uses one).</summary>
         public readonly HashSet<(int deanId, int teacherId)> PaidSeats = new HashSet<(int, int)>();
         public readonly List<ClassRequest> Requests = new List<ClassRequest>();

@@ -86,6 +86,9 @@ namespace RaldeVik.Tests
             Assert.Equal("珠心算 启蒙篇 上册", details.ClassInfo.CurrentBook);
             Assert.Equal(new[] { high.Name, low.Name, null }, details.StudentList.Select(s => s.Remark));
             Assert.True(details.CanEdit && details.StudentList.Last().IsAdd);
+            // no head image: the default avatar, for the teacher and the students alike
+            Assert.Equal("default_avatar.png", GlobalData.Current.CurrentHeadImage);
+            Assert.Equal(new[] { "default_avatar.png" }, details.StudentList.Where(s => !s.IsAdd).Select(s => s.HeadImage).Distinct());
 
             var readOnly = OpenReadOnly(k.Id);
             Assert.False(readOnly.CanEdit);
@@ -213,7 +216,7 @@ namespace RaldeVik.Tests
         public void TransferStudent_FromTheDeansReadOnlyView_MovesTheStudentAndReloads()
         {
             Account t = NewTeacher(7), s = NewStudent();
-            ClassRoom from = NewClass(t, 101, s), to = NewClass(t, 101);
+            ClassRoom from = NewClass(t, 101, s), to = NewClass(t, 101), otherCourse = NewClass(t, 201, s);
             var details = OpenReadOnly(from.Id);
             var transfer = Vm<AbacusTransferStudentPageViewModel>(OpenTransferStudent(details, s));
             Run(transfer.ClassSelectedCommand, to.Id);
@@ -222,6 +225,7 @@ namespace RaldeVik.Tests
 
             Until(() => details.StudentList.Count == 0);
             Assert.Equal(new[] { s.Id }, Locked(() => to.Students.ToList()));
+            Assert.Equal(new[] { s.Id }, Locked(() => otherCourse.Students.ToList()));
         }
 
         [Fact]
@@ -380,17 +384,22 @@ namespace RaldeVik.Tests
         [Fact]
         public void AddStudent_Branches_PhoneChecks_CardHolder_CardFields_AndScannedCodes()
         {
-            Account t = NewTeacher(), holder = NewStudent(), bare = NewStudent();
+            Account t = NewTeacher(), holder = NewStudent(), bare = NewStudent(), seated = NewStudent();
             Locked(() => _state.Activations.Add((holder.Id, 101)));
-            ClassRoom k = NewClass(t, 101);
+            ClassRoom k = NewClass(t, 101), seatedIn = NewClass(t, 101, seated);
             Card card = NewCard();
             var add = OpenAddStudent(OpenClass(SignIn(t), k.Id));
             Search(add, "1234");
             Saw("请输入正确的手机号！");
             Search(add, "1360000" + t.Id.ToString("D4"));
             Saw("搜索的学生不存在");
+            // one class of a course in a team
+            Search(add, seated.Phone);
+            Until(() => add.CanSave && add.StudentName == seated.Name);
+            Run(add.SaveButtonClickedCommand);
+            Saw($"该学生已在本教务组同课程的班级【{seatedIn.Name}】中");
             Search(add, holder.Phone);
-            Until(() => add.CanSave);
+            Until(() => add.CanSave && add.StudentName == holder.Name);
             Run(add.SaveButtonClickedCommand);
             Saw("学生添加成功！");
 

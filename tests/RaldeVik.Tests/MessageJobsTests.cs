@@ -97,6 +97,8 @@ namespace RaldeVik.Tests
             var tab = SignIn("13800000002");
             Until(() => tab.ClassList != null);
             Assert.DoesNotContain(AppDriver.OnMain(() => tab.ClassList), c => c.Id == k.Id);
+            // the teacher hears of the decision: an unread notice from the dean
+            Until(() => GlobalData.Current.MessageList.Any(x => x.Outline == $"李老师申请删除班级【{k.Name}】：已批准" && x.IsUnread && x.FromName == "张老师"));
         }
 
         [Fact]
@@ -110,9 +112,16 @@ namespace RaldeVik.Tests
             var details = Vm<AbacusDetailedClassPageViewModel>(AppDriver.WaitFor<AbacusDetailedClassPage>());
             Until(() => details.StudentList != null && details.ClassInfo?.Id == k.Id);
 
-            // The dean, signed in elsewhere, adds 小明 (who holds a card for the course).
-            Assert.Contains("\"0\"", AsDean("class/man_student", ("uid", "1101"), ("ope", "1"), ("cid", k.Id.ToString())));
-            Until(() => details.StudentList.Any(s => s.Remark == "小明"));
+            // The dean, signed in elsewhere, adds a student who holds a card for the course.
+            int student = Locked(() =>
+            {
+                var a = new Account { Id = _state.NewId(), Phone = "13500009999", Name = "小华", Role = 5 };
+                _state.Accounts[a.Id] = a;
+                _state.Activations.Add((a.Id, 101));
+                return a.Id;
+            });
+            Assert.Contains("\"0\"", AsDean("class/man_student", ("uid", student.ToString()), ("ope", "1"), ("cid", k.Id.ToString())));
+            Until(() => details.StudentList.Any(s => s.Remark == "小华"));
         }
 
         // ---- rules and branches ----
@@ -192,6 +201,7 @@ namespace RaldeVik.Tests
             AppDriver.WaitFor<MessageListPage>();
             Assert.Equal(2, Locked(() => delete.Status));
             Assert.True(Locked(() => _state.Classes.ContainsKey(delete.ClassId)));
+            Assert.Single(Locked(() => _state.Messages.Where(m => m.ToUserId == delete.RequesterId && m.Text == delete.Detail + "：已拒绝").ToList()));
             Assert.Null(Session("r" + delete.Id));
 
             Until(() => Find("r" + transfer.Id) != null);

@@ -15,7 +15,8 @@ namespace RaldeVik.Tests
     using static AppDriver;
 
     // Issue 8: the dean's team and purchase jobs, signed in as the seeded dean (team 7). Each test
-    // makes the teachers, classes and students it changes; paid paths go through HostPayment.PayNextOrder().
+    // makes the teachers, classes and students it changes; paid paths go through HostPayment.PayNextOrder()
+    // and the server's payment provider, Payments.PayNextOrder().
     [Collection(ServerCollection.Name)]
     public class TeamPurchaseJobsTests
     {
@@ -85,6 +86,7 @@ namespace RaldeVik.Tests
             var pay = Vm<AbacusZFPageViewModel>(AppDriver.WaitFor<AbacusZFPage>());
             Assert.Equal("添加教师", pay.ClassName);
             HostPayment.PayNextOrder();
+            _state.Payments.PayNextOrder();
             Run(pay.PurchaseCommand);
 
             AppDriver.SawDialog("支付成功");
@@ -151,6 +153,7 @@ namespace RaldeVik.Tests
             Assert.Equal("账号延期", pay.ClassName);
             Run(pay.ZhifuTypeCommand, "2");
             HostPayment.PayNextOrder();
+            _state.Payments.PayNextOrder();
             Run(pay.PurchaseCommand);
 
             // The member's term still runs, so the server asks first; "订阅" orders with force.
@@ -175,6 +178,7 @@ namespace RaldeVik.Tests
             Assert.Equal(klass, pay.ClassName);
             Assert.Equal(new[] { "PRACTICE_101" }, pay.SubContentList.Select(i => i.Code));
             HostPayment.PayNextOrder();
+            _state.Payments.PayNextOrder();
             Run(pay.PurchaseCommand);
 
             AppDriver.SawDialog("支付成功");
@@ -272,6 +276,12 @@ namespace RaldeVik.Tests
             Run(batch.SubscribeCommand);
             var pay = Vm<AbacusZFPageViewModel>(AppDriver.WaitFor<AbacusZFPage>());
             Run(pay.ZhifuTypeCommand, "2");
+            // The payment app says paid, the provider that the server asks does not.
+            HostPayment.PayNextOrder();
+            Run(pay.PurchaseCommand);
+            AppDriver.SawDialog("未支付");
+            Assert.False(Locked(() => _state.Grants.Any(g => g.UserId == student.Id)));
+
             Run(pay.PurchaseCommand);
             AppDriver.SawDialog("支付未成功(01)");
 

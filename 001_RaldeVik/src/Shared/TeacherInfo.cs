@@ -29,8 +29,11 @@ namespace RaldeVik.Shared
             set => Set(ref _username, value, nameof(Username));
         }
 
-        private string _headImage;
-        [JsonProperty("head_url")]
+        private string _headImage = "default_avatar.png";
+        /// <summary>
+        /// A null head_url in the JSON is ignored, so the default avatar stays.
+        /// </summary>
+        [JsonProperty(PropertyName = "head_url", NullValueHandling = NullValueHandling.Ignore)]
         public string HeadImage
         {
             get => _headImage;

@@ -16,8 +16,11 @@ namespace RaldeVik.Shared.Model
         /// </summary>
         public string Remark { get; set; }
 
-        [JsonProperty("head_url")]
-        public string HeadImage { get; set; }
+        /// <summary>
+        /// A null head_url in the JSON is ignored, so the default avatar stays.
+        /// </summary>
+        [JsonProperty(PropertyName = "head_url", NullValueHandling = NullValueHandling.Ignore)]
+        public string HeadImage { get; set; } = "default_avatar.png";
 
         public int Points { get; set; }
 
