@@ -28,7 +28,7 @@ namespace RaldeVik.Shared.Droid.Renderers
         /// Every element change clears the WebView cookie store and copies in the app's cookies for
         /// the server domain, so pages load with the same login session as the REST calls.
         /// </summary>
-        protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
         {
             base.OnElementChanged(e);
             if (e.OldElement != null)
