@@ -14,9 +14,5 @@ namespace FreshMvvm
         Task PushPage(Page page, FreshBasePageModel model, bool modal = false, bool animate = true);
 
         Task PopPage(bool modal = false, bool animate = true);
-
-        Task PopToRoot(bool animate = true);
-
-        void NotifyChildrenPageWasPopped();
     }
 }

@@ -1,5 +1,6 @@
-// Replaces Xam.Plugin.Connectivity's CrossConnectivity with a device stand-in that is always
-// connected: the app's server is reached over whatever network this machine has, loopback included.
+// Replaces Xam.Plugin.Connectivity's CrossConnectivity with a device stand-in that answers this
+// machine's network state: connected while a network interface other than loopback is up.
+using System.Net.NetworkInformation;
 using Plugin.Connectivity.Abstractions;
 
 namespace Plugin.Connectivity.Abstractions
@@ -14,11 +15,11 @@ namespace Plugin.Connectivity
 {
     public static class CrossConnectivity
     {
-        public static IConnectivity Current { get; } = new AlwaysConnected();
+        public static IConnectivity Current { get; } = new MachineConnectivity();
 
-        private sealed class AlwaysConnected : IConnectivity
+        private sealed class MachineConnectivity : IConnectivity
         {
-            public bool IsConnected => true;
+            public bool IsConnected => NetworkInterface.GetIsNetworkAvailable();
         }
     }
 }

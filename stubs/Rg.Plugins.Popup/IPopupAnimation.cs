@@ -1,14 +1,8 @@
-// Replaces Rg.Plugins.Popup's IPopupAnimation: what a popup plays when pushed and popped.
-using System.Threading.Tasks;
-using Rg.Plugins.Popup.Pages;
-using Xamarin.Forms;
-
+// Replaces Rg.Plugins.Popup's IPopupAnimation, only so that the namespace Rg.Plugins.Popup.Interfaces,
+// which an app file names in a using line, exists; the app plays no popup animation.
 namespace Rg.Plugins.Popup.Interfaces.Animations
 {
     public interface IPopupAnimation
     {
-        Task Appearing(View content, PopupPage page);
-
-        Task Disappearing(View content, PopupPage page);
     }
 }

@@ -1,21 +1,8 @@
-// Replaces Rg.Plugins.Popup's NavigationExtension: popup push and pop from any page's Navigation.
-using System.Threading.Tasks;
-using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Services;
-using Xamarin.Forms;
-
+// Replaces Rg.Plugins.Popup's NavigationExtension, only so that its namespace, which the app's files
+// name in using lines, exists; the app pushes popups through its core methods.
 namespace Rg.Plugins.Popup.Extensions
 {
     public static class NavigationExtension
     {
-        public static Task PushPopupAsync(this INavigation navigation, PopupPage page, bool animate = true)
-        {
-            return PopupNavigation.Instance.PushAsync(page, animate);
-        }
-
-        public static Task PopPopupAsync(this INavigation navigation, bool animate = true)
-        {
-            return PopupNavigation.Instance.PopAsync(animate);
-        }
     }
 }

@@ -49,10 +49,6 @@ namespace Rg.Plugins.Popup.Services
                 await platform.AddAsync(page);
             }
             page.SendAppearing();
-            if (animate && page.Animation != null)
-            {
-                await page.Animation.Appearing(page.Content, page);
-            }
         }
 
         public Task PopAsync(bool animate = true)
@@ -81,10 +77,6 @@ namespace Rg.Plugins.Popup.Services
                 {
                     throw new InvalidOperationException("The popup is not on the popup stack");
                 }
-            }
-            if (animate && page.Animation != null)
-            {
-                await page.Animation.Disappearing(page.Content, page);
             }
             page.SendDisappearing();
             var platform = DependencyService.Get<IPopupPlatform>();

@@ -1,8 +1,5 @@
 // Replaces Rg.Plugins.Popup's PopupPage: a ContentPage shown over the current page on the popup
 // stack (Services.PopupNavigation), outside the navigation and modal stacks.
-using System;
-using Rg.Plugins.Popup.Interfaces.Animations;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Pages
@@ -18,8 +15,6 @@ namespace Rg.Plugins.Popup.Pages
             // The dimmed overlay behind the popup's content.
             BackgroundColor = Color.FromHex("#80000000");
         }
-
-        public event EventHandler BackgroundClicked;
 
         /// <summary>
         /// A tap on the dimmed background closes the popup unless this is false.
@@ -37,23 +32,6 @@ namespace Rg.Plugins.Popup.Pages
         {
             get => (bool)GetValue(HasKeyboardOffsetProperty);
             set => SetValue(HasKeyboardOffsetProperty, value);
-        }
-
-        /// <summary>
-        /// Played on push and pop when they animate; none by default.
-        /// </summary>
-        public IPopupAnimation Animation { get; set; }
-
-        /// <summary>
-        /// What the platform calls on a tap outside the content.
-        /// </summary>
-        public void SendBackgroundClick()
-        {
-            BackgroundClicked?.Invoke(this, EventArgs.Empty);
-            if (CloseWhenBackgroundIsClicked)
-            {
-                PopupNavigation.Instance.RemovePageAsync(this);
-            }
         }
 
         /// <summary>

@@ -26,7 +26,6 @@ namespace StubServer
         static void MapCommon()
         {
             Map("common/course_list", false, CourseList);
-            Map("common/pick_one", true, c => Ok(""));
             Map("common/achieve", true, Achieve);
             Map("common/modify_password", true, ModifyPassword);
             Map("common/logout", false, Logout);
@@ -51,7 +50,7 @@ namespace StubServer
         // account/login {account, password, role} → LoginInfo {id, account, name, actived, head_url}; new PHPSESSID session.
         static Reply Login(Call c)
         {
-            var a = c.S.ByPhone(c["account"], 4);
+            var a = c.State.ByPhone(c["account"], 4);
             if (a == null || a.Password != c["password"])
             {
                 return Fail("账号或密码错误");
@@ -63,7 +62,7 @@ namespace StubServer
         // account/get_head {account, role} → Base64(UTF8(head_url)), "" when the account or its head is unknown.
         static Reply GetHead(Call c)
         {
-            var a = c.S.ByPhone(c["account"], 4);
+            var a = c.State.ByPhone(c["account"], 4);
             return Ok(string.IsNullOrEmpty(a?.HeadUrl) ? "" : Base64(a.HeadUrl));
         }
 
@@ -74,7 +73,7 @@ namespace StubServer
             {
                 return BadParam("请输入正确的手机号");
             }
-            return c.S.ByPhone(c["account"], 4) != null ? Fail("该手机号已注册") : Ok("");
+            return c.State.ByPhone(c["account"], 4) != null ? Fail("该手机号已注册") : Ok("");
         }
 
         // account/send_msg {account, role} → ""; a random 6-digit code kept in State.SmsCodes and printed.
@@ -86,7 +85,7 @@ namespace StubServer
                 return BadParam("请输入正确的手机号");
             }
             var code = Random.Shared.Next(0, 1000000).ToString("D6");
-            c.S.SmsCodes[phone] = code;
+            c.State.SmsCodes[phone] = code;
             Console.WriteLine($"短信验证码 {phone}: {code}");
             return Ok("");
         }
@@ -95,11 +94,11 @@ namespace StubServer
         static Reply CheckMsg(Call c)
         {
             var phone = c["account"];
-            if (!c.S.SmsCodes.TryGetValue(phone, out var code) || code != c["code"])
+            if (!c.State.SmsCodes.TryGetValue(phone, out var code) || code != c["code"])
             {
                 return Fail("验证码错误");
             }
-            c.S.SmsCodes.Remove(phone);
+            c.State.SmsCodes.Remove(phone);
             c.Session.VerifiedPhone = phone;
             return Ok("");
         }
@@ -112,7 +111,7 @@ namespace StubServer
             {
                 return Fail("手机号未验证，请先获取验证码");
             }
-            if (c.S.ByPhone(phone, 4) != null)
+            if (c.State.ByPhone(phone, 4) != null)
             {
                 return Fail("该手机号已注册");
             }
@@ -124,8 +123,8 @@ namespace StubServer
             {
                 return BadParam("密码格式错误（6-20位字母数字组合）");
             }
-            var a = new Account { Id = c.S.NewId(), Phone = phone, Password = c["password"], Name = c["name"] };
-            c.S.Accounts[a.Id] = a;
+            var a = new Account { Id = c.State.NewId(), Phone = phone, Password = c["password"], Name = c["name"] };
+            c.State.Accounts[a.Id] = a;
             c.Session.VerifiedPhone = null;
             return Ok("");
         }
@@ -138,7 +137,7 @@ namespace StubServer
             {
                 return Fail("手机号未验证，请先获取验证码");
             }
-            var a = c.S.ByPhone(phone, 4);
+            var a = c.State.ByPhone(phone, 4);
             if (a == null)
             {
                 return Fail("该账号不存在");
@@ -155,7 +154,7 @@ namespace StubServer
         // account/exception {data, platform, type, user_id, device_*, version_*} → ""; kept in State.CrashReports.
         static Reply CrashReport(Call c)
         {
-            c.S.CrashReports.Add(new[] { "data", "platform", "type", "user_id", "device_base", "device_id", "device_brand",
+            c.State.CrashReports.Add(new[] { "data", "platform", "type", "user_id", "device_base", "device_id", "device_brand",
                 "device_model", "device_cpu", "device_display", "version_code", "version_name" }.ToDictionary(k => k, k => c[k]));
             return Ok("");
         }
@@ -163,7 +162,7 @@ namespace StubServer
         // common/course_list (no session) → [{id, parent_id, name, level, course_type}]: level 1 series, 2 book type, 3 course.
         static Reply CourseList(Call c)
         {
-            return Ok(c.S.Courses.Select(k => new { id = k.Id, parent_id = k.ParentId, name = k.Name, level = k.Level, course_type = k.CourseType }));
+            return Ok(c.State.Courses.Select(k => new { id = k.Id, parent_id = k.ParentId, name = k.Name, level = k.Level, course_type = k.CourseType }));
         }
 
         // common/achieve → [{medal_id, medal_level}] of the signed-in user.
@@ -217,8 +216,8 @@ namespace StubServer
             using (var ms = new MemoryStream())
             {
                 file.CopyTo(ms);
-                var name = c.S.NewId() + Path.GetExtension(file.FileName).ToLowerInvariant();
-                c.S.Uploads[name] = ms.ToArray();
+                var name = c.State.NewId() + Path.GetExtension(file.FileName).ToLowerInvariant();
+                c.State.Uploads[name] = ms.ToArray();
                 return Ok(c.BaseUrl + "upload/" + name);
             }
         }
@@ -248,7 +247,7 @@ namespace StubServer
                     files[f.Name + ":" + f.FileName] = ms.ToArray();
                 }
             }
-            c.S.Feedbacks.Add(new Dictionary<string, object> { ["user_id"] = c.User.Id, ["data"] = data, ["files"] = files });
+            c.State.Feedbacks.Add(new Dictionary<string, object> { ["user_id"] = c.User.Id, ["data"] = data, ["files"] = files });
             return Ok("");
         }
 
@@ -257,8 +256,8 @@ namespace StubServer
         // CommonMessageContentDetails JSON {content_type:1, display_content, attach_data:URL} when the message has a link.
         static Reply Message(Call c)
         {
-            c.S.Messages.Where(m => m.Id.ToString() == c["id"]).ToList().ForEach(m => c.S.ReadMessages.Add((c.User.Id, m.Id)));
-            var list = c.S.Messages.Where(m => (m.ToUserId == 0 || m.ToUserId == c.User.Id) && (c["id"] == "" || m.Id.ToString() == c["id"])).Select(m => new
+            c.State.Messages.Where(m => m.Id.ToString() == c["id"]).ToList().ForEach(m => c.State.ReadMessages.Add((c.User.Id, m.Id)));
+            var list = c.State.Messages.Where(m => (m.ToUserId == 0 || m.ToUserId == c.User.Id) && (c["id"] == "" || m.Id.ToString() == c["id"])).Select(m => new
             {
                 id = m.Id,
                 type = m.Type,
@@ -277,14 +276,14 @@ namespace StubServer
         static Reply ImSync(Call c)
         {
             var me = c.User.Id;
-            c.S.Messages.Where(m => "m" + m.Id == c["remove"]).ToList().ForEach(m => c.S.RemovedMessages.Add((me, m.Id)));
-            var sessions = c.S.Messages.Where(m => (m.ToUserId == 0 || m.ToUserId == me) && !c.S.RemovedMessages.Contains((me, m.Id)))
-                .Select(m => new { session_id = "m" + m.Id, message_type = 10001, attach_data = m.Id.ToString(), avatar = (string)null, from_name = m.FromUser, from_time = m.SendTime, outline = m.Text, is_unread = !c.S.ReadMessages.Contains((me, m.Id)) })
-                .Concat(c.S.Requests.Where(r => r.DeanId == me && r.Status == 0).Select(r => (r, a: c.S.Accounts[r.RequesterId])).Select(x =>
+            c.State.Messages.Where(m => "m" + m.Id == c["remove"]).ToList().ForEach(m => c.State.RemovedMessages.Add((me, m.Id)));
+            var sessions = c.State.Messages.Where(m => (m.ToUserId == 0 || m.ToUserId == me) && !c.State.RemovedMessages.Contains((me, m.Id)))
+                .Select(m => new { session_id = "m" + m.Id, message_type = 10001, attach_data = m.Id.ToString(), avatar = (string)null, from_name = m.FromUser, from_time = m.SendTime, outline = m.Text, is_unread = !c.State.ReadMessages.Contains((me, m.Id)) })
+                .Concat(c.State.Requests.Where(r => r.DeanId == me && r.Status == 0).Select(r => (r, a: c.State.Accounts[r.RequesterId])).Select(x =>
                     new { session_id = "r" + x.r.Id, message_type = 10002, attach_data = x.r.Id.ToString(), avatar = Head(x.a), from_name = x.a.Name, from_time = x.r.SendTime, outline = x.r.Detail, is_unread = true }))
                 .OrderBy(x => x.from_time).ToList();
-            var updates = c.S.StudentUpdates.Where(u => u.userId == me).Select(u => u.classId).Distinct().ToList();
-            c.S.StudentUpdates.RemoveAll(u => u.userId == me);
+            var updates = c.State.StudentUpdates.Where(u => u.userId == me).Select(u => u.classId).Distinct().ToList();
+            c.State.StudentUpdates.RemoveAll(u => u.userId == me);
             return Ok(new { sessions, updates });
         }
     }

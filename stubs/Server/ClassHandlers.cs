@@ -27,10 +27,10 @@ namespace StubServer
         {
             id = k.Id,
             class_name = k.Name,
-            school_name = c.S.TeamOf(c.S.Accounts[k.OwnerId])?.Name ?? string.Empty,
+            school_name = c.State.TeamOf(c.State.Accounts[k.OwnerId])?.Name ?? string.Empty,
             course_id = k.CourseId,
-            course_type = c.S.Course(k.CourseId)?.CourseType ?? 0,
-            current_book = c.S.CourseName(k.CourseId)
+            course_type = c.State.Course(k.CourseId)?.CourseType ?? 0,
+            current_book = c.State.CourseName(k.CourseId)
         };
 
         /// <summary>
@@ -40,13 +40,13 @@ namespace StubServer
         static ClassRoom Managed(Call c, int id, bool ownerOnly, out string error)
         {
             error = null;
-            if (!c.S.Classes.TryGetValue(id, out var k))
+            if (!c.State.Classes.TryGetValue(id, out var k))
             {
                 error = "班级不存在";
                 return null;
             }
-            var owner = c.S.Accounts[k.OwnerId];
-            if (k.OwnerId == c.User.Id || (!ownerOnly && owner.TeamId != 0 && c.S.TeamOf(owner).DeanId == c.User.Id))
+            var owner = c.State.Accounts[k.OwnerId];
+            if (k.OwnerId == c.User.Id || (!ownerOnly && owner.TeamId != 0 && c.State.TeamOf(owner).DeanId == c.User.Id))
             {
                 return k;
             }
@@ -54,7 +54,7 @@ namespace StubServer
             return null;
         }
 
-        static Course Leaf(Call c, int id) => c.S.Course(id) is Course k && k.Level == 3 ? k : null;
+        static Course Leaf(Call c, int id) => c.State.Course(id) is Course k && k.Level == 3 ? k : null;
 
         // class/edit {ope:"0", name, cid:<leaf course id>} → the new class id (int); {ope:"1", name, id:<class id>} → "" after renaming.
         static Reply EditClass(Call c)
@@ -81,8 +81,8 @@ namespace StubServer
             {
                 return BadParam("请选择正确的课程");
             }
-            var created = new ClassRoom { Id = c.S.NewId(), Name = c["name"], OwnerId = c.User.Id, CourseId = c.Int("cid") };
-            c.S.Classes[created.Id] = created;
+            var created = new ClassRoom { Id = c.State.NewId(), Name = c["name"], OwnerId = c.User.Id, CourseId = c.Int("cid") };
+            c.State.Classes[created.Id] = created;
             return Ok(created.Id);
         }
 
@@ -97,7 +97,7 @@ namespace StubServer
             }
             if (c["op"] == "2")
             {
-                return Ok(k.Students.Select(id => c.S.Accounts[id]).Select(s => new { id = s.Id.ToString(), username = s.Phone, remark = s.Name, head_url = Head(s), points = s.Points }));
+                return Ok(k.Students.Select(id => c.State.Accounts[id]).Select(s => new { id = s.Id.ToString(), username = s.Phone, remark = s.Name, head_url = Head(s), points = s.Points }));
             }
             return Ok(ClassJson(c, k));
         }
@@ -106,23 +106,23 @@ namespace StubServer
         static ClassRequest NewRequest(Call c, ClassRoom k, int opCode, string detail, out string error)
         {
             error = null;
-            var team = c.S.TeamOf(c.S.Accounts[k.OwnerId]);
+            var team = c.State.TeamOf(c.State.Accounts[k.OwnerId]);
             if (team == null)
             {
                 error = "未加入教务组，无法提交申请";
                 return null;
             }
-            if (c.S.Requests.Any(r => r.ClassId == k.Id && r.Status == 0))
+            if (c.State.Requests.Any(r => r.ClassId == k.Id && r.Status == 0))
             {
                 error = "该班级已有待处理的申请";
                 return null;
             }
             var request = new ClassRequest
             {
-                Id = c.S.NewId(), OpCode = opCode, ClassId = k.Id, RequesterId = c.User.Id, DeanId = team.DeanId,
+                Id = c.State.NewId(), OpCode = opCode, ClassId = k.Id, RequesterId = c.User.Id, DeanId = team.DeanId,
                 Detail = $"{c.User.Name}申请{detail}", SendTime = ServerState.Now
             };
-            c.S.Requests.Add(request);
+            c.State.Requests.Add(request);
             return request;
         }
 
@@ -154,13 +154,13 @@ namespace StubServer
             {
                 return BadParam("新课程与当前课程相同");
             }
-            var team = c.S.TeamOf(c.S.Accounts[k.OwnerId]);
+            var team = c.State.TeamOf(c.State.Accounts[k.OwnerId]);
             if (team == null || team.DeanId == c.User.Id)
             {
                 k.CourseId = course.Id;
                 return Ok(k.Id);
             }
-            var request = NewRequest(c, k, 1, $"将班级【{k.Name}】的课程变更为【{c.S.CourseName(course.Id)}】", out error);
+            var request = NewRequest(c, k, 1, $"将班级【{k.Name}】的课程变更为【{c.State.CourseName(course.Id)}】", out error);
             if (request == null)
             {
                 return Fail(error);
@@ -184,7 +184,7 @@ namespace StubServer
             {
                 return k.Students.Remove(id) ? StudentsChanged(c, "", k) : Fail("该学生不在班级中");
             }
-            if (!c.S.Accounts.TryGetValue(id, out var s) || s.Role != 5)
+            if (!c.State.Accounts.TryGetValue(id, out var s) || s.Role != 5)
             {
                 return Fail("学生不存在");
             }
@@ -197,7 +197,7 @@ namespace StubServer
             {
                 return Fail($"该学生已在本教务组同课程的班级【{other.Name}】中");
             }
-            if (!c.S.Activations.Contains((id, k.CourseId)))
+            if (!c.State.Activations.Contains((id, k.CourseId)))
             {
                 return Ok("1");
             }
@@ -208,7 +208,7 @@ namespace StubServer
         /// <summary>Ok(data), after queuing ClassStudentUpdate for the owners of the classes, when someone else changed them.</summary>
         static Reply StudentsChanged(Call c, string data, params ClassRoom[] classes)
         {
-            c.S.StudentUpdates.AddRange(classes.Where(k => k.OwnerId != c.User.Id).Select(k => (k.OwnerId, k.Id)));
+            c.State.StudentUpdates.AddRange(classes.Where(k => k.OwnerId != c.User.Id).Select(k => (k.OwnerId, k.Id)));
             return Ok(data);
         }
 
@@ -217,7 +217,7 @@ namespace StubServer
         // with a notice of it for the requester.
         static Reply ManRequest(Call c)
         {
-            var pending = c.S.Requests.Where(r => r.DeanId == c.User.Id && r.Status == 0 && (c["id"] == "" || r.Id == c.Int("id")));
+            var pending = c.State.Requests.Where(r => r.DeanId == c.User.Id && r.Status == 0 && (c["id"] == "" || r.Id == c.Int("id")));
             if (c["op"] != "1")
             {
                 return Ok(pending.Select(r => new { id = r.Id, op_code = r.OpCode, news_detail = r.Detail, send_time = r.SendTime, class_id = r.ClassId }).ToList());
@@ -236,18 +236,18 @@ namespace StubServer
             {
                 return Decided(c, request);
             }
-            if (!c.S.Classes.TryGetValue(request.ClassId, out var k))
+            if (!c.State.Classes.TryGetValue(request.ClassId, out var k))
             {
                 request.Status = 2;
                 return Decided(c, request, "班级已不存在");
             }
             if (request.OpCode == 3)
             {
-                c.S.Classes.Remove(k.Id);
+                c.State.Classes.Remove(k.Id);
             }
             else if (request.OpCode == 2)
             {
-                var to = c.S.Teacher(request.ToTeacherId);
+                var to = c.State.Teacher(request.ToTeacherId);
                 if (to == null || to.TeamId != c.User.TeamId)
                 {
                     request.Status = 2;
@@ -268,9 +268,9 @@ namespace StubServer
         /// </summary>
         static Reply Decided(Call c, ClassRequest request, string error = null)
         {
-            c.S.Messages.Add(new ServerMessage
+            c.State.Messages.Add(new ServerMessage
             {
-                Id = c.S.NewId(), Type = 2, ToUserId = request.RequesterId, FromUser = c.User.Name, SendTime = ServerState.Now, Link = "",
+                Id = c.State.NewId(), Type = 2, ToUserId = request.RequesterId, FromUser = c.User.Name, SendTime = ServerState.Now, Link = "",
                 Text = $"{request.Detail}：{(request.Status == 1 ? "已批准" : "已拒绝")}{(error == null ? "" : "（" + error + "）")}"
             });
             return error == null ? Ok("") : Fail(error);
@@ -284,7 +284,7 @@ namespace StubServer
             {
                 return Fail(error);
             }
-            var to = c.S.Teacher(c.Int("to"));
+            var to = c.State.Teacher(c.Int("to"));
             if (to == null || to.Id == c.User.Id || to.TeamId == 0 || to.TeamId != c.User.TeamId)
             {
                 return Fail("请选择本教务组的其他老师");
@@ -303,17 +303,17 @@ namespace StubServer
         // with null id/class_name/points/course_id.
         static Reply DeanClassList(Call c)
         {
-            c.S.Classes.TryGetValue(c.Int("cid"), out var current);
+            c.State.Classes.TryGetValue(c.Int("cid"), out var current);
             var rows = new List<object>();
             foreach (var t in TeamMembers(c))
             {
-                var classes = c.S.Classes.Values.Where(k => k.OwnerId == t.Id && (current == null || k.CourseId == current.CourseId)).OrderBy(k => k.Id).ToList();
+                var classes = c.State.Classes.Values.Where(k => k.OwnerId == t.Id && (current == null || k.CourseId == current.CourseId)).OrderBy(k => k.Id).ToList();
                 foreach (var k in classes)
                 {
                     rows.Add(new
                     {
                         id = (int?)k.Id, teacher_id = t.Id.ToString(), username = t.Phone, name = t.Name, head_url = Head(t),
-                        points = (int?)k.Students.Sum(s => c.S.Accounts[s].Points), class_name = k.Name, course_id = k.CourseId.ToString()
+                        points = (int?)k.Students.Sum(s => c.State.Accounts[s].Points), class_name = k.Name, course_id = k.CourseId.ToString()
                     });
                 }
                 if (classes.Count == 0)
@@ -357,9 +357,9 @@ namespace StubServer
         /// </summary>
         static ClassRoom TeamClassOf(Call c, ClassRoom k, int studentId)
         {
-            var teamId = c.S.Accounts[k.OwnerId].TeamId;
-            return c.S.Classes.Values.FirstOrDefault(other => other.Id != k.Id && other.CourseId == k.CourseId && other.Students.Contains(studentId)
-                && (other.OwnerId == k.OwnerId || (teamId != 0 && c.S.Accounts[other.OwnerId].TeamId == teamId)));
+            var teamId = c.State.Accounts[k.OwnerId].TeamId;
+            return c.State.Classes.Values.FirstOrDefault(other => other.Id != k.Id && other.CourseId == k.CourseId && other.Students.Contains(studentId)
+                && (other.OwnerId == k.OwnerId || (teamId != 0 && c.State.Accounts[other.OwnerId].TeamId == teamId)));
         }
 
         // class/student_granted_func {cid:<class id>} → [UserFeeBasedFunction {user_id, goods_id, enabled}] of the class's students.
@@ -370,7 +370,7 @@ namespace StubServer
             {
                 return Fail(error);
             }
-            return Ok(c.S.Grants.Where(g => k.Students.Contains(g.UserId))
+            return Ok(c.State.Grants.Where(g => k.Students.Contains(g.UserId))
                 .Select(g => new { user_id = g.UserId.ToString(), goods_id = g.GoodsId, enabled = g.Expires >= DateTime.Today }).ToList());
         }
 
@@ -380,7 +380,7 @@ namespace StubServer
         /// </summary>
         static object UnitJson(Call c, ClassRoom k)
         {
-            var figures = k.Students.Select(id => (s: c.S.Accounts[id], f: c.S.Figures.TryGetValue((id, k.CourseId, k.Unit), out var f) ? f : new UnitFigures())).ToList();
+            var figures = k.Students.Select(id => (s: c.State.Accounts[id], f: c.State.Figures.TryGetValue((id, k.CourseId, k.Unit), out var f) ? f : new UnitFigures())).ToList();
             var key = new Func<UnitFigures, (int, int, int)>(f => (f.APlus, f.A, f.Practice));
             return new
             {
@@ -422,7 +422,7 @@ namespace StubServer
         // student/search {account} → {id, name, username, head_url, unionid} of the student with that phone; null when none.
         static Reply SearchStudent(Call c)
         {
-            var s = c.S.ByPhone(c["account"], 5);
+            var s = c.State.ByPhone(c["account"], 5);
             return s == null ? new Reply(0, null) : Ok(new { id = s.Id.ToString(), name = s.Name, username = s.Phone, head_url = Head(s), unionid = string.Empty });
         }
 
@@ -430,13 +430,13 @@ namespace StubServer
         // grants the student an activation for its course (class/man_student ope 1 then answers "0").
         static Reply Recharge(Call c)
         {
-            if (!c.S.Accounts.TryGetValue(c.Int("sid"), out var s) || s.Role != 5)
+            if (!c.State.Accounts.TryGetValue(c.Int("sid"), out var s) || s.Role != 5)
             {
                 return Fail("学生不存在");
             }
             var card = c["code"] != ""
-                ? c.S.Cards.FirstOrDefault(k => k.Code == c["code"])
-                : c.S.Cards.FirstOrDefault(k => k.No == c["cid"] && k.Password == c["cpw"]);
+                ? c.State.Cards.FirstOrDefault(k => k.Code == c["code"])
+                : c.State.Cards.FirstOrDefault(k => k.No == c["cid"] && k.Password == c["cpw"]);
             if (card == null)
             {
                 return Fail(c["code"] != "" ? "无效的充值卡" : "卡号或卡密错误");
@@ -450,7 +450,7 @@ namespace StubServer
                 return Fail("该卡不适用于本班课程");
             }
             card.UsedBy = s.Id;
-            c.S.Activations.Add((s.Id, card.CourseId));
+            c.State.Activations.Add((s.Id, card.CourseId));
             return Ok("");
         }
     }

@@ -26,7 +26,7 @@ namespace StubServer
         // analysis:[{type:CodeContentType (2 picture, 1 video), url}]}.
         static Reply CodeInfo(Call c)
         {
-            if (!c.S.Codes.TryGetValue(c["code"], out var k))
+            if (!c.State.Codes.TryGetValue(c["code"], out var k))
             {
                 return Fail("无法识别该二维码");
             }
@@ -60,7 +60,7 @@ namespace StubServer
         // already confirmed, or of another operation, fails.
         static Reply CodeProcess(Call c)
         {
-            if (!c.S.Codes.TryGetValue(c["code"], out var k))
+            if (!c.State.Codes.TryGetValue(c["code"], out var k))
             {
                 return Fail("无法识别该二维码");
             }

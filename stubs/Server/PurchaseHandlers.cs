@@ -11,11 +11,9 @@ namespace StubServer
 {
     public static partial class Handlers
     {
-        const string AccountGoodsCode = "TEACHER_YEAR";
-
         static void MapPurchase()
         {
-            Map("purchase/account_goods", true, c => Ok(AccountGoodsCode));
+            Map("purchase/account_goods", true, c => Ok(c.State.Goods.First(g => g.CourseId == 0).Code));
             Map("purchase/goods_list", true, GoodsList);
             Map("purchase/calc_price", true, CalcPrice);
             Map("purchase/alipay_batch_order", true, c => BatchOrder(c, "A"));
@@ -43,13 +41,13 @@ namespace StubServer
                         var codes = perMember ? item.GetProperty(listKey).EnumerateArray().Select(e => e.GetString()).ToArray() : new[] { item.GetProperty(idKey).GetString() };
                         foreach (var code in codes)
                         {
-                            var goods = c.S.Goods.FirstOrDefault(g => g.Code == code);
+                            var goods = c.State.Goods.FirstOrDefault(g => g.Code == code);
                             if (goods == null)
                             {
                                 error = "商品不存在：" + code;
                                 return null;
                             }
-                            var members = ids.Select(i => int.TryParse(i, out var n) && c.S.Accounts.ContainsKey(n) ? n : 0).ToList();
+                            var members = ids.Select(i => int.TryParse(i, out var n) && c.State.Accounts.ContainsKey(n) ? n : 0).ToList();
                             if (members.Contains(0) || members.Count == 0)
                             {
                                 error = "订阅成员不存在";
@@ -80,7 +78,7 @@ namespace StubServer
             {
                 return BadParam("课程不存在");
             }
-            return Ok(c.S.Goods.Where(g => g.CourseId == c.Int("cid"))
+            return Ok(c.State.Goods.Where(g => g.CourseId == c.Int("cid"))
                 .Select(g => new { id = g.Id, code = g.Code, name = g.Name, is_suit = g.IsSuit, valid_time = g.ValidTime, price = g.Price }).ToList());
         }
 
@@ -103,8 +101,8 @@ namespace StubServer
 
         /// <summary>Whether member already holds goods: an unexpired account term, or an enabled grant of the function.</summary>
         static bool Holds(Call c, Goods goods, int member) => goods.CourseId == 0
-            ? c.S.Accounts[member].Active
-            : c.S.Grants.Any(g => g.UserId == member && g.GoodsId == goods.Id && g.Expires >= DateTime.Today);
+            ? c.State.Accounts[member].Active
+            : c.State.Grants.Any(g => g.UserId == member && g.GoodsId == goods.Id && g.Expires >= DateTime.Today);
 
         // purchase/alipay_batch_order {data:Base64(JSON [{item_code, members:[ids]}]), force} → {order, data:<Alipay order string>};
         // purchase/wxpay_batch_order (same) → {order, return_data:Base64(JSON {appid, partnerid, prepayid, noncestr, timestamp, package, sign})};
@@ -118,7 +116,7 @@ namespace StubServer
             }
             if (c["force"] != "1")
             {
-                var held = lines.SelectMany(l => l.members.Where(m => Holds(c, l.goods, m)).Select(m => $"{c.S.Accounts[m].Name}【{l.goods.Name}】")).ToList();
+                var held = lines.SelectMany(l => l.members.Where(m => Holds(c, l.goods, m)).Select(m => $"{c.State.Accounts[m].Name}【{l.goods.Name}】")).ToList();
                 if (held.Count > 0)
                 {
                     return Confirm($"{string.Join("、", held)}已订阅且未到期，继续订阅将顺延有效期，是否继续？");
@@ -126,14 +124,14 @@ namespace StubServer
             }
             var order = new Order
             {
-                No = $"{platform}{DateTime.Now:yyyyMMddHHmmss}{c.S.NewId()}",
+                No = $"{platform}{DateTime.Now:yyyyMMddHHmmss}{c.State.NewId()}",
                 Platform = platform,
                 BuyerId = c.User.Id,
                 Lines = lines,
                 Amount = lines.Sum(l => l.goods.Price * l.members.Count)
             };
-            c.S.Orders[order.No] = order;
-            c.S.Payments.Placed(order.No);
+            c.State.Orders[order.No] = order;
+            c.State.Payments.Placed(order.No);
             var subject = string.Join(",", lines.Select(l => l.goods.Name).Distinct());
             if (platform == "A")
             {
@@ -157,7 +155,7 @@ namespace StubServer
         // member outside the team, used by teacher/add), function goods add or extend the members' grants.
         static Reply Verify(Call c, string platform)
         {
-            if (!c.S.Orders.TryGetValue(c["receipt"], out var order) || order.Platform != platform || order.BuyerId != c.User.Id)
+            if (!c.State.Orders.TryGetValue(c["receipt"], out var order) || order.Platform != platform || order.BuyerId != c.User.Id)
             {
                 return Fail("订单不存在");
             }
@@ -165,7 +163,7 @@ namespace StubServer
             {
                 return Fail(order.Status == "paid" ? "订单已支付" : "订单已失效");
             }
-            if (!c.S.Payments.IsPaid(order.No))
+            if (!c.State.Payments.IsPaid(order.No))
             {
                 return Fail("未支付");
             }
@@ -174,21 +172,21 @@ namespace StubServer
             {
                 foreach (var m in members)
                 {
-                    var a = c.S.Accounts[m];
+                    var a = c.State.Accounts[m];
                     if (goods.CourseId == 0)
                     {
                         a.TermDate = (a.Active ? a.TermDate.Value : DateTime.Today).AddDays(goods.ValidTime);
                         if (a.TeamId == 0 || a.TeamId != c.User.TeamId)
                         {
-                            c.S.PaidSeats.Add((c.User.Id, a.Id));
+                            c.State.PaidSeats.Add((c.User.Id, a.Id));
                         }
                         continue;
                     }
-                    var grant = c.S.Grants.FirstOrDefault(g => g.UserId == m && g.GoodsId == goods.Id);
+                    var grant = c.State.Grants.FirstOrDefault(g => g.UserId == m && g.GoodsId == goods.Id);
                     if (grant == null)
                     {
                         grant = new Grant { UserId = m, GoodsId = goods.Id, Expires = DateTime.Today };
-                        c.S.Grants.Add(grant);
+                        c.State.Grants.Add(grant);
                     }
                     grant.Expires = (grant.Expires >= DateTime.Today ? grant.Expires : DateTime.Today).AddDays(goods.ValidTime);
                 }
@@ -199,7 +197,7 @@ namespace StubServer
         // purchase/fail_order {order, platform:"A"|"W"} → ""; a created order of the caller becomes failed.
         static Reply FailOrder(Call c)
         {
-            if (!c.S.Orders.TryGetValue(c["order"], out var order) || order.BuyerId != c.User.Id || order.Platform != c["platform"])
+            if (!c.State.Orders.TryGetValue(c["order"], out var order) || order.BuyerId != c.User.Id || order.Platform != c["platform"])
             {
                 return Fail("订单不存在");
             }

@@ -146,7 +146,7 @@ namespace StubServer
 
         public Call(ServerState state, HttpContext ctx, Dictionary<string, string> fields, IFormFileCollection files)
         {
-            S = state;
+            State = state;
             _ctx = ctx;
             _fields = fields;
             Files = files;
@@ -157,7 +157,7 @@ namespace StubServer
             }
         }
 
-        public ServerState S { get; }
+        public ServerState State { get; }
 
         public IFormFileCollection Files { get; }
 
@@ -169,7 +169,7 @@ namespace StubServer
         public int Int(string key) => int.TryParse(this[key], out var v) ? v : 0;
 
         /// <summary>The signed-in account, or null.</summary>
-        public Account User => _session?.UserId is int id && S.Accounts.TryGetValue(id, out var a) ? a : null;
+        public Account User => _session?.UserId is int id && State.Accounts.TryGetValue(id, out var a) ? a : null;
 
         /// <summary>The caller's session; a new one (and its cookie) when the caller has none.</summary>
         public Session Session => _session ?? NewSession(null);
@@ -178,10 +178,10 @@ namespace StubServer
         {
             if (_session != null)
             {
-                S.Sessions.Remove(_session.Id);
+                State.Sessions.Remove(_session.Id);
             }
             _session = new Session { Id = Guid.NewGuid().ToString("N"), UserId = userId };
-            S.Sessions[_session.Id] = _session;
+            State.Sessions[_session.Id] = _session;
             _ctx.Response.Cookies.Append("PHPSESSID", _session.Id, new CookieOptions { Path = "/", HttpOnly = true });
             return _session;
         }
@@ -190,7 +190,7 @@ namespace StubServer
         {
             if (_session != null)
             {
-                S.Sessions.Remove(_session.Id);
+                State.Sessions.Remove(_session.Id);
                 _session = null;
                 _ctx.Response.Cookies.Delete("PHPSESSID", new CookieOptions { Path = "/" });
             }

@@ -204,35 +204,35 @@ namespace StubServer
         void Seed()
         {
             // Course tree: series (level 1), book types (2), courses (3).
-            void C(int id, int parent, string name, int level, int type) =>
+            void AddCourse(int id, int parent, string name, int level, int type) =>
                 Courses.Add(new Course { Id = id, ParentId = parent, Name = name, Level = level, CourseType = type });
-            C(1, 0, "珠心算", 1, 1);
-            C(11, 1, "启蒙篇", 2, 1);
-            C(101, 11, "上册", 3, 1);
-            C(102, 11, "下册", 3, 1);
-            C(12, 1, "提高篇", 2, 1);
-            C(103, 12, "上册", 3, 1);
-            C(104, 12, "下册", 3, 1);
-            C(2, 0, "数学思维", 1, 2);
-            C(21, 2, "基础教材", 2, 2);
-            C(201, 21, "第一册", 3, 2);
-            C(202, 21, "第二册", 3, 2);
-            C(22, 2, "拓展教材", 2, 2);
-            C(203, 22, "第一册", 3, 2);
+            AddCourse(1, 0, "珠心算", 1, 1);
+            AddCourse(11, 1, "启蒙篇", 2, 1);
+            AddCourse(101, 11, "上册", 3, 1);
+            AddCourse(102, 11, "下册", 3, 1);
+            AddCourse(12, 1, "提高篇", 2, 1);
+            AddCourse(103, 12, "上册", 3, 1);
+            AddCourse(104, 12, "下册", 3, 1);
+            AddCourse(2, 0, "数学思维", 1, 2);
+            AddCourse(21, 2, "基础教材", 2, 2);
+            AddCourse(201, 21, "第一册", 3, 2);
+            AddCourse(202, 21, "第二册", 3, 2);
+            AddCourse(22, 2, "拓展教材", 2, 2);
+            AddCourse(203, 22, "第一册", 3, 2);
 
             Teams[7] = new Team { Id = 7, Name = "星河教育", DeanId = 1001 };
-            void A(int id, string phone, string name, int role, int team, int points, int termDays) =>
+            void AddAccount(int id, string phone, string name, int role, int team, int points, int termDays) =>
                 Accounts[id] = new Account
                 {
                     Id = id, Phone = phone, Password = "abc123", Name = name, Role = role, TeamId = team, Points = points,
                     TermDate = termDays > 0 ? DateTime.Today.AddDays(termDays) : (DateTime?)null
                 };
-            A(1001, "13800000001", "张老师", 4, 7, 20, 365);
-            A(1002, "13800000002", "李老师", 4, 7, 5, 180);
-            A(1003, "13800000003", "王老师", 4, 0, 0, 0);
-            A(1101, "13900000001", "小明", 5, 0, 30, 0);
-            A(1102, "13900000002", "小红", 5, 0, 10, 0);
-            A(1103, "13900000003", "小刚", 5, 0, 15, 0);
+            AddAccount(1001, "13800000001", "张老师", 4, 7, 20, 365);
+            AddAccount(1002, "13800000002", "李老师", 4, 7, 5, 180);
+            AddAccount(1003, "13800000003", "王老师", 4, 0, 0, 0);
+            AddAccount(1101, "13900000001", "小明", 5, 0, 30, 0);
+            AddAccount(1102, "13900000002", "小红", 5, 0, 10, 0);
+            AddAccount(1103, "13900000003", "小刚", 5, 0, 15, 0);
             Accounts[1001].Medals.AddRange(new[] { (8, 2), (10, 1) });
 
             Classes[12] = new ClassRoom { Id = 12, Name = "启蒙一班", OwnerId = 1001, CourseId = 101, Students = { 1101 } };
@@ -262,30 +262,30 @@ namespace StubServer
             });
 
             // Class statistics of the seeded students in course 101 (units 1-3).
-            void F(int student, int unit, int practice, int video, int a, int aPlus) =>
+            void SetFigures(int student, int unit, int practice, int video, int a, int aPlus) =>
                 Figures[(student, 101, unit)] = new UnitFigures { Practice = practice, Video = video, A = a, APlus = aPlus };
-            F(1101, 1, 12, 3, 8, 4);
-            F(1101, 2, 9, 2, 6, 2);
-            F(1101, 3, 4, 0, 2, 1);
-            F(1103, 1, 15, 4, 7, 6);
-            F(1103, 2, 6, 1, 5, 3);
+            SetFigures(1101, 1, 12, 3, 8, 4);
+            SetFigures(1101, 2, 9, 2, 6, 2);
+            SetFigures(1101, 3, 4, 0, 2, 1);
+            SetFigures(1103, 1, 15, 4, 7, 6);
+            SetFigures(1103, 2, 6, 1, 5, 3);
 
             // Scan-tab codes: one per operation the teacher app handles, and a student's.
-            List<(string, string, string)> B(params (string, string, string)[] blanks) => blanks.ToList();
+            List<(string, string, string)> Blanks(params (string, string, string)[] blanks) => blanks.ToList();
             Codes["XH-LOGIN-0001"] = new ScanCode { Operation = 10, Title = "电脑端登录", Content = "星河教育电脑端请求使用您的账号登录" };
             Codes["XH-ANSWER-0101"] = new ScanCode
             {
                 Operation = 20, Title = "启蒙篇上册 第1课 例题",
-                Answers = { (1, B(("", "x^2", ""))) },
+                Answers = { (1, Blanks(("", "x^2", ""))) },
                 Question = "例题：边长为x的正方形，面积是多少？", Analysis = "解析：正方形面积等于边长乘边长。", Video = "视频：第1课 例题讲解"
             };
             Codes["XH-ANSWERS-0102"] = new ScanCode
             {
                 Operation = 21, Title = "启蒙篇上册 第1单元 课后练习",
-                Answers = { (1, B(("", "25", ""))), (2, B(("约", "3.5", "cm"), ("", "\\frac{1}{2}", ""))), (3, B(("", "108", "个"))) },
+                Answers = { (1, Blanks(("", "25", ""))), (2, Blanks(("约", "3.5", "cm"), ("", "\\frac{1}{2}", ""))), (3, Blanks(("", "108", "个"))) },
                 Analysis = "解析：第2题先估算再计算。"
             };
-            Codes["XH-HOMEWORK-0103"] = new ScanCode { Operation = 30, Title = "启蒙篇上册 第1课 作业", Answers = { (1, B(("", "36", ""))) } };
+            Codes["XH-HOMEWORK-0103"] = new ScanCode { Operation = 30, Title = "启蒙篇上册 第1课 作业", Answers = { (1, Blanks(("", "36", ""))) } };
         }
     }
 }

@@ -7,12 +7,12 @@ namespace StubServer
         static void MapTeacher()
         {
             Map("teacher/class_list", true, ClassList);
-            Map("teacher/is_admin", true, c => Ok(c.S.IsDean(c.User) ? "1" : "0"));
+            Map("teacher/is_admin", true, c => Ok(c.State.IsDean(c.User) ? "1" : "0"));
             Map("teacher/info", true, TeacherInfoCall);
             Map("teacher/man_team", true, ManTeam);
             Map("teacher/remove", true, RemoveTeacher);
             Map("teacher/search", true, SearchTeacher);
-            Map("teacher/check_teacher", true, c => CanJoin(c, c.S.Teacher(c.Int("tid"))) is string e ? Fail(e) : Ok(""));
+            Map("teacher/check_teacher", true, c => CanJoin(c, c.State.Teacher(c.Int("tid"))) is string e ? Fail(e) : Ok(""));
             Map("teacher/add", true, AddTeacher);
             Map("teacher/dean_edit", true, DeanEdit);
             Map("teacher/team_teacher_list", true, TeamTeacherList);
@@ -26,29 +26,29 @@ namespace StubServer
             name = a.Name,
             username = a.Phone,
             head_url = Head(a),
-            school_name = c.S.TeamOf(a)?.Name ?? string.Empty,
-            role = c.S.IsDean(a) ? "教务长" : "教师",
+            school_name = c.State.TeamOf(a)?.Name ?? string.Empty,
+            role = c.State.IsDean(a) ? "教务长" : "教师",
             points = a.Points
         };
 
         /// <summary>The teachers of the caller's team, the dean first; just the caller without a team.</summary>
         static IEnumerable<Account> TeamMembers(Call c)
         {
-            var team = c.S.TeamOf(c.User);
+            var team = c.State.TeamOf(c.User);
             if (team == null)
             {
                 return new[] { c.User };
             }
-            return c.S.Accounts.Values.Where(a => a.Role == 4 && a.TeamId == team.Id).OrderBy(a => a.Id == team.DeanId ? 0 : 1).ThenBy(a => a.Id);
+            return c.State.Accounts.Values.Where(a => a.Role == 4 && a.TeamId == team.Id).OrderBy(a => a.Id == team.DeanId ? 0 : 1).ThenBy(a => a.Id);
         }
 
         /// <summary>The caller's team when the caller is its dean, else null.</summary>
-        static Team DeanTeam(Call c) => c.S.IsDean(c.User) ? c.S.TeamOf(c.User) : null;
+        static Team DeanTeam(Call c) => c.State.IsDean(c.User) ? c.State.TeamOf(c.User) : null;
 
         // teacher/class_list → [ClassInfo] owned by the signed-in teacher; null when there is none.
         static Reply ClassList(Call c)
         {
-            var list = c.S.Classes.Values.Where(k => k.OwnerId == c.User.Id).OrderBy(k => k.Id).Select(k => ClassJson(c, k)).ToList();
+            var list = c.State.Classes.Values.Where(k => k.OwnerId == c.User.Id).OrderBy(k => k.Id).Select(k => ClassJson(c, k)).ToList();
             return list.Count == 0 ? new Reply(0, null) : Ok(list);
         }
 
@@ -70,7 +70,7 @@ namespace StubServer
         // teacher/man_team {op:"0"} → {team:{id, team_name}, list:[TeacherInfo]}; {op:"1", name} (dean) → "" after renaming the team.
         static Reply ManTeam(Call c)
         {
-            var team = c.S.TeamOf(c.User);
+            var team = c.State.TeamOf(c.User);
             if (team == null)
             {
                 return Fail("您还没有加入教务组");
@@ -95,7 +95,7 @@ namespace StubServer
         static Reply RemoveTeacher(Call c)
         {
             var team = DeanTeam(c);
-            var t = c.S.Teacher(c.Int("tid"));
+            var t = c.State.Teacher(c.Int("tid"));
             if (team == null)
             {
                 return Fail("只有教务长可以移除老师");
@@ -105,7 +105,7 @@ namespace StubServer
                 return Fail("该老师不在本教务组");
             }
             t.TeamId = 0;
-            foreach (var k in c.S.Classes.Values.Where(k => k.OwnerId == t.Id))
+            foreach (var k in c.State.Classes.Values.Where(k => k.OwnerId == t.Id))
             {
                 k.OwnerId = c.User.Id;
             }
@@ -116,19 +116,19 @@ namespace StubServer
         // without ignor_dean a dean's account is not offered.
         static Reply SearchTeacher(Call c)
         {
-            var t = c.S.ByPhone(c["account"], 4);
+            var t = c.State.ByPhone(c["account"], 4);
             if (t == null)
             {
                 return Fail("该教师账号不存在");
             }
-            if (c["ignor_dean"] != "1" && c.S.IsDean(t))
+            if (c["ignor_dean"] != "1" && c.State.IsDean(t))
             {
                 return Fail("该账号为教务长账号");
             }
             return Ok(new
             {
                 id = t.Id.ToString(), name = t.Name, username = t.Phone, head_url = Head(t), unionid = string.Empty,
-                school_name = c.S.TeamOf(t)?.Name ?? string.Empty, role = c.S.IsDean(t) ? "教务长" : "教师", points = t.Points
+                school_name = c.State.TeamOf(t)?.Name ?? string.Empty, role = c.State.IsDean(t) ? "教务长" : "教师", points = t.Points
             });
         }
 
@@ -153,12 +153,12 @@ namespace StubServer
         // teacher/add {tid} (dean) → ""; needs a teacher seat paid by this dean (TEACHER_YEAR order verified for tid).
         static Reply AddTeacher(Call c)
         {
-            var t = c.S.Teacher(c.Int("tid"));
+            var t = c.State.Teacher(c.Int("tid"));
             if (CanJoin(c, t) is string error)
             {
                 return Fail(error);
             }
-            if (!c.S.PaidSeats.Remove((c.User.Id, t.Id)))
+            if (!c.State.PaidSeats.Remove((c.User.Id, t.Id)))
             {
                 return Fail("请先为该老师购买教师账号");
             }
@@ -170,8 +170,8 @@ namespace StubServer
         static Reply DeanEdit(Call c)
         {
             var team = DeanTeam(c);
-            var old = c.S.Teacher(c.Int("tid"));
-            var now = c.S.ByPhone(c["account"], 4);
+            var old = c.State.Teacher(c.Int("tid"));
+            var now = c.State.ByPhone(c["account"], 4);
             if (team == null)
             {
                 return Fail("只有教务长可以变更教师账号");
@@ -199,7 +199,7 @@ namespace StubServer
                 now.TermDate = old.TermDate;
             }
             old.TermDate = null;
-            foreach (var k in c.S.Classes.Values.Where(k => k.OwnerId == old.Id))
+            foreach (var k in c.State.Classes.Values.Where(k => k.OwnerId == old.Id))
             {
                 k.OwnerId = now.Id;
             }

@@ -202,11 +202,6 @@ namespace Syncfusion.ListView.XForms
             _openSwipe = null;
         }
 
-        public void ResetSwipeOffset()
-        {
-            ResetSwipe();
-        }
-
         internal bool IsSelected(object item)
         {
             return SelectionMode == SelectionMode.Multiple ? _selectedItems.Contains(item) : item != null && Equals(SelectedItem, item);

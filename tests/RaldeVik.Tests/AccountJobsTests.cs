@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Input;
 using RaldeVik.Shared;
 using RaldeVik.Shared.Interface;
+using RaldeVik.Shared.Service;
 using RaldeVik.Stubs.Host;
 using RaldeVik.Stubs.Messaging;
 using RaldeVik.Teacher;
@@ -18,7 +19,7 @@ namespace RaldeVik.Tests
 {
     using static AppDriver;
 
-    // Issue 6: the account jobs (automatic and manual sign-in, register, get back password, the
+    // The account jobs (automatic and manual sign-in, register, get back password, the
     // agreement, back), through the app as the host starts it and the server replacement. Accounts
     // that a job changes are made by the test itself.
     [Collection(ServerCollection.Name)]
@@ -40,12 +41,18 @@ namespace RaldeVik.Tests
         // ---- the jobs ----
 
         [Fact]
-        public void AutoSignIn_ShowsLoadingWhileTheImSignsIn_ThenTheClassTab()
+        public void AutoSignIn_ShowsLoadingWhileTheImSignsIn_ThenTheScanAndClassTabs_OnTheClassTab()
         {
-            string printed = Printed(() => AppDriver.SignIn());
+            App app = null;
+            string printed = Printed(() => app = AppDriver.SignIn());
 
             int loading = printed.IndexOf("[screen] LoadingPage");
             Assert.InRange(loading, 0, printed.IndexOf("[screen] AbacusToClassPage"));
+            var tabs = AppDriver.OnMain(() => ((PopupableTabbedNavigationContainer)app.MainPage).FirstTabbedPage);
+            Assert.IsType<AbacusCodeProcessPage>(tabs.Children[0]);
+            Assert.IsType<AbacusToClassPage>(tabs.Children[1]);
+            Assert.Same(tabs.Children[1], tabs.CurrentPage);
+            Assert.Equal("1001", RaldeVikApp.LoginInfo.Id);
         }
 
         [Fact]
@@ -155,8 +162,11 @@ namespace RaldeVik.Tests
         // ---- the rules they rest on ----
 
         [Fact]
-        public void AutoSignIn_ImFailureOrServerDown_ShowsLogin()
+        public void AutoSignIn_WrongSavedPassword_ImFailureOrServerDown_ShowsLogin()
         {
+            AppDriver.Start(() => { SavedAutoLogin(); Settings.LastPassword = "wrong1"; });
+            AppDriver.WaitFor<Login>();
+
             StandInMessagingManager.NextLoginFailure = 500;
             AppDriver.Start(() => SavedAutoLogin());
             AppDriver.WaitFor<Login>();

@@ -16,7 +16,7 @@ namespace RaldeVik.Tests
 {
     using static AppDriver;
 
-    // Issue 7: the class jobs. Each test makes the teachers, classes, students and cards it uses;
+    // The class jobs. Each test makes the teachers, classes, students and cards it uses;
     // the dean is the seeded 张老师 (team 7).
     [Collection(ServerCollection.Name)]
     public class ClassJobsTests

@@ -19,7 +19,7 @@ namespace RaldeVik.Tests
 {
     using static AppDriver;
 
-    // Issue 10: the message list, system notices, the dean's approval of class requests, and students
+    // The message list, system notices, the dean's approval of class requests, and students
     // changed by the server. Messages come from the server through the IM stand-in's feed; each test
     // makes the notices, classes and requests it uses.
     [Collection(ServerCollection.Name)]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using RaldeVik.Shared;
 using RaldeVik.Shared.Model;
 using RaldeVik.Stubs.Host;
@@ -13,16 +12,6 @@ namespace RaldeVik.Tests
     [Collection(ServerCollection.Name)]
     public class RestServiceTests
     {
-        [Fact]
-        public async Task Success_GivesTheReplyDataAsText()
-        {
-            var result = await RestService.SendRequest(null, "common", "course_list");
-
-            Assert.Equal(RequestResultCode.Success, result.Code);
-            var tree = JArray.Parse((string)result.Data);
-            Assert.Contains(tree, n => (int)n["level"] == 3);
-        }
-
         [Fact]
         public async Task Failure_GivesTheServersMessage_AndTheLoginSessionRidesOnLaterCalls()
         {

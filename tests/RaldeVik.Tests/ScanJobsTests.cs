@@ -1,4 +1,4 @@
-// Issue 11, the scan jobs: the scan tab and the scanner popup. The camera sees PNG frames of codes
+// The scan jobs: the scan tab and the scanner popup. The camera sees PNG frames of codes
 // encoded here with ZXing.Net (RALDEVIK_CAMERA), as the host's camera stand-in hands them over.
 using System;
 using System.IO;
@@ -106,7 +106,7 @@ namespace RaldeVik.Tests
         [Fact]
         public void ScanTab_EachOperationType_ShowsItsResult_AndAnUnknownCodeAMessage()
         {
-            string login = "H11-LOGIN-" + Guid.NewGuid().ToString("N");
+            string login = "LOGIN-" + Guid.NewGuid().ToString("N");
             lock (_state)
             {
                 _state.Codes[login] = new ScanCode { Operation = 10, Title = "电脑端登录", Content = "电脑端请求登录" };

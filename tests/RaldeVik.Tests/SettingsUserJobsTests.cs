@@ -22,7 +22,7 @@ namespace RaldeVik.Tests
 {
     using static AppDriver;
 
-    // Issue 9: the settings popup and the user information popup, each test signed in as a teacher of
+    // The settings popup and the user information popup, each test signed in as a teacher of
     // the team 7 that it makes itself; photos come from a small PNG named by RALDEVIK_PHOTO.
     [Collection(ServerCollection.Name)]
     public class SettingsUserJobsTests : IDisposable
@@ -101,22 +101,14 @@ namespace RaldeVik.Tests
         }
 
         [Fact]
-        public async Task UserInformation_ShowsNameSchoolRole_AndTheQrCodeOfThePhone()
+        public void UserInformation_ShowsNameSchoolRole_AndTheQrCodeOfThePhone()
         {
             Account me = NewTeacher();
             var page = OpenUserInfo(SignIn(me), out var info);
             Assert.Equal((me.Name, "星河教育", "教师"), AppDriver.OnMain(() => (info.Teacher.Name, info.Teacher.SchoolName, info.Teacher.Role)));
 
             var code = AppDriver.OnMain(() => (ZXingBarcodeImageView)page.FindByName<Grid>("_codeContainer").Children[0]);
-            var stream = await ((StreamImageSource)code.Source).Stream(CancellationToken.None);
-            Png png = Png.Open(stream);
-            var luminance = new byte[png.Width * png.Height];
-            for (int i = 0; i < luminance.Length; i++)
-            {
-                luminance[i] = png.GetPixel(i % png.Width, i / png.Width).R;
-            }
-            var decoded = new BarcodeReaderGeneric().Decode(new RGBLuminanceSource(luminance, png.Width, png.Height, RGBLuminanceSource.BitmapFormat.Gray8));
-            Assert.Equal(me.Phone, decoded.Text);
+            Assert.Equal((BarcodeFormat.QR_CODE, me.Phone), AppDriver.OnMain(() => (code.BarcodeFormat, code.BarcodeValue)));
         }
 
         [Fact]

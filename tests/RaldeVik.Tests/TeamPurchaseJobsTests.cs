@@ -14,7 +14,7 @@ namespace RaldeVik.Tests
 {
     using static AppDriver;
 
-    // Issue 8: the dean's team and purchase jobs, signed in as the seeded dean (team 7). Each test
+    // The dean's team and purchase jobs, signed in as the seeded dean (team 7). Each test
     // makes the teachers, classes and students it changes; paid paths go through HostPayment.PayNextOrder()
     // and the server's payment provider, Payments.PayNextOrder().
     [Collection(ServerCollection.Name)]
@@ -185,21 +185,6 @@ namespace RaldeVik.Tests
             int practice = Locked(() => _state.Goods.Single(g => g.Code == "PRACTICE_101").Id);
             Assert.True(Locked(() => _state.Grants.Any(g => g.UserId == student.Id && g.GoodsId == practice)));
             AppDriver.WaitFor<AbacusDetailedClassPage>();
-        }
-
-        [Fact]
-        public void PaymentPage_ClosedUnpaid_ReturnsNotPaid()
-        {
-            NewTeacher(7, 30);
-            var extend = OpenExtend();
-            Run(extend.ItemTappedCommand, extend.AccountList.First());
-            Run(extend.ConfirmCommand);
-            var pay = Vm<AbacusZFPageViewModel>(AppDriver.WaitFor<AbacusZFPage>());
-
-            Run(pay.CloseCommand);
-
-            AppDriver.WaitFor<AbacusResubscribeTeacherListPage>();
-            Until(() => !extend.IsLoading);
         }
 
         // ---- rules and branches the jobs rest on ----

@@ -42,18 +42,6 @@ namespace RaldeVik.Shared.Service
             return Navigation.ModalStack.Count > 0 ? Navigation.PopModalAsync(animate) : Navigation.PopAsync(animate);
         }
 
-        public Task PopToRoot(bool animate = true)
-        {
-            return Navigation.PopToRootAsync(animate);
-        }
-
-        /// <summary>
-        /// The page models here have nothing to be told when their pages are popped.
-        /// </summary>
-        public void NotifyChildrenPageWasPopped()
-        {
-        }
-
         public Task PushPopupPage(PopupPage page, bool animate = true)
         {
             return PopupNavigation.Instance.PushAsync(page, animate);
