@@ -257,7 +257,7 @@ namespace StubServer
         static Reply Message(Call c)
         {
             c.State.Messages.Where(m => m.Id.ToString() == c["id"]).ToList().ForEach(m => c.State.ReadMessages.Add((c.User.Id, m.Id)));
-            var list = c.State.Messages.Where(m => (m.ToUserId == 0 || m.ToUserId == c.User.Id) && (c["id"] == "" || m.Id.ToString() == c["id"])).Select(m => new
+            var list = c.State.Messages.Where(m => m.IsFor(c.User.Id) && (c["id"] == "" || m.Id.ToString() == c["id"])).Select(m => new
             {
                 id = m.Id,
                 type = m.Type,
@@ -277,7 +277,7 @@ namespace StubServer
         {
             var me = c.User.Id;
             c.State.Messages.Where(m => "m" + m.Id == c["remove"]).ToList().ForEach(m => c.State.RemovedMessages.Add((me, m.Id)));
-            var sessions = c.State.Messages.Where(m => (m.ToUserId == 0 || m.ToUserId == me) && !c.State.RemovedMessages.Contains((me, m.Id)))
+            var sessions = c.State.Messages.Where(m => m.IsFor(me) && !c.State.RemovedMessages.Contains((me, m.Id)))
                 .Select(m => new { session_id = "m" + m.Id, message_type = 10001, attach_data = m.Id.ToString(), avatar = (string)null, from_name = m.FromUser, from_time = m.SendTime, outline = m.Text, is_unread = !c.State.ReadMessages.Contains((me, m.Id)) })
                 .Concat(c.State.Requests.Where(r => r.DeanId == me && r.Status == 0).Select(r => (r, a: c.State.Accounts[r.RequesterId])).Select(x =>
                     new { session_id = "r" + x.r.Id, message_type = 10002, attach_data = x.r.Id.ToString(), avatar = Head(x.a), from_name = x.a.Name, from_time = x.r.SendTime, outline = x.r.Detail, is_unread = true }))

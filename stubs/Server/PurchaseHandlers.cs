@@ -151,8 +151,9 @@ namespace StubServer
         }
 
         // purchase/alipay_verify | wxpay_verify {receipt:<order no>} → "" when the receipt names a created order of the caller on
-        // that platform that the payment provider says was paid ("未支付" otherwise); marks it paid and fulfils it: TEACHER_YEAR extends each member's term (and gives the buyer a seat for a
-        // member outside the team, used by teacher/add), function goods add or extend the members' grants.
+        // that platform that the payment provider says was paid ("未支付" otherwise); marks it paid and fulfils it: TEACHER_YEAR
+        // extends each member's term (and gives the buyer a seat for a member outside the team, used by teacher/add), function
+        // goods add or extend the members' grants.
         static Reply Verify(Call c, string platform)
         {
             if (!c.State.Orders.TryGetValue(c["receipt"], out var order) || order.Platform != platform || order.BuyerId != c.User.Id)

@@ -133,6 +133,8 @@ namespace StubServer
         public string Text;
         public string Link;                 // page under the server's domain; "" for plain text
         public int ToUserId;                // the one user it is for; 0 for every user
+
+        public bool IsFor(int userId) => ToUserId == 0 || ToUserId == userId;
     }
 
     public class ServerState
