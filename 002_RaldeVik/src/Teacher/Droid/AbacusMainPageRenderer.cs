@@ -156,6 +156,8 @@ namespace RaldeVik.Teacher.Droid
                 }
             }
 
+            // A new element shows its first page again, with no highlight of the old bar to clear.
+            _lastSelectedTabIndex = -1;
             if (element != null)
             {
                 element.CurrentChnangingRequested -= MainTab_CurrentChnangingRequested;
