@@ -313,28 +313,48 @@ namespace RaldeVik.Tests
         }
 
         [Fact]
-        public void CourseWheels_FilterSeriesToBookTypeToCourse_AndTheCourseReturnsToTheFirstOnARefill()
+        public void CourseWheels_FilterSeriesToBookTypeToCourse_TheCourseReturnsToTheFirstOnARefill_AndNoCourseIsRefused()
         {
             Account t = NewTeacher();
             ClassRoom k = NewClass(t, 101);
-            var tab = SignIn(t);
-            void Check(dynamic wheels)
+            // a series whose book type has no courses, and one with no book types
+            Locked(() => _state.Courses.AddRange(new[] { new Course { Id = 3, Name = "书法", Level = 1 }, new Course { Id = 31, ParentId = 3, Name = "无册教材", Level = 2 }, new Course { Id = 4, Name = "空系列", Level = 1 } }));
+            try
             {
-                OnMain(() =>
+                var tab = SignIn(t);
+                void Check(dynamic wheels)
                 {
-                    wheels.SeriesSelected = 1;
-                    wheels.CourseTypeSelected = 1;
-                    wheels.TypeSelected = 1;
-                });
-                Assert.Equal(new[] { "基础教材", "拓展教材" }, ((List<HomeworkCourse>)wheels.BookTypeList).Select(c => c.Name));
-                Assert.Equal(new[] { "第一册" }, ((List<HomeworkCourse>)wheels.CourseTypeList).Select(c => c.Name));
-                Assert.Equal(0, (int)wheels.CourseTypeSelected);
+                    OnMain(() =>
+                    {
+                        wheels.SeriesSelected = 1;
+                        wheels.CourseTypeSelected = 1;
+                        wheels.TypeSelected = 1;
+                    });
+                    Assert.Equal(new[] { "基础教材", "拓展教材" }, ((List<HomeworkCourse>)wheels.BookTypeList).Select(c => c.Name));
+                    Assert.Equal(new[] { "第一册" }, ((List<HomeworkCourse>)wheels.CourseTypeList).Select(c => c.Name));
+                    Assert.Equal(0, (int)wheels.CourseTypeSelected);
+
+                    OnMain(() => { wheels.SeriesSelected = 3; });
+                    Assert.Empty((List<HomeworkCourse>)wheels.CourseTypeList);
+                    OnMain(() => { wheels.SeriesSelected = 2; });
+                    Assert.Equal(new[] { "无册教材" }, ((List<HomeworkCourse>)wheels.BookTypeList).Select(c => c.Name));
+                    Assert.Empty((List<HomeworkCourse>)wheels.CourseTypeList);
+                    Run((ICommand)wheels.SubmitButtonClickedCommand);
+                    Saw("请选择册别");
+                }
+                var create = OpenCreate(tab);
+                OnMain(() => create.ClassName = "课程班");
+                Check(create);
+                Assert.IsType<AbacusCreateClassPage>(AppDriver.Top);
+                Run(create.ClosedCommand);
+                AppDriver.WaitFor<AbacusToClassPage>();
+                Check(OpenCourseChange(OpenClass(tab, k.Id)));
+                Assert.IsType<AbacusClassCourseChangePage>(AppDriver.Top);
             }
-            var create = OpenCreate(tab);
-            Check(create);
-            Run(create.ClosedCommand);
-            AppDriver.WaitFor<AbacusToClassPage>();
-            Check(OpenCourseChange(OpenClass(tab, k.Id)));
+            finally
+            {
+                Locked(() => _state.Courses.RemoveAll(c => c.Id == 3 || c.Id == 31 || c.Id == 4));
+            }
         }
 
         [Fact]
@@ -443,6 +463,14 @@ namespace RaldeVik.Tests
             Assert.Equal(transfer.ExpandedItems.Count, Filter(page, "").Count);
             Run(transfer.TransferCommand);
             Saw("请先选择要转入的班级");
+
+            // A row's radio button goes with the row: the group that every page shares keeps none.
+            WeakReference button = AppDriver.OnMain(() => new WeakReference(((Grid)((DataTemplate)page.Resources["_classTemplate"]).CreateContent())
+                .Children.OfType<RaldeVik.Shared.Control.RadioButton>().Single()));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(button.IsAlive);
         }
 
         // ---- helpers ----

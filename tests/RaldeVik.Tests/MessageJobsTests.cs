@@ -57,6 +57,13 @@ namespace RaldeVik.Tests
 
             Run(list.ClosedCommand);
             AppDriver.WaitFor<AbacusToClassPage>();
+            OpenList(tab, null);
+            HostTouch.Run("back");
+            AppDriver.WaitFor<AbacusToClassPage>();
+            // Neither closed list still listens to the shared one.
+            var handlers = (Delegate)typeof(System.Collections.ObjectModel.ObservableCollection<MessageListItem>)
+                .GetField("CollectionChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GlobalData.Current.MessageList);
+            Assert.DoesNotContain(handlers.GetInvocationList(), d => d.Target is MessageListPageViewModel);
         }
 
         [Fact]

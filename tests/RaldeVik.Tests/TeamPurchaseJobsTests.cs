@@ -41,7 +41,15 @@ namespace RaldeVik.Tests
             int row = list.TeacherInfos.FindIndex(t => t.Id == member.Id.ToString());
 
             Page page = AppDriver.Top;
-            Assert.False(AppDriver.OnMain(() => page.FindByName<Syncfusion.ListView.XForms.SfListView>("listView").RaiseSwipeStarted(row)));
+            var listView = AppDriver.OnMain(() => page.FindByName<Syncfusion.ListView.XForms.SfListView>("listView"));
+            Assert.False(AppDriver.OnMain(() => listView.RaiseSwipeStarted(row)));
+            // While the list reloads its rows are gone, so a swipe finds none.
+            lock (_state)
+            {
+                OnMain(() => list.LoadDataInfo());
+                Assert.True(AppDriver.OnMain(() => listView.RaiseSwipeStarted(row)));
+            }
+            Until(() => !list.IsLoading && list.TeacherInfos.Count > row);
             Run(list.EditCommand, list.TeacherInfos[row]);
             var edit = Vm<AbacusEditTeacherAccountPageViewModel>(AppDriver.WaitFor<AbacusEditTeacherAccountPage>());
             Assert.Equal(member.Phone, edit.OldTeacherInfo.Username);
@@ -291,6 +299,28 @@ namespace RaldeVik.Tests
             Run(extend.ConfirmCommand);
             AppDriver.SawDialog("没有选择任何教师账号");
             Assert.IsType<AbacusResubscribeTeacherListPage>(AppDriver.Top);
+
+            // The accounts could not be loaded: there is nothing selected either.
+            Run(extend.ClosedCommand);
+            var list = Vm<AbacusTeacherListPageViewModel>(AppDriver.WaitFor<AbacusTeacherListPage>());
+            string domain = CommonConstant.URL_SERVER_DOMAIN;
+            try
+            {
+                CommonConstant.URL_SERVER_DOMAIN = "http://127.0.0.1:9/";
+                Run(list.PurchaseCommand);
+                var failed = Vm<AbacusResubscribeTeacherListPageViewModel>(AppDriver.WaitFor<AbacusResubscribeTeacherListPage>());
+                lock (HostPlatform.Dialogs)
+                {
+                    HostPlatform.Dialogs.Clear();
+                }
+                Run(failed.ConfirmCommand);
+                AppDriver.SawDialog("没有选择任何教师账号");
+                Assert.Null(failed.AccountList);
+            }
+            finally
+            {
+                CommonConstant.URL_SERVER_DOMAIN = domain;
+            }
         }
 
         // ---- helpers ----

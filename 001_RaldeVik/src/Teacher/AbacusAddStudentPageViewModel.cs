@@ -326,8 +326,8 @@ namespace RaldeVik.Teacher
 
         public ICommand SearchCommand => new FreshAwaitCommand(async (object obj, TaskCompletionSource<bool> tcs) =>
         {
-            // Only an empty or invalid number is rejected here. The request sends StudentTelephone
-            // as typed.
+            // Only an empty or invalid number is rejected here. The request sends the trimmed
+            // number.
             var account = StudentTelephone.Trim();
 
             if (string.IsNullOrEmpty(account))
@@ -347,7 +347,7 @@ namespace RaldeVik.Teacher
             RequestResult result = await RestService.SendRequest(
                 new Dictionary<string, string>()
                 {
-                    {"account", StudentTelephone},
+                    {"account", account},
                 }, "student", "search");
 
             if (result.Code == RequestResultCode.Success)

@@ -198,7 +198,7 @@ namespace RaldeVik.Teacher
                     RequestResult result = await RestService.SendRequest(
                         new Dictionary<string, string>()
                         {
-                            {"account", TeacherTelephone},
+                            {"account", account},
                         }, "teacher", "search");
                     if (result.Code == RequestResultCode.Success)
                     {

@@ -281,6 +281,7 @@ namespace RaldeVik.Teacher
 						{
 							await CoreMethods.DisplayAlert("错误", result.Data.ToString(), "确定");
 						});
+						return new List<BatchSubscribeItem>();
 					}
 					else
 					{

@@ -199,6 +199,11 @@ namespace RaldeVik.Teacher
                     // 0, this explicit call still refreshes the course list for the new series.
                     OnTypeSelectedChanged();
                 }
+                else
+                {
+                    // A series without book types has no courses either.
+                    CourseTypeList = new List<HomeworkCourse>();
+                }
             }
             catch
             {
@@ -227,6 +232,12 @@ namespace RaldeVik.Teacher
             {
                 return new FreshAwaitCommand(async (item, tcs) =>
                 {
+                    if (CourseTypeList == null || CourseTypeList.Count == 0)
+                    {
+                        await CoreMethods.DisplayAlert("", "请选择册别", "确定");
+                        tcs.SetResult(true);
+                        return;
+                    }
                     // This only shows the confirmation. The course change is returned from
                     // ReverseInit once the alert reports its result.
                     await CoreMethods.PushPageModel<AbacusCustomAlertPageViewModel>(new AlertData()

@@ -128,11 +128,10 @@ namespace RaldeVik.Teacher
     /// <summary>
     /// 关闭修改单元弹框
     /// </summary>
-    private void CloseControl()
+    private async void CloseControl()
     {
       // Opacity goes back to 0 so the next open's FadeTo(1) starts from transparent.
-      _controlGroup.FadeTo(0, 100);
-      System.Threading.Thread.Sleep(100);
+      await _controlGroup.FadeTo(0, 100);
       _controlGroup.IsVisible = false;
       _isControl = false;
     }

@@ -212,6 +212,11 @@ namespace RaldeVik.Teacher
                 // the previous book type.
                 OnTypeSelectedChanged();
             }
+            else
+            {
+                // A series without book types has no courses either.
+                CourseTypeList = new List<HomeworkCourse>();
+            }
         }
 
         private void OnTypeSelectedChanged()
@@ -241,6 +246,12 @@ namespace RaldeVik.Teacher
                     if (!CommonConstant.CheckName(ClassName))
                     {
                         await CoreMethods.DisplayAlert("", $"班级名不正确(须由2-15个汉字、字母、数字组成)", "确定");
+                        tcs.SetResult(true);
+                        return;
+                    }
+                    if (CourseTypeList == null || CourseTypeList.Count == 0)
+                    {
+                        await CoreMethods.DisplayAlert("", "请选择册别", "确定");
                         tcs.SetResult(true);
                         return;
                     }
@@ -804,8 +815,8 @@ namespace RaldeVik.Teacher
         {
             if (result.Code == RequestResultCode.Success)
             {
-                // The handler is removed before the class id changes, so updates keyed to the old
-                // id no longer reload this screen.
+                // The handler is removed before the class id changes and added again after it, so
+                // updates reload this screen for the new class only.
                 Unload();
                 if (PopupNavigation.Instance.PopupStack.Count > 0)
                 {
@@ -815,6 +826,7 @@ namespace RaldeVik.Teacher
                 await CoreMethods.DisplayAlert("提示", "班级课程变更成功", "确定");
                 ((App)Application.Current).UpdateClassList(_classId);
                 _classId = Convert.ToInt32(result.Data);
+                (DependencyService.Get<IMessagingManager>().MessageObserver as ServerMessageObserver).ClassStudentUpdated += Oberser_ClassStudentUpdated;
                 LoadClassInfo();
                 LoadStudentList();
             }

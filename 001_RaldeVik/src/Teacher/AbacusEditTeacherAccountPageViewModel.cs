@@ -215,8 +215,10 @@ namespace RaldeVik.Teacher
                 return;
             }
 
-            // The id is cleared before any check, so a match from an earlier number is not kept.
+            // The id and CanSave are cleared before any check, so a match from an earlier number
+            // is not kept.
             NewTeacherInfo.Id = string.Empty;
+            CanSave = false;
             // Trimmed so a scanned or pasted number with spaces still passes the phone check and
             // the comparison below.
             NewAccount = NewAccount.Trim();

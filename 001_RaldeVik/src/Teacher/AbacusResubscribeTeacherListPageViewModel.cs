@@ -131,10 +131,10 @@ namespace RaldeVik.Teacher
                 return;
             }
 
-            // An empty join means nothing is selected, so the command stops before IsLoading is
-            // set.
-            var selectString = string.Join(",", AccountList.Where(x => x.IsSelected)
-                                                  .Select(x => x.Id));
+            // An empty join means nothing is selected (or the list failed to load), so the
+            // command stops before IsLoading is set.
+            var selectString = string.Join(",", AccountList?.Where(x => x.IsSelected)
+                                                  .Select(x => x.Id) ?? new string[0]);
 
             if (string.IsNullOrEmpty(selectString))
             {

@@ -139,7 +139,8 @@ namespace RaldeVik.Teacher
         public async void LoadDataInfo()
         {
             IsLoading = true;
-            TeacherInfos?.Clear();
+            // A new empty list, so the view empties too and no swipe reaches a row that is gone.
+            TeacherInfos = new List<TeacherInfo>();
 
             // The request runs on a worker thread. The .Result call therefore blocks that worker,
             // not the UI thread.

@@ -251,7 +251,8 @@ namespace RaldeVik.Teacher
                     {
                         foreach (var item in achieveItem)
                         {
-                            if (item.medal_id != 15)
+                            // Ids outside 8..16 have no slots and are skipped like 15.
+                            if (item.medal_id >= 8 && item.medal_id <= 16 && item.medal_id != 15)
                             {
                                 if (item.medal_level == 1)
                                 {

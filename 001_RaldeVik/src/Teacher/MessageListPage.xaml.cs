@@ -18,5 +18,16 @@ namespace RaldeVik.Teacher
             // Null for any other binding context type.
             _vm = BindingContext as MessageListPageViewModel;
         }
+
+        protected override bool OnBackButtonPressed()
+        {
+            if (_vm == null)
+            {
+                return base.OnBackButtonPressed();
+            }
+            // Back closes the page as its X does.
+            _vm.ClosedCommand.Execute(null);
+            return true;
+        }
     }
 }

@@ -189,6 +189,7 @@ namespace RaldeVik.Teacher
                 if (item.MessageType == SessionType.RequestAdmin)
                 {
                     NeedChoose = true;
+                    Title = "教务信息";
 
                     // op 0 fetches the request. The approve and refuse commands send op 1 with
                     // flag 1 or flag 2 for the same id.
@@ -215,10 +216,6 @@ namespace RaldeVik.Teacher
                             };
                         }
                     }
-
-                    // This is reached only when the request failed or returned no entry. A
-                    // successful load returns earlier and keeps the default title.
-                    Title = "教务信息";
                 }
                 // 全局通知
                 else
@@ -361,7 +358,7 @@ namespace RaldeVik.Teacher
                         return;
                     }
 
-                    if (_eduMessage != null && _eduMessage.OPCode == 1 || _eduMessage.OPCode == 3)
+                    if (_eduMessage != null && (_eduMessage.OPCode == 1 || _eduMessage.OPCode == 3))
                     {
                         // OPCode 1 gets the irreversible-upgrade warning and any other code here
                         // gets the deletion warning. Choosing "再想想" completes the command without

@@ -436,6 +436,8 @@ namespace RaldeVik.Teacher
             {
                 return new FreshAwaitCommand(async (obj, tcs) =>
                 {
+                    // The shared list would otherwise keep this closed page's model alive.
+                    GlobalData.Current.MessageList.CollectionChanged -= MessageList_CollectionChanged;
                     await CoreMethods.PopPageModel(true, true);
                     tcs.SetResult(true);
                 });

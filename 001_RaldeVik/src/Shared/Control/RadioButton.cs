@@ -27,7 +27,7 @@ namespace RaldeVik.Shared.Control
             if ((bool)newValue)
             {
                 var groupName = radioButton.GroupName;
-                List<RadioButton> groups = null;
+                List<WeakReference<RadioButton>> groups = null;
                 if (string.IsNullOrEmpty(groupName))
                 {
                     groups = defaultGroup;
@@ -38,9 +38,9 @@ namespace RaldeVik.Shared.Control
                 }
                 // Unchecking each sibling re-enters this handler for it, which clears its dot and
                 // raises CheckChanged(false) before this button finishes.
-                foreach (var rb in groups)
+                foreach (var weak in groups)
                 {
-                    if (rb != radioButton)
+                    if (weak.TryGetTarget(out var rb) && rb != radioButton)
                     {
                         rb.IsChecked = false;
                     }
@@ -64,27 +64,35 @@ namespace RaldeVik.Shared.Control
         public static readonly BindableProperty GroupNameProperty = BindableProperty.Create("GroupName", typeof(string), typeof(RadioButton), null, defaultBindingMode: BindingMode.OneWay, propertyChanged: OnGroupNameChanged);
 
         /// <summary>
-        /// Static lists are shared by every page and hold strong references, so a button stays
-        /// reachable while it belongs to a group.
+        /// Static lists are shared by every page and hold weak references, so the buttons of a
+        /// closed page can be collected.
         /// </summary>
-        private static List<RadioButton> defaultGroup = new List<RadioButton>();
+        private static List<WeakReference<RadioButton>> defaultGroup = new List<WeakReference<RadioButton>>();
 
-        private static Dictionary<string, List<RadioButton>> radioGroups = new Dictionary<string, List<RadioButton>>();
+        private static Dictionary<string, List<WeakReference<RadioButton>>> radioGroups = new Dictionary<string, List<WeakReference<RadioButton>>>();
+
+        /// <summary>
+        /// Adds the button to the group, dropping the entries of buttons already collected.
+        /// </summary>
+        private static void Join(List<WeakReference<RadioButton>> group, RadioButton radioButton)
+        {
+            group.RemoveAll(weak => !weak.TryGetTarget(out _));
+            group.Add(new WeakReference<RadioButton>(radioButton));
+        }
 
         private static void OnGroupNameChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var radioButton = (RadioButton)bindable;
             string oldGroup = (string)oldValue;
             string group = (string)newValue;
-            // A null old name removes nothing when the button was never in the default list.
             if (string.IsNullOrEmpty(oldGroup))
             {
-                defaultGroup.Remove(radioButton);
+                defaultGroup.RemoveAll(weak => !weak.TryGetTarget(out var rb) || rb == radioButton);
             }
             else
             {
                 var lst = radioGroups[oldGroup];
-                lst.Remove(radioButton);
+                lst.RemoveAll(weak => !weak.TryGetTarget(out var rb) || rb == radioButton);
                 // Emptied groups are dropped so the dictionary only holds names still in use.
                 if (lst.Count == 0)
                 {
@@ -93,21 +101,21 @@ namespace RaldeVik.Shared.Control
             }
             if (string.IsNullOrEmpty(group))
             {
-                defaultGroup.Add(radioButton);
+                Join(defaultGroup, radioButton);
             }
             else
             {
-                List<RadioButton> lst = null;
+                List<WeakReference<RadioButton>> lst = null;
                 if (radioGroups.ContainsKey(group))
                 {
                     lst = radioGroups[group];
                 }
                 else
                 {
-                    lst = new List<RadioButton>();
+                    lst = new List<WeakReference<RadioButton>>();
                     radioGroups.Add(group, lst);
                 }
-                lst.Add(radioButton);
+                Join(lst, radioButton);
             }
         }
       
@@ -206,6 +214,8 @@ namespace RaldeVik.Shared.Control
             tapRecognizer = new TapGestureRecognizer();
             tapRecognizer.Tapped += OnTapRecognizerTapped;
             GestureRecognizers.Add(tapRecognizer);
+            // With no GroupName set, the button is one of the default group.
+            Join(defaultGroup, this);
         }
 
         protected override void OnSizeAllocated(double width, double height)
