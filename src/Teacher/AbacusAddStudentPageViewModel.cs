@@ -303,12 +303,12 @@ namespace RaldeVik.Teacher
                     tcs.SetResult(true);
                 });
 
-        public ICommand ClosedCommand => new FreshAwaitCommand(async (a, b) =>
+        public ICommand ClosedCommand => new FreshAwaitCommand(async (obj, tcs) =>
         {
             // Tells the opening page whether at least one student was added during this visit.
             await ((PopupablePageModelCoreMethods)CoreMethods).PopPopupPageModel(_isAdd);
             GC.Collect();
-            b.SetResult(true);
+            tcs.SetResult(true);
         });
 
         /// <summary>
@@ -420,16 +420,16 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                // DoAddStudent is not awaited, so t completes before the request does. Repeat taps
+                // DoAddStudent is not awaited, so tcs completes before the request does. Repeat taps
                 // are blocked by IsLoading, which DoAddStudent clears.
-                return new FreshAwaitCommand((p, t) =>
+                return new FreshAwaitCommand((obj, tcs) =>
                 {
                     if (!IsLoading)
                     {
                         IsLoading = true;
                         DoAddStudent();
                     }
-                    t.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }

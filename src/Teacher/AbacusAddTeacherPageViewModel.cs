@@ -169,12 +169,12 @@ namespace RaldeVik.Teacher
             tcs.SetResult(true);
         });
 
-        public ICommand ClosedCommand => new FreshAwaitCommand(async (a, b) =>
+        public ICommand ClosedCommand => new FreshAwaitCommand(async (obj, tcs) =>
                 {
                     await ((PopupablePageModelCoreMethods)CoreMethods).PopPopupPageModel(isChanged);
                     GC.Collect();
 
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
 
         public Command SearchCommand => new Command(

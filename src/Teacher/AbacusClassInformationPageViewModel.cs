@@ -75,11 +75,11 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return new FreshAwaitCommand(async (_, b) =>
+                return new FreshAwaitCommand(async (_, tcs) =>
                 {
                     // The page was pushed modally by the details page.
                     await CoreMethods.PopPageModel(true, true);
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }

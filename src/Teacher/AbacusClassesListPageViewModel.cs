@@ -172,10 +172,10 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return new FreshAwaitCommand(async (_, b) =>
+                return new FreshAwaitCommand(async (_, tcs) =>
                 {
                     await CoreMethods.PopPageModel(false, false, true);
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }

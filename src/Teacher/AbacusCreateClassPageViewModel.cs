@@ -271,10 +271,10 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return new FreshAwaitCommand(async (a, b) =>
+                return new FreshAwaitCommand(async (obj, tcs) =>
                 {
                     await ((PopupablePageModelCoreMethods)CoreMethods).PopPopupPageModel();
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }
@@ -618,12 +618,12 @@ namespace RaldeVik.Teacher
         private async void LoadClassInfo()
         {
             // op "1" asks for class info and op "2" for the student list. An editable screen
-            // always sends role "4"; otherwise the logged-in role number is sent.
+            // always sends the teacher role; otherwise the logged-in role is sent.
             var res = await RestService.SendRequest(new Dictionary<string, string>
             {
                 { "op", "1" },
                 { "cid", _classId.ToString() },
-                { "role", CanEdit ? "4" : ((int)LoginInfo.RoleType).ToString() }
+                { "role", ((int)(CanEdit ? RoleType.Teacher : LoginInfo.RoleType)).ToString() }
             }, "class", "info");
 
             if (res.Code == RequestResultCode.Success)
@@ -650,7 +650,7 @@ namespace RaldeVik.Teacher
             {
                 { "op", "2" },
                 { "cid", _classId.ToString() },
-                { "role", CanEdit ? "4" : ((int)LoginInfo.RoleType).ToString() }
+                { "role", ((int)(CanEdit ? RoleType.Teacher : LoginInfo.RoleType)).ToString() }
             }, "class", "info");
 
             if (res.Code == RequestResultCode.Success)
@@ -840,11 +840,11 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return new FreshAwaitCommand(async (a, b) =>
+                return new FreshAwaitCommand(async (obj, tcs) =>
                 {
                     Unload();
                     await CoreMethods.PopPageModel(false, true);
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }

@@ -116,11 +116,11 @@ namespace RaldeVik.Teacher
                 objToFilter.IsSelected = !objToFilter.IsSelected;
             });
 
-        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand(async (a, b) =>
+        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand(async (obj, tcs) =>
         {
             await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel();
 
-            b.SetResult(true);
+            tcs.SetResult(true);
         });
 
         public ICommand ConfirmCommand => new FreshMvvm.FreshAwaitCommand(async (obj, tcs) =>

@@ -59,10 +59,10 @@ namespace RaldeVik.Teacher
             await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel(ClassName);
         }
 
-        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand((a, b) =>
+        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand((obj, tcs) =>
         {
             CloseWin();
-            b.SetResult(true);
+            tcs.SetResult(true);
         });
 
         public Command ConfirmCommand => new Command(async () =>

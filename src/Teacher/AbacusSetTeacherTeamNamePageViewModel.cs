@@ -39,13 +39,13 @@ namespace RaldeVik.Teacher
                 RaisePropertyChanged("SchoolName");
             }
         }
-        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand(async (a, b) =>
+        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand(async (obj, tcs) =>
         {
             await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel();
-            b.SetResult(true);
+            tcs.SetResult(true);
         });
 
-        public ICommand ConfirmCommand => new FreshMvvm.FreshAwaitCommand(async (a, b) =>
+        public ICommand ConfirmCommand => new FreshMvvm.FreshAwaitCommand(async (obj, tcs) =>
         {
             // Unlike the class name, the team name is not trimmed or checked for whitespace before
             // CheckName.
@@ -79,7 +79,7 @@ namespace RaldeVik.Teacher
                 }
             }
 
-            b.SetResult(true);
+            tcs.SetResult(true);
         });
     }
 }

@@ -281,7 +281,7 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return new FreshAwaitCommand(async (a, b) =>
+                return new FreshAwaitCommand(async (obj, tcs) =>
                 {
                     // Both switches are saved again on close. This is the only place the Wi-Fi
                     // choice reaches Settings.
@@ -292,7 +292,7 @@ namespace RaldeVik.Teacher
                     // model was opened as a popup. Otherwise the "as" cast yields null and this
                     // line throws.
                     await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel();
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }

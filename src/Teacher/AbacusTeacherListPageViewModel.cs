@@ -214,11 +214,11 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return new FreshAwaitCommand(async (a, b) => 
+                return new FreshAwaitCommand(async (obj, tcs) => 
                 {
                     // The caller receives true if anything changed while this page was open.
                     await CoreMethods.PopPageModel(_isChanged, false, true);
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }

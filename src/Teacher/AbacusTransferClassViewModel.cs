@@ -58,18 +58,18 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return new FreshAwaitCommand(async (a, b) =>
+                return new FreshAwaitCommand(async (obj, tcs) =>
                 {
                     if (LastTappedTeacher == null)
                     {
                         await CoreMethods.DisplayAlert("提示", "请选择要转让的老师", "确定");
-                        b.SetResult(true);
+                        tcs.SetResult(true);
                         return;
                     }
                     // Cancelling the confirmation leaves the popup open without sending anything.
                     if (!await CoreMethods.DisplayAlert("提示", $"确认要将本班级转让给{LastTappedTeacher.Name}老师吗？", "确定", "取消"))
                     {
-                        b.SetResult(true);
+                        tcs.SetResult(true);
                         return;
                     }
                     var reqResult = await RestService.SendRequest(new Dictionary<string, string> { { "cid", _classId.ToString() }, { "to", LastTappedTeacher.Id } }, "class", "transfer");
@@ -85,7 +85,7 @@ namespace RaldeVik.Teacher
 
                     // FreshAwaitCommand stays disabled until this result is set, so every path
                     // sets it.
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }
@@ -93,14 +93,14 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return new FreshAwaitCommand(async (_, b) =>
+                return new FreshAwaitCommand(async (_, tcs) =>
                 {
                     TeacherItems.Clear();
                     TeacherItems = null;
                     LastTappedTeacher = null;
                     await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel();
                     GC.Collect();
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }

@@ -145,10 +145,10 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return new FreshAwaitCommand(async (_, b) =>
+                return new FreshAwaitCommand(async (_, tcs) =>
                 {
                     await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel();
-                    b.SetResult(true);
+                    tcs.SetResult(true);
                 });
             }
         }

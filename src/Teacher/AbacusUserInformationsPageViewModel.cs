@@ -405,7 +405,7 @@ namespace RaldeVik.Teacher
             })
         );
 
-        public ICommand ClosedCommand => new FreshAwaitCommand((async (a, b) =>
+        public ICommand ClosedCommand => new FreshAwaitCommand((async (obj, tcs) =>
         {
             // Closing is ignored while a medal load or an avatar or name update is pending.
             if (!IsLoading)
@@ -416,7 +416,7 @@ namespace RaldeVik.Teacher
                     null, true);
             }
 
-            b.SetResult(true);
+            tcs.SetResult(true);
         }));
 
         public ICommand ConfirmCommand => new FreshAwaitCommand((async (obj, tcs) =>

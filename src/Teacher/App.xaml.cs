@@ -64,18 +64,17 @@ namespace RaldeVik.Teacher
 
         public override void LoadLoginPage()
         {
-            PopupableNavigationContainer startPage = new PopupableNavigationContainer(PopupablePageModelResolver.ResolvePageModel<LoginViewModel>());
-            MainPage = startPage;
+            MainPage = new PopupableNavigationContainer(PopupablePageModelResolver.ResolvePageModel<LoginViewModel>());
         }
 
         public override void LoadAbacusPage()
         {
             AbacusMainTabbedPage abacusMainTabbedPage = new AbacusMainTabbedPage();
-            PopupableTabbedNavigationContainer tabbedNavigationContainer = new PopupableTabbedNavigationContainer("", "DefaultNavigationServiceName", abacusMainTabbedPage);
+            PopupableTabbedNavigationContainer tabbedNavigationContainer = new PopupableTabbedNavigationContainer("", PopupableNavigationContainer.DefaultNavigationServiceName, abacusMainTabbedPage);
             tabbedNavigationContainer.AddTab<AbacusToClassPageViewModel>("班级");
             tabbedNavigationContainer.AddTab<AbacusCodeProcessPageViewModel>("扫码", defaultTabIndex: 0);
             MainPage = tabbedNavigationContainer;
-            // Opens on the child at index 1.
+            // Opens on the class tab (the scan tab went in before it).
             abacusMainTabbedPage.CurrentPage = abacusMainTabbedPage.Children[1];
         }
 

@@ -25,11 +25,6 @@ namespace RaldeVik.Teacher
             }
         }
 
-        protected override void OnBindingContextChanged()
-        {
-            base.OnBindingContextChanged();
-        }
-
         protected override bool OnBackButtonPressed()
         {
             if (BindingContext is CodeScanPopupPageViewModel vm)
@@ -81,7 +76,7 @@ namespace RaldeVik.Teacher
 
             if (result == null)
             {
-                double width, height, ratio, targetRatio = 1;
+                double width, height, ratio, bestDistance = 1;
 
                 foreach (var resolution in availableResolutions)
                 {
@@ -92,13 +87,13 @@ namespace RaldeVik.Teacher
                     {
                         ratio = width / height;
 
-                        // Because targetRatio starts at 1, only aspect ratios between 0 and 2 can
+                        // Because bestDistance starts at 1, only aspect ratios between 0 and 2 can
                         // be picked. The one closest to square wins, and ties keep the earlier
                         // entry.
-                        if (Math.Abs(ratio - 1) < targetRatio)
+                        if (Math.Abs(ratio - 1) < bestDistance)
                         {
                             result = resolution;
-                            targetRatio = Math.Abs(ratio - 1);
+                            bestDistance = Math.Abs(ratio - 1);
                         }
                     }
                 }
@@ -116,7 +111,7 @@ namespace RaldeVik.Teacher
             {
                 // 2021年4月23日11:52:44 camera 设置宽高不等时，内容被放大了
                 var vm = BindingContext as CodeScanPopupPageViewModel;
-                double ratio = (double)result.Width / (double)result.Height;
+                double ratio = (double)result.Width / result.Height;
 
                 if (result.Width > result.Height)
                 {

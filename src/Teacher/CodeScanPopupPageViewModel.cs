@@ -68,7 +68,7 @@ namespace RaldeVik.Teacher
 			}
 		}
 
-		public ICommand BackCommand { get { return new FreshAwaitCommand(async (a, b) => { await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel(null, true); b.SetResult(true); }); } }
+		public ICommand BackCommand { get { return new FreshAwaitCommand(async (obj, tcs) => { await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel(null, true); tcs.SetResult(true); }); } }
 
 		public ICommand ScanResultCommand
 		{

@@ -1,6 +1,7 @@
 using FreshMvvm;
 using RaldeVik.Shared;
 using RaldeVik.Shared.Control;
+using RaldeVik.Shared.Model;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
@@ -119,7 +120,7 @@ namespace RaldeVik.Teacher
 			PhoneNumber = initData.ToString();
 		}
 
-		public ICommand BackCommand { get { return new FreshAwaitCommand((a, b) => { CoreMethods.PopPageModel(true); b.SetResult(true); }); } }
+		public ICommand BackCommand { get { return new FreshAwaitCommand((obj, tcs) => { CoreMethods.PopPageModel(true); tcs.SetResult(true); }); } }
 
 		public ICommand SendCodeCommand
 		{
@@ -143,7 +144,7 @@ namespace RaldeVik.Teacher
 
 					var result = await RestService.SendRequest(new Dictionary<string, string> {
 						{ "account", PhoneNumber },
-						{ "role", "4" }
+						{ "role", ((int)RoleType.Teacher).ToString() }
 					}, "account", "send_msg");
 					if (result.Code != RequestResultCode.Success)
 					{
@@ -222,7 +223,7 @@ namespace RaldeVik.Teacher
 					if (NewPassword == ConfirmNewPassword)
 					{
 						var result = await RestService.SendRequest(new Dictionary<string, string> {
-							{ "role", "4" },
+							{ "role", ((int)RoleType.Teacher).ToString() },
 							{ "account", PhoneNumber },
 							{ "password", NewPassword }
 						}, "account", "reset_password");

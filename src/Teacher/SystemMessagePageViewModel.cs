@@ -173,8 +173,8 @@ namespace RaldeVik.Teacher
         }
 
         /// <summary>
-        /// Fetches the message on a worker thread and fills the bound properties. IsLoading stays
-        /// true until both the success and failure branches finish.
+        /// Fetches the message on a worker thread and fills the bound properties; IsLoading is true
+        /// meanwhile.
         /// </summary>
         async void LoadData(MessageListItem item)
         {
@@ -193,15 +193,15 @@ namespace RaldeVik.Teacher
 
                     // op 0 fetches the request. The approve and refuse commands send op 1 with
                     // flag 1 or flag 2 for the same id.
-                    var re = RestService.SendRequest(new Dictionary<string, string>
+                    var requestResult = RestService.SendRequest(new Dictionary<string, string>
                     {
                         { "op", "0" },
                         { "id", item.AttachData }
                     }, "class", "man_request").Result;
 
-                    if (re.Code == RequestResultCode.Success)
+                    if (requestResult.Code == RequestResultCode.Success)
                     {
-                        var eduMsgs = JsonConvert.DeserializeObject<List<EducationalNews>>(re.Data.ToString());
+                        var eduMsgs = JsonConvert.DeserializeObject<List<EducationalNews>>(requestResult.Data.ToString());
 
                         if (eduMsgs != null && eduMsgs.Count > 0)
                         {
@@ -232,15 +232,15 @@ namespace RaldeVik.Teacher
                     }
 
                     NeedChoose = false;
-                    var re = RestService.SendRequest(new Dictionary<string, string>
+                    var requestResult = RestService.SendRequest(new Dictionary<string, string>
                     {
                         { "id", item.AttachData }
                     }, "common", "message").Result;
 
-                    if (re.Code == RequestResultCode.Success)
+                    if (requestResult.Code == RequestResultCode.Success)
                     {
                         var messages = JsonConvert
-                            .DeserializeObject<List<ServerCommonMessage>>(re.Data.ToString());
+                            .DeserializeObject<List<ServerCommonMessage>>(requestResult.Data.ToString());
 
                         if (messages != null && messages.Count > 0)
                         {
@@ -255,11 +255,11 @@ namespace RaldeVik.Teacher
 
                                 message.Content = details.DisplayContent;
 
-                                // Only ContentType 1 enables navigation. The details are kept so
+                                // Only a URL message enables navigation. The details are kept so
                                 // that OperateCommand can hand them back when the popup closes.
-                                if (details.ContentType == 1)
+                                if (details.ContentType == CommonMessageContentDetails.TYPE_URL)
                                 {
-                                    this._messageDetails = details;
+                                    _messageDetails = details;
                                     CanNavigate = true;
                                 }
                             }
@@ -325,15 +325,13 @@ namespace RaldeVik.Teacher
                     // removal branch and deletes the session.
                     if (dataId == -1)
                     {
-                        this.OperateCommand.Execute(null);
+                        OperateCommand.Execute(null);
                     }
                     else
                     {
                         GlobalData.Current.RaiseReadMessage(sessionId);
                         await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel();
                     }
-                    // Every exit sets the result, including the early and cancel paths, so the
-                    // awaited command completes.
                     tcs.SetResult(true);
                 });
             }

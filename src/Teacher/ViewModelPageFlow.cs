@@ -19,29 +19,28 @@ namespace RaldeVik.Teacher
 {
     public class LoginViewModel : FreshBasePageModel, IRequestCallback
     {
-        private String bjd = "default_avatar.png";
-        private String bje = String.Empty;
-        private String bjf = String.Empty;
-        private bool bjb;
-        private bool bjc;
-        private string bjg;
+        private String _userheader = "default_avatar.png";
+        private String _usernameText = String.Empty;
+        private String _passwordText = String.Empty;
+        private bool _rememberPasswordSwitch;
+        private bool _autoLoginSwitch;
+        private string _appVersion;
 
         public bool RemeberPasswordSwitch
         {
             get
             {
-                return bjb;
+                return _rememberPasswordSwitch;
             }
             set
             {
-                var author = this;
-                if (bjb == value)
+                if (_rememberPasswordSwitch == value)
                 {
                     return;
                 }
 
-                bjb = value;
-                author.OnRemeberPasswordSwitchChanged();
+                _rememberPasswordSwitch = value;
+                OnRemeberPasswordSwitchChanged();
                 RaisePropertyChanged("RemeberPasswordSwitch");
             }
         }
@@ -50,18 +49,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return bjc;
+                return _autoLoginSwitch;
             }
             set
             {
-                var author = this;
-                if (bjc == value)
+                if (_autoLoginSwitch == value)
                 {
                     return;
                 }
 
-                bjc = value;
-                author.OnAutoLoginSwitchChanged();
+                _autoLoginSwitch = value;
+                OnAutoLoginSwitchChanged();
                 RaisePropertyChanged("AutoLoginSwitch");
             }
         }
@@ -70,17 +68,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return bjd;
+                return _userheader;
             }
 
             set
             {
-                if (String.Equals(bjd, value, StringComparison.Ordinal))
+                if (String.Equals(_userheader, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bjd = value;
+                _userheader = value;
                 RaisePropertyChanged("Userheader");
             }
         }
@@ -89,17 +87,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return bje;
+                return _usernameText;
             }
 
             set
             {
-                if (String.Equals(bje, value, StringComparison.Ordinal))
+                if (String.Equals(_usernameText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bje = value;
+                _usernameText = value;
                 RaisePropertyChanged("UsernameText");
             }
         }
@@ -108,17 +106,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return bjf;
+                return _passwordText;
             }
 
             set
             {
-                if (String.Equals(bjf, value, StringComparison.Ordinal))
+                if (String.Equals(_passwordText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bjf = value;
+                _passwordText = value;
                 RaisePropertyChanged("PasswordText");
             }
         }
@@ -127,38 +125,38 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return bjg;
+                return _appVersion;
             }
 
             set
             {
-                if (String.Equals(bjg, value, StringComparison.Ordinal))
+                if (String.Equals(_appVersion, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bjg = value;
+                _appVersion = value;
                 RaisePropertyChanged("AppVersion");
             }
         }
 
-        private string bjh = "示例应用";
+        private string _selectApp = "示例应用";
 
         private string SelectApp
         {
             get
             {
-                return bjh;
+                return _selectApp;
             }
 
             set
             {
-                if (String.Equals(bjh, value, StringComparison.Ordinal))
+                if (String.Equals(_selectApp, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bjh = value;
+                _selectApp = value;
                 RaisePropertyChanged("SelectApp");
             }
         }
@@ -206,7 +204,7 @@ namespace RaldeVik.Teacher
 
             var request = new Dictionary<string, string>
             {
-                {"role", "4"},
+                {"role", ((int)RoleType.Teacher).ToString()},
                 {"account", usernameString}
             };
             var requestResult = await RestService.SendRequest(request, "account", "get_head");
@@ -250,10 +248,10 @@ namespace RaldeVik.Teacher
                         return;
                     }
 
-                    var requestResult = RaldeVik.Shared.Model.LoginInfo.DoLogin(usernameString, passwordString, false);
+                    var requestResult = LoginInfo.DoLogin(usernameString, passwordString, false);
                     if (requestResult.Code == RequestResultCode.Success)
                     {
-                        RaldeVik.Shared.Service.RaldeVikApp.LoginInfo = JsonConvert.DeserializeObject<RaldeVik.Shared.Model.LoginInfo>(requestResult.Data.ToString());
+                        RaldeVikApp.LoginInfo = JsonConvert.DeserializeObject<LoginInfo>(requestResult.Data.ToString());
                         GlobalData.Init();
                         DependencyService.Get<IMessagingManager>().Login(this);
                     }
@@ -356,9 +354,8 @@ namespace RaldeVik.Teacher
                 UsernameText = Settings.LastUsername;
                 PasswordText = Settings.LastPassword;
             }
-            if (returnedData is PopupWebPageData)
+            if (returnedData is PopupWebPageData popupWebPageData)
             {
-                var popupWebPageData = (PopupWebPageData)returnedData;
                 if (popupWebPageData.Type == PopupWebPageType.Agreement)
                 {
                     if (popupWebPageData.AskForAgree)
@@ -375,23 +372,23 @@ namespace RaldeVik.Teacher
 
     public class MessageListPageViewModel : FreshBasePageModel
     {
-        private Boolean bkr;
+        private Boolean _showMessage;
 
         public Boolean ShowMessage
         {
             get
             {
-                return bkr;
+                return _showMessage;
             }
 
             set
             {
-                if (bkr == value)
+                if (_showMessage == value)
                 {
                     return;
                 }
 
-                bkr = value;
+                _showMessage = value;
                 RaisePropertyChanged("ShowMessage");
             }
         }
@@ -405,14 +402,13 @@ namespace RaldeVik.Teacher
         public override void ReverseInit(Object returnedData)
         {
             base.ReverseInit(returnedData);
-            if(returnedData is CommonMessageContentDetails)
+            if(returnedData is CommonMessageContentDetails details)
             {
-                var cmcd = returnedData as CommonMessageContentDetails;
-                if(cmcd.ContentType == CommonMessageContentDetails.TYPE_URL)
+                if(details.ContentType == CommonMessageContentDetails.TYPE_URL)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        CoreMethods.PushPageModel<WebPageViewModel>(cmcd.AttachData);
+                        CoreMethods.PushPageModel<WebPageViewModel>(details.AttachData);
                     });
                 }
             }
@@ -483,14 +479,14 @@ namespace RaldeVik.Teacher
 
     public class RegisterAccountViewModel : FreshBasePageModel
     {
-        private String bli = String.Empty;
-        private String blj = String.Empty;
-        private String blk = String.Empty;
-        private String bll = String.Empty;
-        private String blm = String.Empty;
-        private bool bln;
-        private String blo = "获取验证码";
-        private bool blp = true;
+        private String _phoneNumber = String.Empty;
+        private String _validText = String.Empty;
+        private String _userName = String.Empty;
+        private String _newPassword = String.Empty;
+        private String _confirmNewPassword = String.Empty;
+        private bool _isDetailsVisible;
+        private String _sendText = "获取验证码";
+        private bool _isSendable = true;
         private String _verifiedName = String.Empty;
         private CustomTimer _buttonTimer = null;
         private Int32 _timerCounter = 0;
@@ -499,17 +495,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return bli;
+                return _phoneNumber;
             }
 
             set
             {
-                if (String.Equals(bli, value, StringComparison.Ordinal))
+                if (String.Equals(_phoneNumber, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bli = value;
+                _phoneNumber = value;
                 RaisePropertyChanged("PhoneNumber");
             }
         }
@@ -518,17 +514,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return blj;
+                return _validText;
             }
 
             set
             {
-                if (String.Equals(blj, value, StringComparison.Ordinal))
+                if (String.Equals(_validText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                blj = value;
+                _validText = value;
                 RaisePropertyChanged("ValidText");
             }
         }
@@ -537,17 +533,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return blk;
+                return _userName;
             }
 
             set
             {
-                if (String.Equals(blk, value, StringComparison.Ordinal))
+                if (String.Equals(_userName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                blk = value;
+                _userName = value;
                 RaisePropertyChanged("UserName");
             }
         }
@@ -556,17 +552,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return bll;
+                return _newPassword;
             }
 
             set
             {
-                if (String.Equals(bll, value, StringComparison.Ordinal))
+                if (String.Equals(_newPassword, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bll = value;
+                _newPassword = value;
                 RaisePropertyChanged("NewPassword");
             }
         }
@@ -575,17 +571,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return blm;
+                return _confirmNewPassword;
             }
 
             set
             {
-                if (String.Equals(blm, value, StringComparison.Ordinal))
+                if (String.Equals(_confirmNewPassword, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                blm = value;
+                _confirmNewPassword = value;
                 RaisePropertyChanged("ConfirmNewPassword");
             }
         }
@@ -594,17 +590,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return bln;
+                return _isDetailsVisible;
             }
 
             set
             {
-                if (bln == value)
+                if (_isDetailsVisible == value)
                 {
                     return;
                 }
 
-                bln = value;
+                _isDetailsVisible = value;
                 RaisePropertyChanged("IsDetailsVisible");
             }
         }
@@ -613,17 +609,17 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return blo;
+                return _sendText;
             }
 
             set
             {
-                if (String.Equals(blo, value, StringComparison.Ordinal))
+                if (String.Equals(_sendText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                blo = value;
+                _sendText = value;
                 RaisePropertyChanged("SendText");
             }
         }
@@ -632,36 +628,36 @@ namespace RaldeVik.Teacher
         {
             get
             {
-                return blp;
+                return _isSendable;
             }
 
             set
             {
-                if (blp == value)
+                if (_isSendable == value)
                 {
                     return;
                 }
 
-                blp = value;
+                _isSendable = value;
                 RaisePropertyChanged("IsSendable");
             }
         }
-        private bool blq;
+        private bool _acceptSwitch;
 
         public bool AcceptSwitch
         {
             get
             {
-                return blq;
+                return _acceptSwitch;
             }
             set
             {
-                if (blq == value)
+                if (_acceptSwitch == value)
                 {
                     return;
                 }
 
-                blq = value;
+                _acceptSwitch = value;
                 RaisePropertyChanged("AcceptSwitch");
             }
         }
@@ -690,7 +686,7 @@ namespace RaldeVik.Teacher
                         tcs.SetResult(true);
                         return;
                     }
-                    var requestResult = await RestService.SendRequest(new Dictionary<string, string> { { "account", PhoneNumber }, { "role", "4" } }, "account", "check_register");
+                    var requestResult = await RestService.SendRequest(new Dictionary<string, string> { { "account", PhoneNumber }, { "role", ((int)RoleType.Teacher).ToString() } }, "account", "check_register");
                     if (requestResult.Code != RequestResultCode.Success)
                     {
                         await CoreMethods.DisplayAlert("错误", requestResult.Data.ToString(), "确定");
@@ -701,12 +697,12 @@ namespace RaldeVik.Teacher
                     SendText = String.Format("{0}秒后重新发送", _timerCounter);
                     if (_buttonTimer == null)
                     {
-                        _buttonTimer = new CustomTimer(TimeSpan.FromSeconds(1), new Action(SendCode_OnTimer));
+                        _buttonTimer = new CustomTimer(TimeSpan.FromSeconds(1), SendCode_OnTimer);
                     }
                     _buttonTimer.Start();
                     IsSendable = false;
                     _verifiedName = PhoneNumber;
-                    requestResult = await RestService.SendRequest(new Dictionary<string, string> { { "account", PhoneNumber }, { "role", "4" } }, "account", "send_msg");
+                    requestResult = await RestService.SendRequest(new Dictionary<string, string> { { "account", PhoneNumber }, { "role", ((int)RoleType.Teacher).ToString() } }, "account", "send_msg");
                     SendCode_OnTimer();
                     if (requestResult.Code != RequestResultCode.Success)
                     {
@@ -735,7 +731,7 @@ namespace RaldeVik.Teacher
             {
                 return new FreshAwaitCommand(async (obj, tcs) =>
                 {
-                    string url = String.Format("{0}mobileqysw.php?m=restqysw&c={1}&a={2}{3}", CommonConstant.URL_SERVER_DOMAIN, "share", "teacher_agreement", string.Empty);
+                    string url = CommonConstant.URL_SERVER_DOMAIN + "mobileqysw.php?m=restqysw&c=share&a=teacher_agreement";
                     await CoreMethods.PushPageModel<WebPageViewModel>(url);
                     tcs.SetResult(true);
                 });

@@ -26,7 +26,7 @@ namespace RaldeVik.Shared.Model
         }
 
         /// <summary>
-        /// Signs in as a teacher (role 4) and waits for the reply; on success Data is the
+        /// Signs in as a teacher and waits for the reply; on success Data is the
         /// LoginInfo JSON and the session cookie is kept for later calls. isAuto tells the
         /// start-up sign-in from the button; the server doesn't need it.
         /// </summary>
@@ -36,7 +36,7 @@ namespace RaldeVik.Shared.Model
             {
                 { "account", user },
                 { "password", password },
-                { "role", "4" }
+                { "role", ((int)RoleType.Teacher).ToString() }
             }, "account", "login").Result;
         }
 
