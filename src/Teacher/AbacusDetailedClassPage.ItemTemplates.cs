@@ -1,16 +1,12 @@
 using RaldeVik.Shared;
 
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using Syncfusion.SfRadialMenu.XForms;
-using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 
 namespace RaldeVik.Teacher
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AbacusDetailedClassPage : ContentPage
     {
         private DataTemplate CreateItemTemplate()
@@ -89,7 +85,7 @@ namespace RaldeVik.Teacher
             });
         }
 
-        private DataTemplate CreateSwipeActionTemplate()
+        private DataTemplate CreateAddButtonTemplate()
         {
             return new DataTemplate(() =>
             {
@@ -133,7 +129,7 @@ namespace RaldeVik.Teacher
             object value;
             if (Resources != null && Resources.TryGetValue(key, out value))
                 return value;
-            var application = Xamarin.Forms.Application.Current;
+            var application = Application.Current;
             if (application?.Resources != null && application.Resources.TryGetValue(key, out value))
                 return value;
             return null;

@@ -14,11 +14,10 @@ namespace RaldeVik.Teacher
 {
     public partial class AbacusDetailedClassPage : ContentPage
     {
-        private AbacusDetailedClassPage _page;
         private Grid _mainCont;
-        private Grid _menuContainer;
+        private Grid _classInfoGrid;
         private SfListView listView;
-        private DataTemplate RightSwipeTemplate;
+        private DataTemplate _rightSwipeTemplate;
         private SfRadialMenu _menu;
 
         /// <summary>
@@ -44,12 +43,10 @@ namespace RaldeVik.Teacher
         public bool CanEdit { get; set; }
 
         /// <summary>
-        /// The whole page is built in code here, with no markup behind it.
+        /// Builds the page's views and resources.
         /// </summary>
         private void InitializeComponent()
         {
-            _page = this;
-
             // 资源
             var menuItemContainerStyle = new Style(typeof(ColorChangableButton))
             {
@@ -76,7 +73,7 @@ namespace RaldeVik.Teacher
                 }
             };
             var studentTemplate = CreateItemTemplate();
-            var addButtonTemplate = CreateSwipeActionTemplate();
+            var addButtonTemplate = CreateAddButtonTemplate();
             var templateSelector = new AdditableListDataTemplateSelector
             {
                 NormalTemplate = studentTemplate,
@@ -115,7 +112,7 @@ namespace RaldeVik.Teacher
                 Margin = new Thickness(0, -20, 0, 0)
             });
 
-            _menuContainer = new Grid
+            _classInfoGrid = new Grid
             {
                 Margin = new Thickness(0, 5, 0, 0),
                 RowSpacing = 0,
@@ -156,7 +153,7 @@ namespace RaldeVik.Teacher
             schoolGrid.Children.Add(schoolName);
             Grid.SetRow(schoolGrid, 1);
             Grid.SetColumn(schoolGrid, 1);
-            _menuContainer.Children.Add(schoolGrid);
+            _classInfoGrid.Children.Add(schoolGrid);
 
             var classGrid = new Grid
             {
@@ -178,7 +175,7 @@ namespace RaldeVik.Teacher
             classGrid.Children.Add(className);
             Grid.SetRow(classGrid, 2);
             Grid.SetColumn(classGrid, 1);
-            _menuContainer.Children.Add(classGrid);
+            _classInfoGrid.Children.Add(classGrid);
 
             var bookGrid = new Grid
             {
@@ -199,7 +196,7 @@ namespace RaldeVik.Teacher
             bookGrid.Children.Add(bookName);
             Grid.SetRow(bookGrid, 3);
             Grid.SetColumn(bookGrid, 1);
-            _menuContainer.Children.Add(bookGrid);
+            _classInfoGrid.Children.Add(bookGrid);
 
             var rankingButton = new AnimateImageButton
             {
@@ -216,16 +213,16 @@ namespace RaldeVik.Teacher
             Grid.SetRow(rankingButton, 2);
             Grid.SetRowSpan(rankingButton, 2);
             Grid.SetColumn(rankingButton, 2);
-            _menuContainer.Children.Add(rankingButton);
+            _classInfoGrid.Children.Add(rankingButton);
 
-            headerGrid.Children.Add(_menuContainer);
+            headerGrid.Children.Add(_classInfoGrid);
             _mainCont.Children.Add(headerGrid);
 
             // 学生列表
             var listGrid = new Grid { BackgroundColor = Color.FromHex("#CFDCF5") };
             Grid.SetRow(listGrid, 1);
 
-            RightSwipeTemplate = new DataTemplate(LoadDataTemplate);
+            _rightSwipeTemplate = new DataTemplate(CreateRightSwipeView);
             listView = new SfListView
             {
                 Margin = new Thickness(0, 5),
@@ -237,7 +234,7 @@ namespace RaldeVik.Teacher
                 ItemTemplate = templateSelector,
                 ItemSize = Device.Idiom == TargetIdiom.Tablet ? 105 : Device.Idiom == TargetIdiom.Desktop ? 120 : 85,
                 LayoutManager = new GridLayout { SpanCount = 2 },
-                RightSwipeTemplate = RightSwipeTemplate
+                RightSwipeTemplate = _rightSwipeTemplate
             };
             listView.SetBinding(SfListView.SelectedItemProperty, "LastTappedStudent", BindingMode.TwoWay);
             listView.SetBinding(SfListView.ItemsSourceProperty, "StudentList");
@@ -337,14 +334,6 @@ namespace RaldeVik.Teacher
         {
             // Returning false leaves the back button to its default platform handling.
             return false;
-        }
-        protected override void OnAppearing()
-        {
-        }
-
-        protected override void OnDisappearing()
-        {
-            base.OnDisappearing();
         }
     }
 }

@@ -1,56 +1,46 @@
-using FreshMvvm;
-using RaldeVik.Shared;
 using RaldeVik.Shared.Control;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace RaldeVik.Teacher
 {
     public partial class AbacusDetailedClassPage : ContentPage
     {
         /// <summary>
-        /// Builds one row of the class list. The returned grid has no row or column definitions, so
-        /// both buttons fill the same cell and only visibility decides which one shows.
+        /// Builds the right-swipe actions of a student card. The returned grid has no row or column
+        /// definitions, so both buttons fill the same cell and only visibility decides which one
+        /// shows.
         /// </summary>
-        internal object LoadDataTemplate()
+        internal object CreateRightSwipeView()
         {
             Grid grid = new Grid
             {
-                ColumnSpacing = 0f,
+                ColumnSpacing = 0,
                 Margin = new Thickness(0, 3),
             };
 
-            AnimateGridButton animateGridButton_delete = new AnimateGridButton
+            AnimateGridButton deleteButton = new AnimateGridButton
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill,
 
                 RowSpacing = 0,
-                BackgroundColor = new Color(220 / 255d, 89 / 255d, 95 / 255d),
+                BackgroundColor = Color.FromRgb(220, 89, 95),
             };
 
             // The row's own binding context is the list item, so page-level values are reached
-            // through the element named "_page" and its BindingContext.
-            animateGridButton_delete.SetBinding(VisualElement.IsVisibleProperty, new Binding(
-                            "BindingContext.CanEdit",
-                            source: _page));
+            // through the page's BindingContext.
+            deleteButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.CanEdit", source: this));
 
-            animateGridButton_delete.SetBinding(AnimateGridButton.CommandProperty, new Binding(
-                "BindingContext.DeleteCommand",
-                BindingMode.Default,
-                null,
-                null,
-                null,
-                _page));
+            deleteButton.SetBinding(AnimateGridButton.CommandProperty, new Binding("BindingContext.DeleteCommand", source: this));
 
             // The delete command receives the whole row object, while the transfer command below
             // receives only its Id.
-            animateGridButton_delete.SetBinding(AnimateGridButton.CommandParameterProperty, new Binding("."));
+            deleteButton.SetBinding(AnimateGridButton.CommandParameterProperty, new Binding("."));
 
-            animateGridButton_delete.Tapped += Ring_Tapped;
+            deleteButton.Tapped += SwipeButton_Tapped;
 
 
-            var delete_icon = new Label
+            var deleteIcon = new Label
             {
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
@@ -66,57 +56,46 @@ namespace RaldeVik.Teacher
                 },
             };
 
-            animateGridButton_delete.Children.Add(delete_icon);
+            deleteButton.Children.Add(deleteIcon);
 
-            grid.Children.Add(animateGridButton_delete);
+            grid.Children.Add(deleteButton);
 
 
             // Hidden by default; the data trigger below is the only thing that makes it visible,
             // so it shows exactly when the page's CanEdit is false.
-            AnimateGridButton animateGridButton_complete = new AnimateGridButton
+            AnimateGridButton transferButton = new AnimateGridButton
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill,
 
                 RowSpacing = 0,
-                BackgroundColor = new Color(0, 158 / 255d, 218 / 255d),
+                BackgroundColor = Color.FromRgb(0, 158, 218),
                 IsVisible = false,
             };
 
-            animateGridButton_complete.SetBinding(AnimateGridButton.CommandProperty, new Binding(
-                "BindingContext.StudentTransferCommand",
-                BindingMode.Default,
-                null,
-                null,
-                null,
-                _page));
+            transferButton.SetBinding(AnimateGridButton.CommandProperty, new Binding("BindingContext.StudentTransferCommand", source: this));
 
-            animateGridButton_complete.SetBinding(AnimateGridButton.CommandParameterProperty, new Binding("Id"));
+            transferButton.SetBinding(AnimateGridButton.CommandParameterProperty, new Binding("Id"));
 
-            animateGridButton_complete.Tapped += Ring_Tapped;
-            // Value is the string "False", which the trigger compares against the bound CanEdit
-            // value; when the trigger stops matching, IsVisible reverts to false.
-            animateGridButton_complete.Triggers.Add(
+            transferButton.Tapped += SwipeButton_Tapped;
+            // When the trigger stops matching, IsVisible reverts to false.
+            transferButton.Triggers.Add(
                 new DataTrigger(typeof(AnimateGridButton))
                 {
-                    Binding = new Binding(
-                        "BindingContext.CanEdit",
-                        source: _page),
-                    Value = "False",
+                    Binding = new Binding("BindingContext.CanEdit", source: this),
+                    Value = false,
                     Setters =
                         {
                             new Setter
                             {
-                                // The converter turns the text "True" into the boolean the setter
-                                // applies.
                                 Property = VisualElement.IsVisibleProperty,
-                                Value = new VisualElement.VisibilityConverter().ConvertFromInvariantString("True")
+                                Value = true
                             }
                         },
 
                 });
 
-            var complete_icon = new Label
+            var transferIcon = new Label
             {
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
@@ -132,9 +111,9 @@ namespace RaldeVik.Teacher
                 },
             };
 
-            animateGridButton_complete.Children.Add(complete_icon);
+            transferButton.Children.Add(transferIcon);
 
-            grid.Children.Add(animateGridButton_complete);
+            grid.Children.Add(transferButton);
 
             return grid;
         }

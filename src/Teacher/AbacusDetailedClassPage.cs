@@ -4,7 +4,6 @@ using Syncfusion.SfRadialMenu.XForms;
 using System;
 using System.Linq;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace RaldeVik.Teacher
 {
@@ -21,7 +20,7 @@ namespace RaldeVik.Teacher
             NavigationPage.SetHasNavigationBar(this, false);
             // Thickness is a struct, so the margin is copied, changed and assigned back.
             var margin = _mainCont.Margin;
-            // The XAML top margin is kept unless the safe top margin is larger.
+            // The top margin is raised to the safe top margin.
             margin.Top = Math.Max(RaldeVikApp.SafeTopMargin, margin.Top);
             _mainCont.Margin = margin;
         }
@@ -42,7 +41,7 @@ namespace RaldeVik.Teacher
             }
         }
 
-        private void Ring_Tapped(object sender, EventArgs e)
+        private void SwipeButton_Tapped(object sender, EventArgs e)
         {
             listView.ResetSwipe();
         }
