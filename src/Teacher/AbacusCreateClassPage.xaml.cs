@@ -13,16 +13,15 @@ namespace RaldeVik.Teacher
         public AbacusCreateClassPage()
         {
             InitializeComponent();
-            this.HasKeyboardOffset = false;
+            HasKeyboardOffset = false;
         }
         protected override bool OnBackButtonPressed()
         {
-            var bind = (BindingContext as AbacusCreateClassPageViewModel);
-            if (bind != null)
+            if (BindingContext is AbacusCreateClassPageViewModel viewModel)
             {
                 // Sends the hardware back button through the same close command as the X button;
                 // returning true stops default back handling.
-                bind.ClosedCommand.Execute(null);
+                viewModel.ClosedCommand.Execute(null);
                 return true;
             }
             // Without this view model, default back handling applies.

@@ -163,9 +163,8 @@ namespace RaldeVik.Teacher
         {
             base.ReverseInit(returnedData);
 
-            if (returnedData is AlertData)
+            if (returnedData is AlertData res)
             {
-                var res = (AlertData)returnedData;
                 if (res.AlertType == AlertType.CreateClass && res.Result)
                 {
                     // ope "0" with the entered name and the course id from the confirm popup.
@@ -234,7 +233,7 @@ namespace RaldeVik.Teacher
                     // A whitespace-only name counts as empty.
                     if (String.IsNullOrEmpty(ClassName) || ClassName.Trim() == "")
                     {
-                        await CoreMethods.DisplayAlert("", $"班级名不能为空", "确定");
+                        await CoreMethods.DisplayAlert("", "班级名不能为空", "确定");
                         // Every exit path must complete tcs. FreshAwaitCommand stays unable to
                         // execute until it does.
                         tcs.SetResult(true);
@@ -245,7 +244,7 @@ namespace RaldeVik.Teacher
                     ClassName = ClassName.Trim();
                     if (!CommonConstant.CheckName(ClassName))
                     {
-                        await CoreMethods.DisplayAlert("", $"班级名不正确(须由2-15个汉字、字母、数字组成)", "确定");
+                        await CoreMethods.DisplayAlert("", "班级名不正确(须由2-15个汉字、字母、数字组成)", "确定");
                         tcs.SetResult(true);
                         return;
                     }
@@ -376,11 +375,11 @@ namespace RaldeVik.Teacher
             base.Init(initData);
             // Unboxing cast, so initData must be an AlertData or this throws.
             _data = (AlertData)initData;
-            SetValue();
+            SetContent();
         }
 
         #region 方法
-        private void SetValue()
+        private void SetContent()
         {
             switch (_data.AlertType)
             {
@@ -392,36 +391,36 @@ namespace RaldeVik.Teacher
                     var series = HomeworkCourse.HomeworkSeriesList.FirstOrDefault(x => x.Id == type.Parent_id);
                     // The message is built from five spans: plain text, the series and book type
                     // in red, the course in blue, then plain text.
-                    FormattedString fs = new FormattedString();
+                    FormattedString message = new FormattedString();
 
-                    var span1 = new Span();
-                    span1.Text = "确定要创建课程为【";
-                    span1.FontSize = 15;
-                    var span2 = new Span();
-                    span2.Text = series.Name;
-                    span2.FontSize = 19;
-                    span2.ForegroundColor = Color.Red;
-                    var span3 = new Span();
-                    span3.Text = type.Name;
-                    span3.FontSize = 19;
-                    span3.ForegroundColor = Color.Red;
-                    var span4 = new Span();
-                    span4.Text = course.Name;
-                    span4.FontSize = 19;
-                    span4.ForegroundColor = Color.FromHex("#3399FF");
-                    var span5 = new Span();
-                    span5.Text = "】的班级吗？";
-                    span5.FontSize = 15;
-                    fs.Spans.Add(span1);
-                    fs.Spans.Add(span2);
-                    fs.Spans.Add(span3);
-                    fs.Spans.Add(span4);
-                    fs.Spans.Add(span5);
-                    this.ContentText = fs;
+                    var prefixSpan = new Span();
+                    prefixSpan.Text = "确定要创建课程为【";
+                    prefixSpan.FontSize = 15;
+                    var seriesSpan = new Span();
+                    seriesSpan.Text = series.Name;
+                    seriesSpan.FontSize = 19;
+                    seriesSpan.ForegroundColor = Color.Red;
+                    var bookTypeSpan = new Span();
+                    bookTypeSpan.Text = type.Name;
+                    bookTypeSpan.FontSize = 19;
+                    bookTypeSpan.ForegroundColor = Color.Red;
+                    var courseSpan = new Span();
+                    courseSpan.Text = course.Name;
+                    courseSpan.FontSize = 19;
+                    courseSpan.ForegroundColor = Color.FromHex("#3399FF");
+                    var suffixSpan = new Span();
+                    suffixSpan.Text = "】的班级吗？";
+                    suffixSpan.FontSize = 15;
+                    message.Spans.Add(prefixSpan);
+                    message.Spans.Add(seriesSpan);
+                    message.Spans.Add(bookTypeSpan);
+                    message.Spans.Add(courseSpan);
+                    message.Spans.Add(suffixSpan);
+                    ContentText = message;
 
-                    this.ConfirmText = "确 认";
+                    ConfirmText = "确 认";
                     // Set only for class creation, and never cleared by the other alert types.
-                    this.IsCreatingClass = true;
+                    IsCreatingClass = true;
                     // Replaces the HomeworkCourse with its Id before the copy is returned. The
                     // create screen's ReverseInit sends Data.ToString() as "cid", so it must hold
                     // the id, not the course object.
@@ -429,16 +428,16 @@ namespace RaldeVik.Teacher
                     break;
                 case AlertType.DeleteStudent:
                     // A plain string converts implicitly to a FormattedString with one span.
-                    this.ContentText = "确认从本班级中删除该学生吗?";
-                    this.ConfirmText = "确 认";
+                    ContentText = "确认从本班级中删除该学生吗?";
+                    ConfirmText = "确 认";
                     break;
                 case AlertType.DeleteClass:
-                    this.ContentText = "确认删除该班级吗?";
-                    this.ConfirmText = "确 认";
+                    ContentText = "确认删除该班级吗?";
+                    ConfirmText = "确 认";
                     break;
                 case AlertType.UpgradeClass:
-                    this.ContentText = "是否变更该班课程? 变更后学生可能需要针对新课程开卡";
-                    this.ConfirmText = "确 认";
+                    ContentText = "是否变更该班课程? 变更后学生可能需要针对新课程开卡";
+                    ConfirmText = "确 认";
                     break;
                 default: break;
             }
@@ -489,27 +488,27 @@ namespace RaldeVik.Teacher
         /// Re-entry guard for DeleteCommand, which is a plain Command without FreshAwaitCommand's
         /// busy state. While set, ItemTappedCommand also ignores taps.
         /// </summary>
-        private bool isDoCommand;
-        private bool _isDoCommand
+        private bool isDeleting;
+        private bool IsDeleting
         {
             get
             {
-                return isDoCommand;
+                return isDeleting;
             }
             set
             {
-                if (isDoCommand == value)
+                if (isDeleting == value)
                 {
                     return;
                 }
 
-                isDoCommand = value;
-                RaisePropertyChanged(nameof(_isDoCommand));
+                isDeleting = value;
+                RaisePropertyChanged(nameof(IsDeleting));
             }
         }
 
-        private RaldeVik.Shared.Model.ClassInfo classInfo;
-        public RaldeVik.Shared.Model.ClassInfo ClassInfo
+        private ClassInfo classInfo;
+        public ClassInfo ClassInfo
         {
             get
             {
@@ -628,7 +627,7 @@ namespace RaldeVik.Teacher
 
             if (res.Code == RequestResultCode.Success)
             {
-                ClassInfo = JsonConvert.DeserializeObject<RaldeVik.Shared.Model.ClassInfo>(res.Data.ToString());
+                ClassInfo = JsonConvert.DeserializeObject<ClassInfo>(res.Data.ToString());
                 // The add flag is true only for Course_type 1.
                 IsZXSAdd = ClassInfo.Course_type == 1;
             }
@@ -636,7 +635,7 @@ namespace RaldeVik.Teacher
             {
                 // On failure a ClassInfo carrying only the Id is kept, so later commands that read
                 // ClassInfo.Id do not meet null.
-                ClassInfo = new RaldeVik.Shared.Model.ClassInfo
+                ClassInfo = new ClassInfo
                 {
                     Id = _classId
                 };
@@ -686,9 +685,9 @@ namespace RaldeVik.Teacher
             base.Init(initData);
             // initData is either a bare int class id (always editable) or a List<object> of [class
             // id, can-edit flag].
-            if (initData is int)
+            if (initData is int classId)
             {
-                _classId = Convert.ToInt32(initData);
+                _classId = classId;
                 CanEdit = true;
             }
             else
@@ -719,9 +718,9 @@ namespace RaldeVik.Teacher
             // Returned data is dispatched by type. True means students changed, and false is
             // ignored. An AlertData carries a confirmed action. Anything else is read as a new
             // class name.
-            if (returnedData is bool)
+            if (returnedData is bool studentsChanged)
             {
-                if (Convert.ToBoolean(returnedData))
+                if (studentsChanged)
                 {
                     LoadStudentList();
                 }
@@ -736,7 +735,7 @@ namespace RaldeVik.Teacher
                     ClassInfo.ClassName = name;
                 }
             }
-            else if (returnedData is AlertData)
+            else
             {
                 AlertData data = (AlertData)returnedData;
                 if (!data.Result)
@@ -856,7 +855,7 @@ namespace RaldeVik.Teacher
                 return new FreshAwaitCommand(async (item, tcs) =>
                 {
                     var arg = item as Syncfusion.ListView.XForms.ItemTappedEventArgs;
-                    if (ClassInfo != null && arg != null && !_isDoCommand && CanEdit)
+                    if (ClassInfo != null && arg != null && !IsDeleting && CanEdit)
                     {
                         var info = arg.ItemData as StudentInfo;
                         if (info != null)
@@ -890,16 +889,16 @@ namespace RaldeVik.Teacher
             {
                 return new Command<StudentInfo>(async info =>
                 {
-                    if (_isDoCommand || !CanEdit)
+                    if (IsDeleting || !CanEdit)
                     {
                         return;
                     }
-                    _isDoCommand = true;
+                    IsDeleting = true;
                     // The alert is pushed modally, and its result comes back through ReverseInit.
                     await CoreMethods.PushPageModel<AbacusCustomAlertPageViewModel>(new AlertData { AlertType = AlertType.DeleteStudent, Data = info }, true);
 
                     // Cleared once the push completes, so another delete can start.
-                    _isDoCommand = false;
+                    IsDeleting = false;
                 });
             }
         }

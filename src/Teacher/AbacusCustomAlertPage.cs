@@ -16,7 +16,7 @@ namespace RaldeVik.Teacher
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            (this.BindingContext as RaldeVik.Teacher.AbacusCustomAlertPageViewModel)?.CancelCommand.Execute(null);
+            (BindingContext as AbacusCustomAlertPageViewModel)?.CancelCommand.Execute(null);
             // Returning true swallows the back press, so only CancelCommand reacts to it.
             return true;
         }

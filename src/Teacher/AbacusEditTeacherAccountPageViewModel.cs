@@ -128,7 +128,7 @@ namespace RaldeVik.Teacher
         /// <summary>
         /// Closing is ignored while a request is running.
         /// </summary>
-        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand(async (args, tcs) =>
+        public ICommand ClosedCommand => new FreshAwaitCommand(async (args, tcs) =>
         {
             if (!IsLoading)
             {
@@ -139,7 +139,7 @@ namespace RaldeVik.Teacher
         });
 
         public ICommand ConfirmCommand =>
-            new FreshMvvm.FreshAwaitCommand(async (args, tcs) =>
+            new FreshAwaitCommand(async (args, tcs) =>
         {
             if (!IsLoading)
             {
@@ -188,7 +188,7 @@ namespace RaldeVik.Teacher
             tcs.SetResult(true);
         });
 
-        public ICommand ScanCommand => new FreshMvvm.FreshAwaitCommand(async (args, tcs) =>
+        public ICommand ScanCommand => new FreshAwaitCommand(async (args, tcs) =>
         {
             if (!IsLoading)
             {

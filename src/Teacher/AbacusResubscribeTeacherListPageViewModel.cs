@@ -116,14 +116,14 @@ namespace RaldeVik.Teacher
                 objToFilter.IsSelected = !objToFilter.IsSelected;
             });
 
-        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand(async (obj, tcs) =>
+        public ICommand ClosedCommand => new FreshAwaitCommand(async (obj, tcs) =>
         {
             await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel();
 
             tcs.SetResult(true);
         });
 
-        public ICommand ConfirmCommand => new FreshMvvm.FreshAwaitCommand(async (obj, tcs) =>
+        public ICommand ConfirmCommand => new FreshAwaitCommand(async (obj, tcs) =>
         {
             if (IsLoading)
             {

@@ -47,7 +47,7 @@ namespace RaldeVik.Teacher
             }
 
             // A null class name becomes empty so the entry starts blank.
-            ClassName = data.ClassName == null ? string.Empty : data.ClassName;
+            ClassName = data.ClassName ?? string.Empty;
             _classId = data.Id;
         }
 
@@ -59,7 +59,7 @@ namespace RaldeVik.Teacher
             await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel(ClassName);
         }
 
-        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand((obj, tcs) =>
+        public ICommand ClosedCommand => new FreshAwaitCommand((obj, tcs) =>
         {
             CloseWin();
             tcs.SetResult(true);
@@ -87,7 +87,7 @@ namespace RaldeVik.Teacher
                 // After success the popup stays open, and the app's class list is refreshed with
                 // 0.
                 await CoreMethods.DisplayAlert("提示", "修改班级名成功" + result.Data.ToString(), "确定");
-                (Xamarin.Forms.Application.Current as App).UpdateClassList(0);
+                (Application.Current as App).UpdateClassList(0);
             }
             else
             {

@@ -39,13 +39,13 @@ namespace RaldeVik.Teacher
                 RaisePropertyChanged("SchoolName");
             }
         }
-        public ICommand ClosedCommand => new FreshMvvm.FreshAwaitCommand(async (obj, tcs) =>
+        public ICommand ClosedCommand => new FreshAwaitCommand(async (obj, tcs) =>
         {
             await (CoreMethods as PopupablePageModelCoreMethods).PopPopupPageModel();
             tcs.SetResult(true);
         });
 
-        public ICommand ConfirmCommand => new FreshMvvm.FreshAwaitCommand(async (obj, tcs) =>
+        public ICommand ConfirmCommand => new FreshAwaitCommand(async (obj, tcs) =>
         {
             // Unlike the class name, the team name is not trimmed or checked for whitespace before
             // CheckName.

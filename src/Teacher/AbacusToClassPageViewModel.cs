@@ -148,7 +148,7 @@ namespace RaldeVik.Teacher
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             DependencyService.Get<IMessagingManager>().Logout();
-                            (Xamarin.Forms.Application.Current as App).LoadLoginPage();
+                            (Application.Current as App).LoadLoginPage();
                         });
                     }
                 }
