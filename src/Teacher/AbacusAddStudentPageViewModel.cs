@@ -183,7 +183,7 @@ namespace RaldeVik.Teacher
 
         bool _isLoading = false;
 
-        private bool _isAdd = false;
+        private bool _studentAdded = false;
 
         /// <summary>
         /// CurrentBook is used when present. Otherwise the course name is fetched by _courseId.
@@ -225,15 +225,14 @@ namespace RaldeVik.Teacher
         }
 
         /// <summary>
-        /// When GetZxingPermission returns true, this tap only asks for permission and no scanner
+        /// While the camera permission is missing, this tap only asks for it and no scanner
         /// opens. The scan result comes back through ReverseInit as a UserAccount code.
         /// </summary>
         public ICommand ScanStudentCommand => new FreshAwaitCommand(async (object args, TaskCompletionSource<bool> tcs) =>
         {
-            var permsission = DependencyService.Get<INativeFunctions>().GetZxingPermission();
-            if (permsission) //Android need to request permission.
+            if (DependencyService.Get<INativeFunctions>().IsCameraPermissionMissing()) //Android need to request permission.
             {
-                DependencyService.Get<INativeFunctions>().RequestZxingPermission();
+                DependencyService.Get<INativeFunctions>().RequestCameraPermission();
             }
             else
             {
@@ -245,11 +244,9 @@ namespace RaldeVik.Teacher
 
         public ICommand ScanCardCommand => new FreshAwaitCommand(async (object args, TaskCompletionSource<bool> tcs) =>
                 {
-                    var permsission = DependencyService.Get<INativeFunctions>().GetZxingPermission();
-
-                    if (permsission) //Android need to request permission.
+                    if (DependencyService.Get<INativeFunctions>().IsCameraPermissionMissing()) //Android need to request permission.
                     {
-                        DependencyService.Get<INativeFunctions>().RequestZxingPermission();
+                        DependencyService.Get<INativeFunctions>().RequestCameraPermission();
                     }
                     else
                     {
@@ -306,7 +303,7 @@ namespace RaldeVik.Teacher
         public ICommand ClosedCommand => new FreshAwaitCommand(async (obj, tcs) =>
         {
             // Tells the opening page whether at least one student was added during this visit.
-            await ((PopupablePageModelCoreMethods)CoreMethods).PopPopupPageModel(_isAdd);
+            await ((PopupablePageModelCoreMethods)CoreMethods).PopPopupPageModel(_studentAdded);
             GC.Collect();
             tcs.SetResult(true);
         });
@@ -336,8 +333,7 @@ namespace RaldeVik.Teacher
                 return;
             }
 
-            var mobilePhoneCheckResult = CommonConstant.CheckMobilephone(account);
-            if (mobilePhoneCheckResult == false)
+            if (!CommonConstant.CheckMobilephone(account))
             {
                 await CoreMethods.DisplayAlert("错误", "请输入正确的手机号！", "确定");
                 tcs.SetResult(true);
@@ -352,7 +348,7 @@ namespace RaldeVik.Teacher
 
             if (result.Code == RequestResultCode.Success)
             {
-                var anonymousType = new
+                var student = new
                 {
                     head_url = "",
                     id = "",
@@ -360,8 +356,8 @@ namespace RaldeVik.Teacher
                     unionid = ""
                 };
                 // A "null" body deserializes to null and is shown as "student not found".
-                anonymousType = JsonConvert.DeserializeAnonymousType(result.Data.ToString(), anonymousType);
-                if (anonymousType == null)
+                student = JsonConvert.DeserializeAnonymousType(result.Data.ToString(), student);
+                if (student == null)
                 {
                     await CoreMethods.DisplayAlert("", "搜索的学生不存在", "确定");
                     ClearData();
@@ -370,11 +366,11 @@ namespace RaldeVik.Teacher
                 }
 
                 // An empty head_url falls back to the bundled placeholder image.
-                HeadImage = string.IsNullOrEmpty(anonymousType.head_url)
+                HeadImage = string.IsNullOrEmpty(student.head_url)
                     ? "grxx_tx.png"
-                    : anonymousType.head_url;
-                StudentName = anonymousType.name;
-                _studentId = anonymousType.id;
+                    : student.head_url;
+                StudentName = student.name;
+                _studentId = student.id;
 
                 // Saving is enabled only once a lookup has set _studentId.
                 CanSave = true;
@@ -399,15 +395,14 @@ namespace RaldeVik.Teacher
             {
                 return new Command(() =>
                 {
-                    var tid = StudentTelephone.Trim();
-                    if (string.IsNullOrEmpty(tid))
+                    var phone = StudentTelephone.Trim();
+                    if (string.IsNullOrEmpty(phone))
                     {
                         ClearData();
                         return;
                     }
 
-                    var mobilePhoneCheckResult = CommonConstant.CheckMobilephone(tid);
-                    if (mobilePhoneCheckResult == false)
+                    if (!CommonConstant.CheckMobilephone(phone))
                     {
                         ClearData();
                         return;
@@ -455,8 +450,8 @@ namespace RaldeVik.Teacher
                     case QRCodeType.Card:
                         {
                             var confirmMessage = "确定用该卡号为该同学开卡吗？";
-                            var cofirmResult = await CoreMethods.DisplayAlert("提示", confirmMessage, "开卡", "取消");
-                            if (cofirmResult == false)
+                            var confirmed = await CoreMethods.DisplayAlert("提示", confirmMessage, "开卡", "取消");
+                            if (!confirmed)
                                 return;
 
                             // If the user cancels the confirmation, IsLoading is never set, so
@@ -508,7 +503,7 @@ namespace RaldeVik.Teacher
                     StudentTelephone = string.Empty;
                     AddStudent = true;
                     // Read by ClosedCommand as the result handed back to the caller.
-                    _isAdd = true;
+                    _studentAdded = true;
                 }
                 else if (showCardBoxWhenFailed)
                 {

@@ -1,6 +1,8 @@
+using RaldeVik.Shared.Control;
+
 namespace RaldeVik.Teacher
 {
-	public partial class AbacusAddTeacherPage : global::RaldeVik.Shared.Control.CustomPopupPage
+	public partial class AbacusAddTeacherPage : CustomPopupPage
 	{
 		public AbacusAddTeacherPage()
 		{

@@ -124,13 +124,13 @@ namespace RaldeVik.Teacher
                 // below whether or not payment succeeded.
                 if (payResult.Result)
                 {
-                    RequestResult resutl = await RestService.SendRequest(
+                    RequestResult addResult = await RestService.SendRequest(
                             new Dictionary<string, string>()
                             {
                             {"tid", TeacherID},
                             }, "teacher", "add");
 
-                    if (resutl.Code == RequestResultCode.Success)
+                    if (addResult.Code == RequestResultCode.Success)
                     {
                         await CoreMethods.DisplayAlert("", "老师添加成功！", "确定");
                         // Handed back by ClosedCommand, so the caller knows a teacher was added.
@@ -140,7 +140,7 @@ namespace RaldeVik.Teacher
                     }
                     else
                     {
-                        await CoreMethods.DisplayAlert("", resutl.Data.ToString(), "确定");
+                        await CoreMethods.DisplayAlert("", addResult.Data.ToString(), "确定");
                     }
                 }
                 IsLoading = false;
@@ -157,10 +157,9 @@ namespace RaldeVik.Teacher
 
         public ICommand ScanCommand => new FreshAwaitCommand(async (object args, TaskCompletionSource<bool> tcs) =>
         {
-            var permsission = DependencyService.Get<INativeFunctions>().GetZxingPermission();
-            if (permsission) //Android need to request permission.
+            if (DependencyService.Get<INativeFunctions>().IsCameraPermissionMissing()) //Android need to request permission.
             {
-                DependencyService.Get<INativeFunctions>().RequestZxingPermission();
+                DependencyService.Get<INativeFunctions>().RequestCameraPermission();
             }
             else
             {
@@ -188,8 +187,7 @@ namespace RaldeVik.Teacher
                     if (string.IsNullOrEmpty(account))
                         return;
 
-                    var mobilePhoneCheckResult = CommonConstant.CheckMobilephone(account);
-                    if (mobilePhoneCheckResult == false)
+                    if (!CommonConstant.CheckMobilephone(account))
                     {
                         await CoreMethods.DisplayAlert("", "请输入正确的手机号！", "确定");
                         return;
@@ -202,23 +200,23 @@ namespace RaldeVik.Teacher
                         }, "teacher", "search");
                     if (result.Code == RequestResultCode.Success)
                     {
-                        var anonymousType = new
+                        var teacher = new
                         {
                             head_url = "",
                             id = "",
                             name = "",
                             unionid = ""
                         };
-                        anonymousType = JsonConvert.DeserializeAnonymousType(result.Data.ToString(), anonymousType);
+                        teacher = JsonConvert.DeserializeAnonymousType(result.Data.ToString(), teacher);
                         // A null result shows no message and leaves the name and image unchanged,
                         // but TeacherID stays empty.
-                        if (anonymousType != null)
+                        if (teacher != null)
                         {
-                            HeadImage = string.IsNullOrEmpty(anonymousType.head_url)
+                            HeadImage = string.IsNullOrEmpty(teacher.head_url)
                                 ? "default_avatar.png"
-                                : anonymousType.head_url;
-                            TeacherName = anonymousType.name;
-                            TeacherID = anonymousType.id;
+                                : teacher.head_url;
+                            TeacherName = teacher.name;
+                            TeacherID = teacher.id;
                             CanSave = true;
                         }
                     }

@@ -49,11 +49,11 @@ namespace RaldeVik.Teacher
 
         private void ToScanPage()
         {
-            // When GetZxingPermission returns true, only a permission request is made and the
+            // When IsCameraPermissionMissing returns true, only a permission request is made and the
             // scanner stays closed; the scanner opens only when it returns false.
-            if (DependencyService.Get<INativeFunctions>().GetZxingPermission())
+            if (DependencyService.Get<INativeFunctions>().IsCameraPermissionMissing())
             {
-                DependencyService.Get<INativeFunctions>().RequestZxingPermission();
+                DependencyService.Get<INativeFunctions>().RequestCameraPermission();
             }
             else
             {

@@ -193,10 +193,10 @@ namespace RaldeVik.Teacher
             if (!IsLoading)
             {
                 if (DependencyService.Get<INativeFunctions>(DependencyFetchTarget.GlobalInstance)
-                    .GetZxingPermission())
+                    .IsCameraPermissionMissing())
                 {
                     DependencyService.Get<INativeFunctions>(DependencyFetchTarget.GlobalInstance)
-                                 .RequestZxingPermission();
+                                 .RequestCameraPermission();
                     tcs.SetResult(true);
                     return;
                 }

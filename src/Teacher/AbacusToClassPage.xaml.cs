@@ -105,7 +105,7 @@ namespace RaldeVik.Teacher
             _listContainer.Content = _carousel;
 
             if (Device.RuntimePlatform == Device.Android)
-                DependencyService.Get<Shared.Interfaces.INativeFunctions>().RequestZxingPermission();
+                DependencyService.Get<Shared.Interfaces.INativeFunctions>().RequestCameraPermission();
 
             DependencyService.Get<Shared.Interface.IFileHelper>().RequestStoragePermission();
         }

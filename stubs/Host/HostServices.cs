@@ -19,9 +19,9 @@ namespace RaldeVik.Stubs.Host
 
         public string AppVersionName() => typeof(HostNativeFunctions).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion.Split('+')[0];
 
-        public bool GetZxingPermission() => CameraPermissionMissing;
+        public bool IsCameraPermissionMissing() => CameraPermissionMissing;
 
-        public void RequestZxingPermission()
+        public void RequestCameraPermission()
         {
             // The user grants the system's permission dialog.
             Console.WriteLine("[permission] camera granted");

@@ -14,7 +14,7 @@ namespace RaldeVik.Shared.Droid
         /// <summary>
         /// True while the camera permission is still missing and has to be requested first.
         /// </summary>
-        public bool GetZxingPermission()
+        public bool IsCameraPermissionMissing()
         {
             return Permissions.CheckStatusAsync<Permissions.Camera>().Result != PermissionStatus.Granted;
         }
@@ -22,7 +22,7 @@ namespace RaldeVik.Shared.Droid
         /// <summary>
         /// The answer is not awaited: the next scan tap checks the permission again.
         /// </summary>
-        public void RequestZxingPermission()
+        public void RequestCameraPermission()
         {
             Permissions.RequestAsync<Permissions.Camera>();
         }

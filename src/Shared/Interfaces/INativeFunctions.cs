@@ -7,8 +7,8 @@ namespace RaldeVik.Shared.Interfaces
         /// <summary>
         /// True when the camera permission is still missing and must be requested.
         /// </summary>
-        bool GetZxingPermission();
+        bool IsCameraPermissionMissing();
 
-        void RequestZxingPermission();
+        void RequestCameraPermission();
     }
 }
