@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using RaldeVik.Shared.Service;
-using RaldeVik.Teacher;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -25,7 +24,7 @@ namespace RaldeVik.Teacher
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            this._vm = BindingContext as AbacusBatchSubscribePageViewModel;
+            _vm = BindingContext as AbacusBatchSubscribePageViewModel;
 
         }
         protected override bool OnBackButtonPressed()
@@ -47,7 +46,7 @@ namespace RaldeVik.Teacher
                 // appears hides the hint once the list's end is visible.
                 if (_list.DataSource.Items.Last() == e.ItemData)
                 {
-                    this._vm.HaveMore = false;
+                    _vm.HaveMore = false;
                 }
             }
 
@@ -61,7 +60,7 @@ namespace RaldeVik.Teacher
                 {
                     // The last row scrolling out of view means rows lie beyond it again, so the
                     // hint returns.
-                    this._vm.HaveMore = true;
+                    _vm.HaveMore = true;
                 }
             }
         }

@@ -250,7 +250,7 @@ namespace RaldeVik.Teacher
             IsLoading = true;
 
 
-			List<SubcribeGoodsItem> selectAllList = null; ;
+			List<SubcribeGoodsItem> selectAllList = null;
             // The requests block on .Result inside Task.Run, off the UI thread. Alerts are
             // marshalled back with BeginInvokeOnMainThread.
             StudentList = await Task.Run(() =>

@@ -110,20 +110,20 @@ namespace RaldeVik.Teacher
             }
         }
 
-        private int _selectedCourse = 0;
+        private int _courseTypeSelected = 0;
         public int CourseTypeSelected
         {
             get
             {
-                return _selectedCourse;
+                return _courseTypeSelected;
             }
             set
             {
-                if (_selectedCourse == value)
+                if (_courseTypeSelected == value)
                 {
                     return;
                 }
-                _selectedCourse = value;
+                _courseTypeSelected = value;
                 RaisePropertyChanged("CourseTypeSelected");
             }
         }
@@ -160,9 +160,8 @@ namespace RaldeVik.Teacher
         {
             base.ReverseInit(returnedData);
 
-            if (returnedData is AlertData)
+            if (returnedData is AlertData alert)
             {
-                AlertData alert = (AlertData)returnedData;
                 // Only a confirmed UpgradeClass prompt closes this popup. Cancelling leaves the
                 // selection open for changes.
                 if (alert.AlertType == AlertType.UpgradeClass && alert.Result)

@@ -25,9 +25,7 @@ namespace RaldeVik.Teacher
 		protected override void OnBindingContextChanged()
 		{
 			base.OnBindingContextChanged();
-			_vm = this.BindingContext as AbacusClassesListPageViewModel;
-
-			_ = _vm;
+			_vm = BindingContext as AbacusClassesListPageViewModel;
 		}
 
 
@@ -41,11 +39,11 @@ namespace RaldeVik.Teacher
 			// nothing until the list has a data source.
 			if (_listview.DataSource != null)
 			{
-				_listview.DataSource.Filter = FilterContacts;
+				_listview.DataSource.Filter = FilterClasses;
 				_listview.DataSource.RefreshFilter();
 			}
 		}
-		bool FilterContacts(object obj)
+		bool FilterClasses(object obj)
 		{
 			// Empty search text lets every row through, so searching with a cleared box shows the
 			// whole list again.
@@ -56,14 +54,9 @@ namespace RaldeVik.Teacher
 				var model = obj as ClassInfoWithTeacher;
 				// Case-insensitive substring match on teacher name, username or class name.
 				var filterString = _entry.Text.ToLower();
-				if (model.TeacherInformation.Name.ToLower().Contains(filterString) ||
+				return model.TeacherInformation.Name.ToLower().Contains(filterString) ||
 					model.TeacherInformation.Username.ToLower().Contains(filterString) ||
-					(model.ClassName != null && model.ClassName.ToString().ToLower().Contains(filterString)))
-				{
-					return true;
-				}
-				else
-					return false;
+					(model.ClassName != null && model.ClassName.ToLower().Contains(filterString));
 			}
 		}
 

@@ -38,7 +38,7 @@ namespace RaldeVik.Teacher
         public override void ReverseInit(object returnedData)
         {
             base.ReverseInit(returnedData);
-            if (returnedData is bool && Convert.ToBoolean(returnedData))
+            if (returnedData is true)
             {
                 LoadDataInfo();
             }
@@ -71,26 +71,26 @@ namespace RaldeVik.Teacher
                     if (data == null) return null;
                     var list = new List<ClassInfoWithTeacher>();
                     // Each teacher_id group shares one TeacherInfo, the key the page groups by.
-                    foreach (var group in data.GroupBy(m => m.teacher_id).ToList())
+                    foreach (var group in data.GroupBy(m => m.teacher_id))
                     {
                         var first = group.First();
-                        var user = new TeacherInfo()
+                        var teacher = new TeacherInfo()
                         {
                             Id = first.teacher_id,
                             Name = first.name,
                             Username = first.username,
                             HeadImage = string.IsNullOrEmpty(first.head_url) ? "default_avatar.png" : first.head_url
                         };
-                        if (user.Id == RaldeVikApp.LoginInfo.Id)
+                        if (teacher.Id == RaldeVikApp.LoginInfo.Id)
                         {
-                            user.Role = "(本人)";
+                            teacher.Role = "(本人)";
                         }
                         foreach (var info in group)
                         {
                             list.Add(new ClassInfoWithTeacher
                             {
                                 Id = info.id ?? 0,
-                                TeacherInformation = user,
+                                TeacherInformation = teacher,
                                 ClassName = info.class_name,
                                 Points = info.points ?? 0,
                                 CourseId = info.course_id,

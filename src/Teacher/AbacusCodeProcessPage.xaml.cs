@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
+using FreshMvvm;
 using RaldeVik.Shared.Control;
 using RaldeVik.Shared.Interfaces;
 using RaldeVik.Shared.Service;
@@ -169,7 +170,7 @@ namespace RaldeVik.Teacher
                     {
                         new TapGestureRecognizer
                         {
-                            Command = new FreshMvvm.FreshAwaitCommand(async (obj,tcs)=>{
+                            Command = new FreshAwaitCommand(async (obj,tcs)=>{
                                 await Navigation.PopModalAsync(false);
                                 // The pending command run finishes only once tcs is completed.
                                 tcs.SetResult(true);
@@ -193,12 +194,12 @@ namespace RaldeVik.Teacher
             }
             
 
-            var _scanPage = new ZXingScannerPage(options, _overlay);
-            _scanPage.OnScanResult += (result) =>
+            var scanPage = new ZXingScannerPage(options, _overlay);
+            scanPage.OnScanResult += (result) =>
             {
                 // Scanning is stopped first because continuous scanning, 200 ms apart, could
                 // deliver more results while the page pops.
-                _scanPage.IsScanning = false;
+                scanPage.IsScanning = false;
                 // The result event may arrive off the UI thread, so navigation is posted to the
                 // main thread.
                 Device.BeginInvokeOnMainThread(() =>
@@ -207,7 +208,7 @@ namespace RaldeVik.Teacher
                 });
                 _vm?.SetScanResult(result.Text);
             };
-            Navigation.PushModalAsync(_scanPage, false);
+            Navigation.PushModalAsync(scanPage, false);
         }
     }
 }

@@ -116,10 +116,10 @@ namespace RaldeVik.Teacher
                 case CodeOperationType.TeacherViewAnswer:
                 case CodeOperationType.TeacherViewListAnswer:
                     // One row per blank; a title with several blanks numbers them "2(1)", "2(2)".
-                    AnswerItems = info.answers.SelectMany(t => t.Blanks.Select((b, i) => new CodeAnswerItem
+                    AnswerItems = info.answers.SelectMany(title => title.Blanks.Select((blank, i) => new CodeAnswerItem
                     {
-                        Id = t.Blanks.Count > 1 ? $"{t.Id}({i + 1})" : t.Id.ToString(),
-                        RightAnswer = b
+                        Id = title.Blanks.Count > 1 ? $"{title.Id}({i + 1})" : title.Id.ToString(),
+                        RightAnswer = blank
                     })).ToList();
                     _questionUrl = info.question_url;
                     _imageUrl = info.analysis?.FirstOrDefault(x => x.type == CodeContentType.Image)?.url;

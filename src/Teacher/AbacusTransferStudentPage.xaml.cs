@@ -32,18 +32,18 @@ namespace RaldeVik.Teacher
         return base.OnBackButtonPressed();
     }
 
-    void CustomEntry_Completed(System.Object sender, System.EventArgs e)
+    void CustomEntry_Completed(object sender, EventArgs e)
     {
       if(_listview.DataSource != null)
       {
         // Runs from Completed and the search button tap, so filtering updates only then, not per
         // keystroke.
-        _listview.DataSource.Filter = FilterContacts;
+        _listview.DataSource.Filter = FilterClasses;
         _listview.DataSource.RefreshFilter();
       }
     }
 
-    bool FilterContacts(object obj)
+    bool FilterClasses(object obj)
     {
       // Empty search shows every class.
       if(_entry == null || string.IsNullOrEmpty(_entry.Text))
@@ -53,12 +53,9 @@ namespace RaldeVik.Teacher
       var text = _entry.Text.ToLower();
       // Case-insensitive match on teacher name, username or class name; unnamed classes match by
       // teacher only.
-      if(item.TeacherInformation.Name.ToLower().Contains(text) ||
+      return item.TeacherInformation.Name.ToLower().Contains(text) ||
           item.TeacherInformation.Username.ToLower().Contains(text) ||
-          (item.ClassName != null && item.ClassName.ToLower().Contains(text)))
-        return true;
-
-      return false;
+          (item.ClassName != null && item.ClassName.ToLower().Contains(text));
     }
 
   }
