@@ -20,8 +20,8 @@ namespace RaldeVik.Teacher
 
             // The hint is written into the editor as gray text. The focus handlers swap it out so
             // it works like a placeholder.
-            _tablecontent.Text = _defaultText;
-            _tablecontent.TextColor = Color.Gray;
+            _feedbackEditor.Text = _defaultText;
+            _feedbackEditor.TextColor = Color.Gray;
             _ruleLabel.Text = "积分规则";
             HasKeyboardOffset = false;
         }
@@ -33,23 +33,23 @@ namespace RaldeVik.Teacher
         }
 
 
-        private void MyEditor_Focused(object sender, FocusEventArgs e)
+        private void FeedbackEditor_Focused(object sender, FocusEventArgs e)
         {
             // Clear only while the hint is still showing, so the user's own text stays on refocus.
-            if (_tablecontent.Text.Trim().Equals(_defaultText))
+            if (_feedbackEditor.Text.Trim().Equals(_defaultText))
             {
-                _tablecontent.Text = "";
-                _tablecontent.TextColor = Color.Black;
+                _feedbackEditor.Text = "";
+                _feedbackEditor.TextColor = Color.Black;
             }
         }
 
-        private void MyEditor_Unfocused(object sender, FocusEventArgs e)
+        private void FeedbackEditor_Unfocused(object sender, FocusEventArgs e)
         {
             // Whitespace-only input counts as empty and brings the gray hint back.
-            if (_tablecontent.Text.Trim().Equals(""))
+            if (_feedbackEditor.Text.Trim().Equals(""))
             {
-                _tablecontent.Text = _defaultText;
-                _tablecontent.TextColor = Color.Gray;
+                _feedbackEditor.Text = _defaultText;
+                _feedbackEditor.TextColor = Color.Gray;
             }
         }
     }

@@ -70,7 +70,7 @@ namespace RaldeVik.Teacher
         }
 
         /// <summary>
-        /// This prompt text is also the starting value. SendImageCommand treats this exact string
+        /// This prompt text is also the starting value. SendFeedbackCommand treats this exact string
         /// as "nothing typed", and ContectUsBackCommand restores it. All three copies must stay
         /// identical.
         /// </summary>
@@ -220,22 +220,22 @@ namespace RaldeVik.Teacher
             }
         }
 
-        private ImageSource _imageSelected = null;
+        private ImageSource _previewImage = null;
         public ImageSource PreviewImage
         {
             get
             {
-                return _imageSelected;
+                return _previewImage;
             }
 
             set
             {
-                if (object.Equals(_imageSelected, value))
+                if (object.Equals(_previewImage, value))
                 {
                     return;
                 }
 
-                _imageSelected = value;
+                _previewImage = value;
                 RaisePropertyChanged(nameof(PreviewImage));
             }
         }
@@ -338,7 +338,7 @@ namespace RaldeVik.Teacher
             }
         }
 
-        public ICommand SendImageCommand
+        public ICommand SendFeedbackCommand
         {
             get
             {
@@ -382,10 +382,10 @@ namespace RaldeVik.Teacher
                     IsLoading = true;
                     RequestResult result = null;
 
-                    var data_content = JsonConvert.SerializeObject(feedbackContent);
+                    var dataJson = JsonConvert.SerializeObject(feedbackContent);
                     // The JSON is sent as Base64 of its UTF-8 bytes, so it travels as a plain form
                     // value. For example, "{}" becomes the bytes 7B 7D, which encode as "e30=".
-                    var data_content_string = Convert.ToBase64String(Encoding.UTF8.GetBytes(data_content));
+                    var dataBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(dataJson));
 
                     var formDatas = new List<HttpFormItem>();
 
@@ -408,7 +408,7 @@ namespace RaldeVik.Teacher
                     formDatas.Add(new HttpFormItem
                     {
                         Key = "data",
-                        Value = data_content_string
+                        Value = dataBase64
                     });
 
                     result = await RestService.PostForm(formDatas, "common", "feedback");
@@ -469,7 +469,7 @@ namespace RaldeVik.Teacher
                                 return;
                             }
 
-                            var opt = new StoreCameraMediaOptions
+                            var cameraOptions = new StoreCameraMediaOptions
                             {
                                 PhotoSize = PhotoSize.Small,
                                 Directory = "temp",
@@ -479,7 +479,7 @@ namespace RaldeVik.Teacher
 
                             // A null file means the user cancelled. In that case the early returns
                             // leave PreviewImgVisible as it was.
-                            var file = await CrossMedia.Current.TakePhotoAsync(opt);
+                            var file = await CrossMedia.Current.TakePhotoAsync(cameraOptions);
                             if (file == null)
                             {
                                 tcs.SetResult(true);
@@ -553,7 +553,7 @@ namespace RaldeVik.Teacher
 
                     // Visibility follows whether a preview exists. A failed pick that left
                     // PreviewImage null hides the frame.
-                    PreviewImgVisible = PreviewImage != null ? true : false;
+                    PreviewImgVisible = PreviewImage != null;
                     tcs.SetResult(true);
                 });
             }
@@ -576,10 +576,10 @@ namespace RaldeVik.Teacher
         /// <summary>
         /// Replaces rather than adds, keeping at most one feedback image.
         /// </summary>
-        private void SetSelectedImage(string fileName)
+        private void SetSelectedImage(string path)
         {
             _feedbackImages.Clear();
-            _feedbackImages.Add(fileName);
+            _feedbackImages.Add(path);
         }
 
         public ICommand AgreementCommand

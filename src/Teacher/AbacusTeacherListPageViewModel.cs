@@ -127,7 +127,7 @@ namespace RaldeVik.Teacher
         /// <summary>
         /// Loading starts in the constructor, before Init runs, and is not awaited.
         /// </summary>
-        public AbacusTeacherListPageViewModel() : base()
+        public AbacusTeacherListPageViewModel()
         {
             LoadDataInfo();
         }
@@ -148,12 +148,12 @@ namespace RaldeVik.Teacher
             {
                 List<TeacherInfo> teacherInfos = null;
 
-                var post_body = new Dictionary<string, string>
+                var postData = new Dictionary<string, string>
                 {
                     {"op", "0" }
                 };
 
-                RequestResult result = RestService.SendRequest(post_body, "teacher", "man_team").Result;
+                RequestResult result = RestService.SendRequest(postData, "teacher", "man_team").Result;
 
                 if (result.Code == RequestResultCode.Success)
                 {
@@ -229,11 +229,11 @@ namespace RaldeVik.Teacher
             {
                 return new FreshAwaitCommand(async (item, tcs) =>
                 {
-                    var item_tapped = (item as Syncfusion.ListView.XForms.ItemTappedEventArgs);
+                    var tappedArgs = item as Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
-                    if (item_tapped != null)
+                    if (tappedArgs != null)
                     {
-                        var teacherInfo = (item_tapped.ItemData as TeacherInfo);
+                        var teacherInfo = tappedArgs.ItemData as TeacherInfo;
 
                         if (teacherInfo != null)
                         {
@@ -277,12 +277,12 @@ namespace RaldeVik.Teacher
                     {
                         if (info != null)
                         {
-                            var post_data = new Dictionary<string, string>
+                            var postData = new Dictionary<string, string>
                             {
                                 {"tid", info.Id }
                             };
 
-                            var result = await RestService.SendRequest(post_data, "teacher", "remove");
+                            var result = await RestService.SendRequest(postData, "teacher", "remove");
                             if (result.Code == RequestResultCode.Success)
                             {
                                 // A removal moves classes, so the app-wide class list is refreshed
@@ -321,7 +321,7 @@ namespace RaldeVik.Teacher
 
             // A child page returns true when it changed a teacher. Any other return value leaves
             // the list as it is.
-            if (returnedData is bool && Convert.ToBoolean(returnedData))
+            if (returnedData is true)
             {
                 LoadDataInfo();
                 _isChanged = true;

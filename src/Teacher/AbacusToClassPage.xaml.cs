@@ -58,7 +58,7 @@ namespace RaldeVik.Teacher
 
             // Title clears the device's safe top inset, but never sits closer than 15 to the top
             // edge.
-            _title.Margin = new Thickness(0, System.Math.Max(RaldeVikApp.SafeTopMargin, 15), 0, 15);
+            _title.Margin = new Thickness(0, Math.Max(RaldeVikApp.SafeTopMargin, 15), 0, 15);
 
             NavigationPage.SetHasNavigationBar(this, false);
 

@@ -125,17 +125,16 @@ namespace RaldeVik.Teacher
         public override void ReverseInit(object returnedData)
         {
             base.ReverseInit(returnedData);
-            if (returnedData is bool && !Convert.ToBoolean(returnedData))
+            if (returnedData is false)
             {
                 CalculateTotalMessage();
             }
-            if (returnedData is int)
+            if (returnedData is int classId)
             {
-                LoadClassList(Convert.ToInt32(returnedData));
+                LoadClassList(classId);
             }
-            if (returnedData is PopupWebPageData)
+            if (returnedData is PopupWebPageData data)
             {
-                var data = (PopupWebPageData)returnedData;
                 if (data.Type == PopupWebPageType.Agreement && data.AskForAgree)
                 {
                     if (data.Result)
@@ -204,7 +203,7 @@ namespace RaldeVik.Teacher
                         var data = JsonConvert.DeserializeObject<List<ClassManageInfo>>(reqResult.Data.ToString());
                         if (data != null)
                         {
-                            GlobalData.Current.CommonMessageBadge = data.Count();
+                            GlobalData.Current.CommonMessageBadge = data.Count;
                         }
                     }
                 });
@@ -214,18 +213,18 @@ namespace RaldeVik.Teacher
         {
             if (getRole)
             {
-                var reqResult1 = await RestService.SendRequest("teacher", "is_admin");
+                var adminResult = await RestService.SendRequest("teacher", "is_admin");
                 // Any failure or any reply other than exactly "1" makes the user a non-dean with
                 // RoleType None.
-                IsDean = reqResult1.Code == RequestResultCode.Success && reqResult1.Data.ToString() == "1";
+                IsDean = adminResult.Code == RequestResultCode.Success && adminResult.Data.ToString() == "1";
                 LoginInfo.RoleType = IsDean ? RoleType.Dean : RoleType.None;
                 CalculateTotalMessage();
             }
 
-            var reqResult2 = RestService.SendRequest(new Dictionary<string, string> { { "ope", "0" } }, "teacher", "info").Result;
-            if (reqResult2.Code == RequestResultCode.Success)
+            var infoResult = RestService.SendRequest(new Dictionary<string, string> { { "ope", "0" } }, "teacher", "info").Result;
+            if (infoResult.Code == RequestResultCode.Success)
             {
-                Teacher = JsonConvert.DeserializeObject<TeacherInfo>(reqResult2.Data.ToString());
+                Teacher = JsonConvert.DeserializeObject<TeacherInfo>(infoResult.Data.ToString());
                 GlobalData.Current.CurrentHeadImage = Teacher.HeadImage;
                 GlobalData.Current.CurrentUserName = Teacher.Name;
                 // The Id from the reply is replaced by the logged-in user's Id.
@@ -237,7 +236,7 @@ namespace RaldeVik.Teacher
                 Teacher = new TeacherInfo();
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await CoreMethods.DisplayAlert("错误", reqResult2.Data.ToString(), "确定");
+                    await CoreMethods.DisplayAlert("错误", infoResult.Data.ToString(), "确定");
                 });
             }
         }

@@ -33,13 +33,13 @@ namespace RaldeVik.Teacher
             _studentId = data[1].ToString();
             LoadDataInfo(Convert.ToInt32(data[0]));
         }
-        public async void LoadDataInfo(int currentClass)
+        public async void LoadDataInfo(int currentClassId)
         {
             IsLoading = true;
             ExpandedItems?.Clear();
             var result = await Task.Run(() =>
             {
-                var reqResult = RestService.SendRequest(new Dictionary<string, string> { { "cid", currentClass.ToString() } }, "class", "dean_class_list").Result;
+                var reqResult = RestService.SendRequest(new Dictionary<string, string> { { "cid", currentClassId.ToString() } }, "class", "dean_class_list").Result;
                 if (reqResult.Code == RequestResultCode.Success)
                 {
                     // The template only gives DeserializeAnonymousType its shape. Nullable id and
@@ -50,34 +50,34 @@ namespace RaldeVik.Teacher
                     var list = new List<ClassInfoWithTeacher>();
                     // Each teacher_id group shares one TeacherInfo. It is built from the first row
                     // that is not the current class.
-                    foreach (var group in data.GroupBy(m => m.teacher_id).ToList())
+                    foreach (var group in data.GroupBy(m => m.teacher_id))
                     {
-                        TeacherInfo user = null;
+                        TeacherInfo teacher = null;
                         foreach (var info in group)
                         {
                             // The current class is never offered. A teacher whose only class is
                             // the current one gets no rows.
-                            if (info.id != currentClass)
+                            if (info.id != currentClassId)
                             {
-                                if (user == null)
+                                if (teacher == null)
                                 {
-                                    user = new TeacherInfo()
+                                    teacher = new TeacherInfo()
                                     {
                                         Id = info.teacher_id,
                                         Name = info.name,
                                         Username = info.username,
                                         HeadImage = string.IsNullOrEmpty(info.head_url) ? "default_avatar.png" : info.head_url
                                     };
-                                    // The user's own entry is tagged.
-                                    if (user.Id == RaldeVikApp.LoginInfo.Id)
+                                    // The signed-in user's own entry is tagged.
+                                    if (teacher.Id == RaldeVikApp.LoginInfo.Id)
                                     {
-                                        user.Role = "(本人)";
+                                        teacher.Role = "(本人)";
                                     }
                                 }
                                 list.Add(new ClassInfoWithTeacher
                                 {
                                     Id = info.id ?? 0,
-                                    TeacherInformation = user,
+                                    TeacherInformation = teacher,
                                     ClassName = info.class_name,
                                     Points = info.points ?? 0,
                                     CourseId = info.course_id,

@@ -25,11 +25,11 @@ namespace RaldeVik.Teacher
         /// <summary>
         /// 当前页的BindingContext发生改变时的操作
         /// </summary>
-        protected async override void OnBindingContextChanged()
+        protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
 
-            _vm = this.BindingContext as AbacusUserInformationsPageViewModel;
+            _vm = BindingContext as AbacusUserInformationsPageViewModel;
 
             //设置身份码
             if (_zxing == null)

@@ -53,18 +53,18 @@ namespace RaldeVik.Teacher
             }
         }
 
-        TeacherInfo _vm;
+        TeacherInfo _teacher;
         public TeacherInfo Teacher
         {
             get
             {
-                return _vm;
+                return _teacher;
             }
             set
             {
-                if (Equals(_vm, value))
+                if (Equals(_teacher, value))
                     return;
-                _vm = value;
+                _teacher = value;
                 RaisePropertyChanged(nameof(ChangeNameCommand));
                 RaisePropertyChanged(nameof(Teacher));
             }
@@ -225,12 +225,12 @@ namespace RaldeVik.Teacher
             // calling context and raise PropertyChanged there.
             var items = await Task.Run(() =>
             {
-                var MedalItems = new List<MedalItem>();
+                var medals = new List<MedalItem>();
                 for (var i = 1; i < 10; i++)
                 {
-                    MedalItems.Add(new MedalItem { MedalImage = $"Medal_{i}_1" });
-                    MedalItems.Add(new MedalItem { MedalImage = $"Medal_{i}_2" });
-                    MedalItems.Add(new MedalItem { MedalImage = $"Medal_{i}_3" });
+                    medals.Add(new MedalItem { MedalImage = $"Medal_{i}_1" });
+                    medals.Add(new MedalItem { MedalImage = $"Medal_{i}_2" });
+                    medals.Add(new MedalItem { MedalImage = $"Medal_{i}_3" });
                 }
 
                 // The one-element list exists only to give DeserializeAnonymousType the element
@@ -246,7 +246,7 @@ namespace RaldeVik.Teacher
                     var achieveItem = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(
                         res.Data.ToString(), defAchieveItem);
                     if (achieveItem == null)
-                        return MedalItems;
+                        return medals;
                     try
                     {
                         foreach (var item in achieveItem)
@@ -260,25 +260,25 @@ namespace RaldeVik.Teacher
                                     // (medal_id - 8) * 3, one slot per level. For example,
                                     // medal_id 9 at level 2 marks indices 3 and 4. The list has 27
                                     // slots (0..26), so only ids 8..16 land inside it.
-                                    MedalItems[(item.medal_id - 8) * 3].IsGetted = true;
+                                    medals[(item.medal_id - 8) * 3].IsGetted = true;
                                 }
                                 else if (item.medal_level == 2)
                                 {
-                                    MedalItems[(item.medal_id - 8) * 3].IsGetted = true;
-                                    MedalItems[(item.medal_id - 8) * 3 + 1].IsGetted = true;
+                                    medals[(item.medal_id - 8) * 3].IsGetted = true;
+                                    medals[(item.medal_id - 8) * 3 + 1].IsGetted = true;
                                 }
                                 else if (item.medal_level == 3)
                                 {
-                                    MedalItems[(item.medal_id - 8) * 3].IsGetted = true;
-                                    MedalItems[(item.medal_id - 8) * 3 + 1].IsGetted = true;
-                                    MedalItems[(item.medal_id - 8) * 3 + 2].IsGetted = true;
+                                    medals[(item.medal_id - 8) * 3].IsGetted = true;
+                                    medals[(item.medal_id - 8) * 3 + 1].IsGetted = true;
+                                    medals[(item.medal_id - 8) * 3 + 2].IsGetted = true;
                                 }
                             }
                         }
                     }
                     catch { }
                 }
-                return MedalItems;
+                return medals;
             });
 
             MedalItems = items;
@@ -289,7 +289,7 @@ namespace RaldeVik.Teacher
         /// FreshAwaitCommand waits on the TaskCompletionSource, so every path must call SetResult.
         /// </summary>
         public ICommand LeftImageCommand => new FreshAwaitCommand(
-            (Action<object, TaskCompletionSource<bool>>)((obj, tcs) =>
+            (obj, tcs) =>
             {
                 // Taps are ignored while loading. Medals are fetched only while MedalItems is
                 // null, so after the first load the cached list is reused until ClosedCommand
@@ -303,7 +303,7 @@ namespace RaldeVik.Teacher
                         UpdateMedalItems();
                 }
                 tcs.SetResult(true);
-            })
+            }
         );
 
         public ICommand ChangeNameCommand => new Command(() =>
@@ -327,8 +327,7 @@ namespace RaldeVik.Teacher
         });
 
         public ICommand ChangePasswordCommand => new FreshAwaitCommand(
-            (async (obj, tcs)
-            =>
+            async (obj, tcs) =>
             {
                 // Inputs are trimmed before validation, and the trimmed values are written back to
                 // the bound fields.
@@ -383,11 +382,11 @@ namespace RaldeVik.Teacher
                     await this.CoreMethods.DisplayAlert("错误", "两次密码不同，请重新输入", "确定");
                     tcs.SetResult(true);
                 }
-            })
+            }
         );
 
         public ICommand LogoffButtonCommand => new FreshAwaitCommand(
-            (async (obj, tcs) =>
+            async (obj, tcs) =>
             {
                 if (await this.CoreMethods.DisplayAlert("提示", "确定要退出登录吗？", "确定", "取消"))
                 {
@@ -402,10 +401,10 @@ namespace RaldeVik.Teacher
                     (Application.Current as App).LoadLoginPage();
                 }
                 tcs.SetResult(true);
-            })
+            }
         );
 
-        public ICommand ClosedCommand => new FreshAwaitCommand((async (obj, tcs) =>
+        public ICommand ClosedCommand => new FreshAwaitCommand(async (obj, tcs) =>
         {
             // Closing is ignored while a medal load or an avatar or name update is pending.
             if (!IsLoading)
@@ -417,9 +416,9 @@ namespace RaldeVik.Teacher
             }
 
             tcs.SetResult(true);
-        }));
+        });
 
-        public ICommand ConfirmCommand => new FreshAwaitCommand((async (obj, tcs) =>
+        public ICommand ConfirmCommand => new FreshAwaitCommand(async (obj, tcs) =>
         {
             // Validation runs before IsLoading is set, so a rejected name never leaves the page in
             // the loading state.
@@ -436,9 +435,9 @@ namespace RaldeVik.Teacher
             // outcome.
             DependencyService.Get<IMessagingManager>().UpdateUserName(OtherName, new UserNameCallback(this));
             tcs.SetResult(true);
-        }));
+        });
 
-        public ICommand SetHeaderCommand => new FreshAwaitCommand((async (obj, tcs) =>
+        public ICommand SetHeaderCommand => new FreshAwaitCommand(async (obj, tcs) =>
         {
             try
             {
@@ -504,7 +503,7 @@ namespace RaldeVik.Teacher
             {
             }
             tcs.SetResult(true);
-        }));
+        });
 
         /// <summary>
         /// This view model is the callback here. Its OnSuccess, OnFailed and OnException handle

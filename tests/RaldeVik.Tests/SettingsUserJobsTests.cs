@@ -77,7 +77,7 @@ namespace RaldeVik.Tests
             Run(settings.AddImageCommand);
             Until(() => settings.PreviewImgVisible);
 
-            Run(settings.SendImageCommand);
+            Run(settings.SendFeedbackCommand);
             AppDriver.SawDialog("反馈成功");
             var sent = Locked(() => _state.Feedbacks.Last());
             var data = (Dictionary<string, string>)sent["data"];
@@ -203,13 +203,13 @@ namespace RaldeVik.Tests
         {
             var settings = OpenSettings(SignIn(NewTeacher()));
             Run(settings.HelpCommand);
-            Run(settings.SendImageCommand);
+            Run(settings.SendFeedbackCommand);
             AppDriver.SawDialog("提示|反馈意见不能为空");
             OnMain(() => settings.DescriptionText = "");
-            Run(settings.SendImageCommand);
+            Run(settings.SendFeedbackCommand);
             Until(() => HostPlatform.Dialogs.Count(d => d.Contains("反馈意见不能为空")) == 2);
             OnMain(() => settings.DescriptionText = new string('长', 301));
-            Run(settings.SendImageCommand);
+            Run(settings.SendFeedbackCommand);
             AppDriver.SawDialog("反馈意见超出长度，最多300字");
             Assert.Equal(0, Locked(() => _state.Feedbacks.Count(f => ((Dictionary<string, string>)f["data"])["content"].Length > 300)));
 
@@ -222,7 +222,7 @@ namespace RaldeVik.Tests
 
             string text = _state.NewId() + new string('长', 300);
             OnMain(() => settings.DescriptionText = text.Substring(0, 300));
-            Run(settings.SendImageCommand);
+            Run(settings.SendFeedbackCommand);
             AppDriver.SawDialog("反馈成功");
             var sent = Locked(() => _state.Feedbacks.Last());
             Assert.Equal(text.Substring(0, 300), ((Dictionary<string, string>)sent["data"])["content"]);
