@@ -44,8 +44,8 @@ namespace RaldeVik.Shared
 
         /// <summary>
         /// flag, state and flag2 are passed by a few callers (false; null; true for the crash
-        /// report, which then waits for the reply). The code doesn't show what they select, so
-        /// they change nothing here and the server never sees them.
+        /// report, which then waits for the reply); they change nothing here and the server never
+        /// sees them.
         /// </summary>
         public static Task<RequestResult> SendRequest(Dictionary<string, string> data, string controller, string action, bool flag = true, object state = null, bool flag2 = false)
         {

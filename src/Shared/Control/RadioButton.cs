@@ -27,18 +27,18 @@ namespace RaldeVik.Shared.Control
             if ((bool)newValue)
             {
                 var groupName = radioButton.GroupName;
-                List<WeakReference<RadioButton>> groups = null;
+                List<WeakReference<RadioButton>> members = null;
                 if (string.IsNullOrEmpty(groupName))
                 {
-                    groups = defaultGroup;
+                    members = defaultGroup;
                 }
                 else
                 {
-                    groups = radioGroups[groupName];
+                    members = radioGroups[groupName];
                 }
                 // Unchecking each sibling re-enters this handler for it, which clears its dot and
                 // raises CheckChanged(false) before this button finishes.
-                foreach (var weak in groups)
+                foreach (var weak in members)
                 {
                     if (weak.TryGetTarget(out var rb) && rb != radioButton)
                     {
@@ -83,39 +83,39 @@ namespace RaldeVik.Shared.Control
         private static void OnGroupNameChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var radioButton = (RadioButton)bindable;
-            string oldGroup = (string)oldValue;
-            string group = (string)newValue;
-            if (string.IsNullOrEmpty(oldGroup))
+            string oldGroupName = (string)oldValue;
+            string groupName = (string)newValue;
+            if (string.IsNullOrEmpty(oldGroupName))
             {
                 defaultGroup.RemoveAll(weak => !weak.TryGetTarget(out var rb) || rb == radioButton);
             }
             else
             {
-                var lst = radioGroups[oldGroup];
-                lst.RemoveAll(weak => !weak.TryGetTarget(out var rb) || rb == radioButton);
+                var members = radioGroups[oldGroupName];
+                members.RemoveAll(weak => !weak.TryGetTarget(out var rb) || rb == radioButton);
                 // Emptied groups are dropped so the dictionary only holds names still in use.
-                if (lst.Count == 0)
+                if (members.Count == 0)
                 {
-                    radioGroups.Remove(oldGroup);
+                    radioGroups.Remove(oldGroupName);
                 }
             }
-            if (string.IsNullOrEmpty(group))
+            if (string.IsNullOrEmpty(groupName))
             {
                 Join(defaultGroup, radioButton);
             }
             else
             {
-                List<WeakReference<RadioButton>> lst = null;
-                if (radioGroups.ContainsKey(group))
+                List<WeakReference<RadioButton>> members = null;
+                if (radioGroups.ContainsKey(groupName))
                 {
-                    lst = radioGroups[group];
+                    members = radioGroups[groupName];
                 }
                 else
                 {
-                    lst = new List<WeakReference<RadioButton>>();
-                    radioGroups.Add(group, lst);
+                    members = new List<WeakReference<RadioButton>>();
+                    radioGroups.Add(groupName, members);
                 }
-                Join(lst, radioButton);
+                Join(members, radioButton);
             }
         }
       

@@ -69,8 +69,7 @@ namespace RaldeVik.Teacher.Droid
         int ConvertPixelsToDp(float pixelValue)
         {
             // Example: 1080 px at density 2.75 gives 392.7, truncated to 392 dp.
-            var dp = (int)(pixelValue / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / Resources.DisplayMetrics.Density);
         }
 
         public override void OnBackPressed()
@@ -82,9 +81,8 @@ namespace RaldeVik.Teacher.Droid
 
         void SetSafeMargin()
         {
-            int sdk = Convert.ToInt32(Build.VERSION.SdkInt);
             // Display cutout insets exist only from API 28.
-            if (sdk >= 28)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.P)
             {
                 Android.Views.View decorView = Window.DecorView;
 

@@ -30,8 +30,8 @@ namespace RaldeVik.Teacher.Droid
         {
             base.OnCreate();
             // Removing first keeps a single subscription if OnCreate runs again.
-            AndroidEnvironment.UnhandledExceptionRaiser -= StoreLogger;
-            AndroidEnvironment.UnhandledExceptionRaiser += StoreLogger;
+            AndroidEnvironment.UnhandledExceptionRaiser -= ReportUnhandledException;
+            AndroidEnvironment.UnhandledExceptionRaiser += ReportUnhandledException;
             Xamarin.Essentials.Platform.Init(this);
             DroidMessagingManager.Setup();
         }
@@ -42,28 +42,28 @@ namespace RaldeVik.Teacher.Droid
             DependencyService.Get<IMessagingManager>().Release();
         }
 
-        private void StoreLogger(object sender, RaiseThrowableEventArgs e)
+        private void ReportUnhandledException(object sender, RaiseThrowableEventArgs e)
         {
             // Messaging is released before reporting because the process is about to end.
             DependencyService.Get<IMessagingManager>().Release();
-            var dic = new System.Collections.Generic.Dictionary<string, string>();
-            dic.Add("data", e.Exception.Message + "\n" + e.Exception.StackTrace);
-            dic.Add("platform", "A");
-            dic.Add("type", "1");
+            var report = new System.Collections.Generic.Dictionary<string, string>();
+            report.Add("data", e.Exception.Message + "\n" + e.Exception.StackTrace);
+            report.Add("platform", "A");
+            report.Add("type", "1");
             // The user id is empty when nobody is logged in.
-            dic.Add("user_id", RaldeVikApp.LoginInfo == null ? string.Empty : RaldeVikApp.LoginInfo.Id);
-            dic.Add("device_base", Android.OS.Build.Board);
+            report.Add("user_id", RaldeVikApp.LoginInfo == null ? string.Empty : RaldeVikApp.LoginInfo.Id);
+            report.Add("device_base", Android.OS.Build.Board);
 
-            dic.Add("device_id", Android.OS.Build.Id);
-            dic.Add("device_brand", Android.OS.Build.Brand);
-            dic.Add("device_model", Android.OS.Build.Model);
-            dic.Add("device_cpu", Android.OS.Build.CpuAbi);
-            dic.Add("device_display", Android.OS.Build.Display);
-            dic.Add("version_code", Android.OS.Build.VERSION.Sdk);
-            dic.Add("version_name", Android.OS.Build.VERSION.Codename);
+            report.Add("device_id", Android.OS.Build.Id);
+            report.Add("device_brand", Android.OS.Build.Brand);
+            report.Add("device_model", Android.OS.Build.Model);
+            report.Add("device_cpu", Android.OS.Build.CpuAbi);
+            report.Add("device_display", Android.OS.Build.Display);
+            report.Add("version_code", Android.OS.Build.VERSION.Sdk);
+            report.Add("version_name", Android.OS.Build.VERSION.Codename);
             // Wait blocks the crashing thread so the report can finish before the process goes
             // down.
-            RestService.SendRequest(dic, "account", "exception", false, null, true).Wait();
+            RestService.SendRequest(report, "account", "exception", false, null, true).Wait();
         }
     }
 }

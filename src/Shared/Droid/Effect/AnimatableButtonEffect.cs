@@ -4,7 +4,7 @@ using RaldeVik.Shared.Interface;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
-[assembly: ResolutionGroupName("RaldeVik")]
+[assembly: ResolutionGroupName(RaldeVik.Shared.Effect.EffectIds.GroupName)]
 [assembly: ExportEffect(typeof(RaldeVik.Shared.Droid.Effect.AnimatableButtonEffect), "AnimatableButtonEffect")]
 namespace RaldeVik.Shared.Droid.Effect
 {
@@ -15,7 +15,7 @@ namespace RaldeVik.Shared.Droid.Effect
             // Falls back to the container when the element has no native control of its own.
             Android.Views.View view = Control == null ? Container : Control;
 
-            if (Element.Effects.FirstOrDefault(e => e is RaldeVik.Shared.Effect.AnimatableButtonEffect) is RaldeVik.Shared.Effect.AnimatableButtonEffect effect && view != null)
+            if (Element.Effects.OfType<RaldeVik.Shared.Effect.AnimatableButtonEffect>().Any() && view != null)
             {
                 view.Touch += View_Touch;
             }

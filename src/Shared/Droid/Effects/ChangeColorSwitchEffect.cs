@@ -18,7 +18,7 @@ namespace RaldeVik.Shared.Droid.Effects
         {
             // Colours are only applied when the shared switch effect is attached to this element;
             // any other element is left untouched.
-            if (Element.Effects.FirstOrDefault(e => e is RaldeVik.Shared.Effect.ChangeColorSwitchEffect) is RaldeVik.Shared.Effect.ChangeColorSwitchEffect effect)
+            if (Element.Effects.OfType<RaldeVik.Shared.Effect.ChangeColorSwitchEffect>().Any())
             {
                 var trueColor = ChangeColorEffect.GetTrueColor(Element);
                 var falseColor = ChangeColorEffect.GetFalseColor(Element);

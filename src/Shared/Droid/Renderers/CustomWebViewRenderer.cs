@@ -20,7 +20,7 @@ namespace RaldeVik.Shared.Droid.Renderers
         {
             // Return a wrapped context for certain versions of Android that prevent the WebChromeClient and/or other callbacks from firing
             // https://forums.xamarin.com/discussion/82387/cant-make-input-type-file-work-in-android-webview
-            if ((int)Build.VERSION.SdkInt >= 21 && (int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop && Build.VERSION.SdkInt < BuildVersionCodes.M)
                 return context.CreateConfigurationContext(new Configuration());
             return context;
         }
@@ -45,17 +45,16 @@ namespace RaldeVik.Shared.Droid.Renderers
             // page.
             cookieManager.RemoveAllCookie();
             //获取app所有cookie数据
-            System.Net.CookieCollection cc = RestService.GetCookie().GetCookies(new Uri(CommonConstant.URL_SERVER_DOMAIN));
+            System.Net.CookieCollection cookies = RestService.GetCookie().GetCookies(new Uri(CommonConstant.URL_SERVER_DOMAIN));
 
             //将cookie设置到WebView
-            for (int i = 0; i < cc.Count; i++)
+            for (int i = 0; i < cookies.Count; i++)
             {
-                string cookieValue = cc[i].Value;
-                string domain = cc[i].Domain;
-                // The cookie name is held in a variable named path; the string handed to the
-                // cookie manager is "name=value" for that cookie's domain.
-                string path = cc[i].Name;
-                cookieManager.SetCookie(domain, path + "=" + cookieValue);
+                string cookieValue = cookies[i].Value;
+                string domain = cookies[i].Domain;
+                // The cookie manager takes "name=value" for that cookie's domain.
+                string name = cookies[i].Name;
+                cookieManager.SetCookie(domain, name + "=" + cookieValue);
             }
         }
 
@@ -65,11 +64,7 @@ namespace RaldeVik.Shared.Droid.Renderers
         /// </summary>
         private void NewElement_Unloading()
         {
-            var u = Control;
-            if (u != null)
-            {
-                u.LoadUrl("about:blank");
-            }
+            Control?.LoadUrl("about:blank");
         }
     }
 }
