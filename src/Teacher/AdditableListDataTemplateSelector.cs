@@ -14,7 +14,7 @@ namespace RaldeVik.Teacher
 
             // Items must be SelectableObject; only entries with IsAdd set get the add-button
             // layout.
-            return (selectableObject.IsAdd == false) ? NormalTemplate : AddButtonTemplate;
+            return selectableObject.IsAdd ? AddButtonTemplate : NormalTemplate;
         }
     }
 }

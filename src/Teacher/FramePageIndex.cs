@@ -9,9 +9,6 @@ namespace RaldeVik.Teacher
     /// </summary>
     public enum FramePageIndex
     {
-        /// <summary>
-        /// Values run 0 to 3 in declared order.
-        /// </summary>
         UserInformation = 0,
         ChangeName,
         Medal,
@@ -20,9 +17,6 @@ namespace RaldeVik.Teacher
 
     public enum SettingPageIndex
     {
-        /// <summary>
-        /// Values run 0 to 2 in declared order.
-        /// </summary>
         SystemSetting = 0,
         HelpSetting,
         RuleSetting

@@ -4,9 +4,6 @@ using Xamarin.Forms;
 
 namespace RaldeVik.Teacher
 {
-    /// <summary>
-    /// Members count on from None, so UserAccount is 1 and Card is 2.
-    /// </summary>
     public enum QRCodeType
     {
         None = 0,
