@@ -18,10 +18,10 @@ namespace RaldeVik.Shared.Control
         public PinchPanContainer()
         {
             PinchGestureRecognizer pinchGesture = new PinchGestureRecognizer();
-            pinchGesture.PinchUpdated += new EventHandler<PinchGestureUpdatedEventArgs>(PinchGesture_PinchUpdated);
+            pinchGesture.PinchUpdated += PinchGesture_PinchUpdated;
             GestureRecognizers.Add(pinchGesture);
             PanGestureRecognizer panGesture = new PanGestureRecognizer();
-            panGesture.PanUpdated += new EventHandler<PanUpdatedEventArgs>(OnPanUpdated);
+            panGesture.PanUpdated += OnPanUpdated;
             GestureRecognizers.Add(panGesture);
         }
 
